@@ -1,0 +1,35 @@
+using System.IO;
+
+namespace Norvomex.Foundation.Helper
+{
+    public class FileNamingHelper
+    {
+        internal const int MaxCharactersInPath = 259;
+
+        public static string GetNewName(string originalFullName)
+        {
+            if (string.IsNullOrEmpty(originalFullName))
+                return originalFullName;
+
+            var directoryName = Path.GetDirectoryName(originalFullName);
+            var fileName = Path.GetFileNameWithoutExtension(originalFullName);
+            var extensionName = Path.GetExtension(originalFullName);
+            string newName;
+            var i = 0;
+            do
+            {
+                i++;
+                newName = string.Format("{0}\\{1} ({2}){3}", directoryName, fileName, i, extensionName);
+                if (newName.Length > MaxCharactersInPath)
+                {
+                    var overFlow = newName.Length - MaxCharactersInPath;
+                    newName = string.Format("{0}\\{1} ({2}){3}",
+                                            directoryName, fileName.Substring(0, fileName.Length - overFlow), i,
+                                            extensionName);
+                }
+            } while (File.Exists(newName));
+
+            return newName;
+        }
+    }
+}
