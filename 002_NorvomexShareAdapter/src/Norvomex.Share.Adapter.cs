@@ -47,8 +47,8 @@ namespace Norvomex.Share.Adapter
     /// </summary>
     public enum ConnectionStatesType
     {
-        HardwareError,
-        SoftwareError
+        Failure,
+        System
     }
 
     /// <summary>
@@ -105,15 +105,15 @@ namespace Norvomex.Share.Adapter
         /// <summary>
         /// 用户被踢出
         /// </summary>
-        KICKED,
+        Reject,
         /// <summary>
         /// 连接成功
         /// </summary>
-        CONNECTED,
+        DataTransferring,
         /// <summary>
         /// 连接断开
         /// </summary>
-        DISCONNECTED
+        Disconnect
     }
 
     /// <summary>
@@ -247,8 +247,8 @@ namespace Norvomex.Share.Adapter
 
     public enum NorvoMexemType
     {
-        Files,
-        Folders
+        File,
+        Folder
     }
 
     /// <summary>
@@ -330,7 +330,8 @@ namespace Norvomex.Share.Adapter
     {
         Unknown,
         IOException,
-        NetworkException
+        NetworkException,
+        SendError
     }
 
     public class ShareExceptionReceivedEventArgs : EventArgs

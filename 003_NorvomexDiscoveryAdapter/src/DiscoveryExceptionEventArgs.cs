@@ -6,6 +6,7 @@ namespace Norvomex.Discovery.Adapter
     {
         NetworkException,
         Reserver,
+        NorvoMexException,
     }
 
     public class DiscoveryExceptionEventArgs : EventArgs

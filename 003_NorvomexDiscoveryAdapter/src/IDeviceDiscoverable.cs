@@ -5,12 +5,12 @@ using Norvomex.Discovery.Adapter.Type;
 namespace Norvomex.Discovery.Adapter
 { 
     /// <summary>
-    /// Values are single bits (1, 2, 4), so they can be combined as flags, e.g. HotspotMode |
+    /// Values are single bits (1, 2, 4), so they can be combined as flags, e.g. PC_SOFTAP |
     /// LanMode gives 5.
     /// </summary>
     public enum DiscoveryModeType
     {
-        HotspotMode = 1,    /* b1 */
+        PC_SOFTAP = 1,    /* b1 */
         CompatibleMode = 2, /* b10 */
         LanMode = 4,        /* b100 */
     }

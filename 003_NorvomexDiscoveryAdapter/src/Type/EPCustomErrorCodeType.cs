@@ -5,6 +5,7 @@ namespace Norvomex.Discovery.Adapter.Type
 // Custom error code
     public enum EPCustomErrorCodeType
     {
+        NO_ERR = 0,
         /// <summary>
         /// Values below 20000 reuse standard Win32 error numbers, so a native error code can be
         /// cast straight to this type.

@@ -694,11 +694,11 @@ namespace Norvomex.ViewModels
                     Logger.LogMethodEntry(LOGSEVERITY.DEBUG);
                     Logger.LogMethodException(string.Format("connect error code is {0}, type is {1}", args.Error, args.Type.ToString()), LOGSEVERITY.ERROR);
 
-                    // Every connection error marks the attempt as failed. Only the Others type
+                    // Every connection error marks the attempt as failed. Only the Failure type
                     // also shows a message.
                     ConnectViewModel.Status = ConnectionStatus.ConnectFailed;
 
-                    if (args.Type == ConnectionStatesType.Others)
+                    if (args.Type == ConnectionStatesType.Failure)
                     {
                         string strInfo = Resource.ConnectReceiverError + " " + Resource.CheckWirelessNetwork;
                         string strTitle = Resource.AppTitle;
@@ -885,11 +885,11 @@ namespace Norvomex.ViewModels
         {
             try
             {
-                if (args.DataType == TransferringDataType.Information)
+                if (args.DataType == TransferringDataType.ShareList)
                 {
                     this.TransferViewModel.UpdateItemSendRecordUniqueId(args);
                 }
-                else if (args.DataType == TransferringDataType.File)
+                else if (args.DataType == TransferringDataType.ShareData)
                 {
                     // Throws if TargetDevice is null, for example after Cancel has reset it. The
                     // exception is only logged.
