@@ -125,7 +125,3 @@ namespace DevCapture
         }
     }
 }
-
-namespace DevCapture.UserControl
-{
-}

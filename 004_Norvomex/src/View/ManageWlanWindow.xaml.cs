@@ -1,12 +1,9 @@
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Norvomex.Model;
 using Norvomex.Policy;
-using Norvomex.Resource.Event;
-using Norvomex.Resource.Log;
-using Norvomex.Resource.Tools;
 using Norvomex.ViewModel;
 using System;
 using System.Windows;

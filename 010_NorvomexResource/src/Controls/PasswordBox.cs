@@ -99,28 +99,30 @@ namespace Norvomex.Resource.Controls
             }
         }
 
+        // The two values and the inner boxes follow each other through SetCurrentValue, which
+        // keeps the callers' bindings on Password and Text in place.
         private static void OnPasswordChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var box = (PasswordBox)d;
-            box.Text = (string)e.NewValue;
+            box.SetCurrentValue(TextProperty, e.NewValue);
             box._UpdateInnerBoxes();
         }
 
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var box = (PasswordBox)d;
-            box.Password = (string)e.NewValue;
+            box.SetCurrentValue(PasswordProperty, e.NewValue);
             box._UpdateInnerBoxes();
         }
 
         private void OnInnerPasswordChanged(object sender, RoutedEventArgs e)
         {
-            Password = _PasswordBox.Password;
+            SetCurrentValue(PasswordProperty, _PasswordBox.Password);
         }
 
         private void OnInnerTextChanged(object sender, TextChangedEventArgs e)
         {
-            Text = _TextBox.Text;
+            SetCurrentValue(TextProperty, _TextBox.Text);
         }
 
         private void _UpdateInnerBoxes()

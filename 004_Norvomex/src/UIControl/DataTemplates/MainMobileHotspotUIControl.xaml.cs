@@ -1,9 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
-using Norvomex.Resource.Language;
 using Norvomex.View;
 using Norvomex.Model;
 using Norvomex.ViewModel;
