@@ -61,7 +61,7 @@ namespace Norvomex
                             var file = new Java.IO.File(ad.selectedApk[i]);                            
                             from.Add(Android.Net.Uri.FromFile(file));
                         }
-                        sendViaBluetooth.SetType("image/");
+                        sendViaBluetooth.SetType("application/vnd.android.package-archive");
                         sendViaBluetooth.PutParcelableArrayListExtra(Intent.ExtraStream, from);
                         string messageText = "";
                         // Picks the singular or plural word for the confirmation message.

@@ -81,7 +81,7 @@ namespace Norvomex
 						Java.IO.File file = new Java.IO.File (MusicHelpers.selectedItemsPaths [i].ToString ());
 						uris.Add (Android.Net.Uri.FromFile (file));							
 					}
-					sendViaBluetooth.SetType ("image/");
+					sendViaBluetooth.SetType ("audio/*");
 					sendViaBluetooth.PutParcelableArrayListExtra (Intent.ExtraStream, uris);
 					string filesText = "";
 					// Picks singular or plural wording for the dialog. For example, 1 gives "Send

@@ -51,7 +51,7 @@ namespace Norvomex
 						Java.IO.File file = new Java.IO.File (AllPictures.myListPaths [i].ToString ());
 						uris.Add (Android.Net.Uri.FromFile (file));							
 					}
-					sendViaBluetooth.SetType ("image/");
+					sendViaBluetooth.SetType ("image/*");
 					sendViaBluetooth.PutParcelableArrayListExtra (Intent.ExtraStream, uris);
 					// Unlike the other screens, this one starts the share directly, without a
 					// confirmation dialog.
@@ -97,9 +97,9 @@ namespace Norvomex
 			ListView listView = FindViewById<ListView> (Resource.Id.lstPictures);
 			listView.Adapter = AllPictures.myAdapter;
 			Button buttonAdd = FindViewById<Button> (Resource.Id.buttonAdd);
-			// The pick intent uses the internal images collection. OnActivityResult handles the
+			// The pick intent uses the shared-storage images collection. OnActivityResult handles the
 			// chosen item.
-			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.InternalContentUri);
+			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.ExternalContentUri);
 			buttonAdd.Click += (sender, e) => StartActivityForResult (imageIntent, 0);
 			Button buttonClear = FindViewById<Button> (Resource.Id.buttonClear);
 			buttonClear.Click += (sender, e) => {

@@ -7,14 +7,8 @@ namespace Norvomex
 	/// aapt tool from the resource data it found.  It
 	/// should not be modified by hand.
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "6.2.2.21")]
 	public partial class Resource
 	{
-		static Resource()
-		{
-			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-		}
-		
 		private Resource()
 		{
 		}
@@ -30,9 +24,11 @@ namespace Norvomex
 			// aapt resource value: 0x7f020008
 			public const int docIcon64x64 = 2130837512;
 
-			private Drawable()
-			{
-			}
+			// aapt resource value: 0x7f020012
+			public const int fileicon = 2130837522;
+
+			// aapt resource value: 0x7f020013
+			public const int foldericon = 2130837523;
 		}
 
 		public partial class Id
@@ -76,9 +72,86 @@ namespace Norvomex
 			// aapt resource value: 0x7f05002a
 			public const int search = 2131165226;
 
-			private Id()
-			{
-			}
+			// aapt resource value: 0x7f070031
+			public const int MySearchListView = 2131165233;
+
+			// aapt resource value: 0x7f070032
+			public const int VidButtonClear = 2131165234;
+
+			// aapt resource value: 0x7f070033
+			public const int Videos = 2131165235;
+
+			// aapt resource value: 0x7f070034
+			public const int audiosearch = 2131165236;
+
+			// aapt resource value: 0x7f070035
+			public const int buttonAdd = 2131165237;
+
+			// aapt resource value: 0x7f070036
+			public const int buttonClear = 2131165238;
+
+			// aapt resource value: 0x7f070037
+			public const int cancelSearch = 2131165239;
+
+			// aapt resource value: 0x7f070038
+			public const int deleteVidButton = 2131165240;
+
+			// aapt resource value: 0x7f070039
+			public const int documents_menu_submit_button = 2131165241;
+
+			// aapt resource value: 0x7f07003a
+			public const int fileiconImg = 2131165242;
+
+			// aapt resource value: 0x7f07003b
+			public const int lstFiles = 2131165243;
+
+			// aapt resource value: 0x7f07003c
+			public const int lstMusic = 2131165244;
+
+			// aapt resource value: 0x7f07003d
+			public const int lstPictures = 2131165245;
+
+			// aapt resource value: 0x7f07003e
+			public const int nameofmusic = 2131165246;
+
+			// aapt resource value: 0x7f07003f
+			public const int noNo = 2131165247;
+
+			// aapt resource value: 0x7f070040
+			public const int okYes = 2131165248;
+
+			// aapt resource value: 0x7f070041
+			public const int removeFileBtn = 2131165249;
+
+			// aapt resource value: 0x7f070042
+			public const int restartButton = 2131165250;
+
+			// aapt resource value: 0x7f070043
+			public const int sendMusic = 2131165251;
+
+			// aapt resource value: 0x7f070044
+			public const int sendPictures = 2131165252;
+
+			// aapt resource value: 0x7f070045
+			public const int sizemb = 2131165253;
+
+			// aapt resource value: 0x7f070046
+			public const int sizeoffile = 2131165254;
+
+			// aapt resource value: 0x7f070047
+			public const int sizeofmusic = 2131165255;
+
+			// aapt resource value: 0x7f070048
+			public const int textname = 2131165256;
+
+			// aapt resource value: 0x7f070049
+			public const int textsize = 2131165257;
+
+			// aapt resource value: 0x7f07004a
+			public const int videocodesListView1 = 2131165258;
+
+			// aapt resource value: 0x7f07004b
+			public const int videos_menu_submit_button = 2131165259;
 		}
 
 		public partial class Layout
@@ -98,9 +171,35 @@ namespace Norvomex
 			// aapt resource value: 0x7f03000a
 			public const int fragment_pane_add_files_with_icon = 2130968586;
 
-			private Layout()
-			{
-			}
+			// aapt resource value: 0x7f040013
+			public const int SearchAdapterLayout = 2130968595;
+
+			// aapt resource value: 0x7f040014
+			public const int SearchLayout = 2130968596;
+
+			// aapt resource value: 0x7f040015
+			public const int VideosAdapterLayout = 2130968597;
+
+			// aapt resource value: 0x7f040016
+			public const int VideosMenu = 2130968598;
+
+			// aapt resource value: 0x7f040017
+			public const int bottomsheet = 2130968599;
+
+			// aapt resource value: 0x7f040018
+			public const int browseFiles = 2130968600;
+
+			// aapt resource value: 0x7f040019
+			public const int browseFilesPrimeActivity = 2130968601;
+
+			// aapt resource value: 0x7f04001a
+			public const int browsingItem = 2130968602;
+
+			// aapt resource value: 0x7f04001b
+			public const int fileItem = 2130968603;
+
+			// aapt resource value: 0x7f04001c
+			public const int picturessend = 2130968604;
 		}
 
 		public partial class Menu
@@ -110,6 +209,21 @@ namespace Norvomex
 
 			// aapt resource value: 0x7f040002
 			public const int actionmenu = 2131034114;
+
+			// aapt resource value: 0x7f050006
+			public const int DocumentsMenu = 2131034118;
+
+			// aapt resource value: 0x7f050007
+			public const int VideosMenu = 2131034119;
+
+			// aapt resource value: 0x7f050008
+			public const int musicmenu = 2131034120;
+
+			// aapt resource value: 0x7f050009
+			public const int searchCancel = 2131034121;
+
+			// aapt resource value: 0x7f05000a
+			public const int sendingMenu = 2131034122;
 
 			private Menu()
 			{

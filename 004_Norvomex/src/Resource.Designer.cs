@@ -10,7 +10,7 @@ namespace Norvomex
     ///  designer is regenerated.
 	/// </summary>
 	[System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "1.0.0.0")]
-	public class Resource
+	public partial class Resource
 	{
 		static Resource ()
 		{
@@ -36,7 +36,7 @@ namespace Norvomex
 			}
 		}
 		
-		public class Drawable
+		public partial class Drawable
 		{
 			
 			// aapt resource value: 0x7f020000
@@ -103,7 +103,7 @@ namespace Norvomex
 			}
 		}
 		
-		public class Id
+		public partial class Id
 		{
 			
 			// aapt resource value: 0x7f07000a
@@ -220,9 +220,6 @@ namespace Norvomex
 			// aapt resource value: 0x7f070013
 			public const int scrollView1 = 2131165203;
 			
-			// aapt resource value: 0x7f070026
-			public const int search = 2131165222;
-			
 			// aapt resource value: 0x7f07002f
 			public const int searchnShareSearch = 2131165231;
 			
@@ -263,7 +260,7 @@ namespace Norvomex
 			}
 		}
 		
-		public class Layout
+		public partial class Layout
 		{
 			
 			// aapt resource value: 0x7f040000

@@ -120,7 +120,7 @@ namespace Norvomex
 						Java.IO.File file = new Java.IO.File (filesToSend[i].Path.ToString ());
 						uris.Add (Android.Net.Uri.FromFile (file));							
 					}				
-					sendViaBluetooth.SetType ("image/");
+					sendViaBluetooth.SetType ("*/*");
 					sendViaBluetooth.PutParcelableArrayListExtra (Intent.ExtraStream, uris);
 					string filesText="";
 					// The count and the wording use the expanded file list. One folder holding 4

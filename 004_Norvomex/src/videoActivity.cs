@@ -65,7 +65,7 @@ namespace Norvomex
                             UrisToSend.Add(Android.Net.Uri.FromFile(NewFile));
                         }
 
-                        sharingIntent.SetType("video/");
+                        sharingIntent.SetType("video/*");
                         sharingIntent.PutParcelableArrayListExtra(Intent.ExtraStream, UrisToSend);
 
                         StartActivity(sharingIntent);
@@ -140,8 +140,8 @@ namespace Norvomex
 
 
             var getVideo = FindViewById<Button>(Resource.Id.Videos);
-            // Picks from the internal-storage video collection only.
-            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.InternalContentUri);
+            // Picks from the shared-storage video collection.
+            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.ExternalContentUri);
 
             getVideo.Click += delegate
             {

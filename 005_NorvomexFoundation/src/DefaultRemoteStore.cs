@@ -130,7 +130,7 @@ namespace Norvomex.Foundation
 
         public string GetThumbnailDir()
         {
-			string path = Path.Combine(Path.GetTempPath(), @"Evritra\Norvomex\Thumbnail");
+			string path = Path.Combine(Path.GetTempPath(), "Evritra", "Norvomex", "Thumbnail");
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);

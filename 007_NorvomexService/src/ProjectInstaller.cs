@@ -95,7 +95,7 @@ namespace Norvomex.Service
 
                 if (!result)
                 {
-                    Marshal.ThrowExceptionForHR(hr);
+                    throw new Win32Exception(hr);
                 }
             }
         }

@@ -82,7 +82,7 @@ namespace Norvomex.Bulletin.Internal
         {
             get
             {
-                // Used only by GetFolderPath, so that method splits on a backslash alone.
+                // Used only by GetFolderPath, which also splits on the platform's separator.
                 return "\\";
             }
         }
@@ -215,10 +215,7 @@ namespace Norvomex.Bulletin.Internal
                 {
                     try
                     {
-                        var prepos = this.RootUrl.IndexOf(UrlHeadSeperator, 0) + UrlHeadSeperator.Length;
-                        var pospos = this.RootUrl.IndexOf(UrlSeperator, prepos);
-
-                        fluxory = this.RootUrl.Substring(prepos, pospos - prepos);
+                        fluxory = new Uri(this.RootUrl).Host;
                     }
                     catch
                     {
@@ -271,8 +268,8 @@ namespace Norvomex.Bulletin.Internal
         }
 
         /// <summary>
-        /// Returns the text before the last backslash: "a\b\c.xml" gives "a\b". A null path, or one
-        /// without a backslash, gives an empty string.
+        /// Returns the text before the last path separator: "a\b\c.xml" gives "a\b". A null path, or
+        /// one without a separator, gives an empty string.
         /// </summary>
         public string GetFolderPath(string filePath)
         {
@@ -281,7 +278,7 @@ namespace Norvomex.Bulletin.Internal
             {
                 try
                 {
-                    fluxory = filePath.Substring(0, filePath.LastIndexOf(PathSeperator));
+                    fluxory = filePath.Substring(0, filePath.LastIndexOfAny(new[] { PathSeperator[0], Path.DirectorySeparatorChar }));
                 }
                 catch
                 {

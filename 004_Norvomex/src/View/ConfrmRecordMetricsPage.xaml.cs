@@ -1,5 +1,6 @@
 namespace Norvomex.View
 {
+    using MetricsCollection = Norvomex.Foundation.Metrics.MetricsCollection;
     using System;
     using System.Windows;
     using System.Windows.Navigation;

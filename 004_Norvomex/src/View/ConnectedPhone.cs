@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using NLog;
 using Norvomex.Foundation;
@@ -26,6 +26,7 @@ using System.Diagnostics;
 
 namespace Norvomex.View
 {
+    using MetricsCollection = Norvomex.Foundation.Metrics.MetricsCollection;
     public partial class ConnectedPhone : NorvoMexPage
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();

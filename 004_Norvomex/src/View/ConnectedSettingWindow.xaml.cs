@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Resource.Controls;
 using Norvomex.Resource.Text;
 using Microsoft.Win32;
@@ -33,6 +33,15 @@ namespace Norvomex.View
             // Registration is tied to Loaded and Unloaded so only an open window answers
             // "SetPathToken" and the closed window is not kept alive by the messenger.
             messenger.Register<NotificationMessageAction<string>>(this, "SetPathToken", OnFolderBrowserShow);
+            // Save stores every setting, so it starts from the current ones.
+            var vm = DataContext as ViewModel.SettingViewModel;
+            if (vm != null)
+            {
+                vm.Load.Execute(null);
+                vm.TempPassword = ServiceLocator.Current.GetInstance<ViewModel.DiscoverViewModel>().PersonalNetworkPWD;
+                vm.SelectedLanguageInfo = System.Linq.Enumerable.FirstOrDefault(vm.LanguageCollection,
+                    item => item.LeftTag == Properties.Settings.Default.CultureInfoStr) ?? vm.SelectedLanguageInfo;
+            }
         }
 
         private void SettingWindow_Unloaded(object sender, RoutedEventArgs e)

@@ -23,6 +23,8 @@ using System.Windows.Navigation;
 
 namespace Norvomex.View
 {
+    using MetricsCollection = Norvomex.Foundation.Metrics.MetricsCollection;
+    using Common = Norvomex.Resource.Text.Common;
     /// <summary>
     /// ConnectedWindows.xaml 的交互逻辑
     /// </summary>
@@ -38,7 +40,7 @@ namespace Norvomex.View
         {
             this.InitializeComponent();
             FailureFeedbackHelper.IsConnected = true;
-            this.messenger = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IMessenger>();
+            this.messenger = CommonServiceLocator.ServiceLocator.Current.GetInstance<IMessenger>();
             // Subscriptions follow Loaded and Unloaded, so a page navigated away from stops
             // reacting, and one loaded again registers afresh.
             this.Loaded += new RoutedEventHandler(this.RegisterMessages);

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Metrics;
 using Norvomex.Resource.Controls;

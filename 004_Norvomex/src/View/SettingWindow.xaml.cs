@@ -6,7 +6,7 @@ using System.Windows.Interop;
 using GalaSoft.MvvmLight.Messaging;
 using Norvomex.Foundation.Metrics;
 using Norvomex.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Resource.Controls;
 using Norvomex.UIControl.UserControls.InvalidePasswordUICtrl;
 using Norvomex.Model;

@@ -12,12 +12,15 @@ using Norvomex.Foundation.Metrics;
 using Norvomex.Foundation.Native;
 using Norvomex.Helper;
 using Norvomex.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Resource;
+using Norvomex.Resource.Controls;
+using Text = Norvomex.Resource.Text;
 using Norvomex.ViewModel;
 
 namespace Norvomex.View
 {
+    using MetricsCollection = Norvomex.Foundation.Metrics.MetricsCollection;
     /// <summary>
     /// MainWindow.xaml 的交互逻辑
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Foundation.Metrics;
 using Norvomex.Model;
 using Norvomex.Resource.Controls;

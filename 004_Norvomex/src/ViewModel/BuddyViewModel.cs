@@ -218,8 +218,7 @@ namespace Norvomex.ViewModel
                     {
                         this.Records.Clear();
                         this.RaisePropertyChanged("ToShowNoRecordsTipsOnView");
-                        // Only the in-memory list is cleared here. The background step just raises
-                        // a change notification and does not touch the database.
+                        // The list is cleared at once; the background step empties the database.
                         ThreadPool.QueueUserWorkItem(_RemoveAllRecordsInBackground);
                     }
                     catch (Exception ex)
@@ -362,6 +361,11 @@ namespace Norvomex.ViewModel
         {
             try
             {
+                foreach (var record in BuddyDatabase.Default.GetAllRecords())
+                {
+                    BuddyDatabase.Default.RemoveRecord(record);
+                }
+                this.HasRecordsInDatabase = BuddyDatabase.Default.HasRecords;
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     this.RaisePropertyChanged("HasRecordsInDatabase");

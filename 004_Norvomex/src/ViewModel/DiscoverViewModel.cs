@@ -4,7 +4,7 @@ namespace Norvomex.ViewModel
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
     using GalaSoft.MvvmLight.Threading;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using NLog;
     using Norvomex.Foundation.Core;
     using Norvomex.Foundation.Helper;

@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Entity;
@@ -30,9 +30,11 @@ using GalaSoft.MvvmLight.Messaging;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using Norvomex.UIControl.UserControls;
+using DefaultPasswordHelpNoiceUICtrl = Norvomex.UIControl.UserControls.DefaultPasswordHelpNoiceUICtrl;
 
 namespace Norvomex.ViewModel
 {
+    using MetricsCollection = Norvomex.Foundation.Metrics.MetricsCollection;
     public class SettingViewModel : ViewModelBase
     {
         private string _DefaultHotspotPassword = string.Empty;
@@ -400,7 +402,7 @@ namespace Norvomex.ViewModel
 
         public void GetLanguagesCollection()
         {
-            foreach (string cultureName in Norvomex.Consts.LanguageStrConst)
+            foreach (string cultureName in Norvomex.ViewModel.Consts.LanguageStrConst)
             {
                 LanguageCollection.Add(CombineLanguageItem(cultureName));
             }

@@ -11,7 +11,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Interface;
@@ -20,6 +20,7 @@ using Norvomex.Foundation.Utilities;
 using Norvomex.Model;
 using Norvomex.Resource.Text;
 using Norvomex.UIControl.UserControls;
+using VideoGuideHelpNoticeUICtrl = Norvomex.UIControl.UserControls.VideoGuideHelpNoticeUICtrl;
 
 namespace Norvomex.ViewModel
 {

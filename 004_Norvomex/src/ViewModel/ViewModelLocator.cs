@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Discovery;
 using Norvomex.Foundation.Entity;

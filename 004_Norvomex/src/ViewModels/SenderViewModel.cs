@@ -3,7 +3,7 @@ namespace Norvomex.ViewModels
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Ioc;
     using GalaSoft.MvvmLight.Threading;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Norvomex.Assets.Strings;
     using Norvomex.Common.Data;
     using Norvomex.Common.Log;
@@ -11,6 +11,7 @@ namespace Norvomex.ViewModels
     using Norvomex.Helper;
     using Norvomex.Models;
     using Norvomex.Share.Adapter;
+    using Norvomex.Updater.ViewModels;
     using Norvomex.Views.Windows;
     using System;
     using System.Collections.Generic;

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
+using Norvomex.Updater.ViewModels;
 
 using Norvomex.Common.Log;
 using Norvomex.Common.Type;
 using Norvomex.Models;
-using Norvomex.Models.Setttings;
+using Norvomex.Common;
 
 using GalaSoft.MvvmLight.Command;
 

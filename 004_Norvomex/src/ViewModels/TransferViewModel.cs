@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
+using Norvomex.Updater.ViewModels;
 
 using Norvomex.Common.Log;
 using Norvomex.Common.Type;

@@ -1,6 +1,7 @@
 using System;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
+using Norvomex.Updater.ViewModels;
 using Norvomex.Discovery.Adapter;
 using Norvomex.Foundation;
 using Norvomex.Common.Log;

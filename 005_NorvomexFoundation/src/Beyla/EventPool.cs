@@ -31,6 +31,11 @@ namespace Norvomex.Foundation.Beyla
         /// Idle back-off in ms: 5, 10, 15, 30 s, then 60 s for every later idle pass.
         /// </summary>
         private static readonly int[] SendIntervals = { 5 * 1000, 10 * 1000, 15 * 1000, 30 * 1000, 60 * 1000 };
+        /// <summary>
+        /// Where batches are posted: the NORVOMEX_BEYLA_URI environment variable. Unset, every post
+        /// fails and the data stays in the .bla files.
+        /// </summary>
+        private static readonly Uri ServiceUri = GetServiceUri();
         public static EventPool Instance
         {
             get
@@ -142,7 +147,7 @@ namespace Norvomex.Foundation.Beyla
             var pakt = new PacketBase();
             pakt.Messages.Add(msg);
             var data = pakt.ToBytes();
-            return PostRequest(new Uri("https://dts.example"), data);
+            return PostRequest(ServiceUri, data);
         }
 
         public void Add(Event eVar)
@@ -179,7 +184,7 @@ namespace Norvomex.Foundation.Beyla
                     pakt.Messages.Add(msg);
 
                     var data = pakt.ToBytes();
-                    if (!PostRequest(new Uri("https://dts.example"), data))
+                    if (!PostRequest(ServiceUri, data))
                     {
                         this.saveQueue.Enqueue(msg);
                     }
@@ -201,7 +206,7 @@ namespace Norvomex.Foundation.Beyla
                 foreach (var f in filesPath)
                 {
                     var data = File.ReadAllBytes(f);
-                    if (PostRequest(new Uri("https://dts.example"), data))
+                    if (PostRequest(ServiceUri, data))
                     {
                         try
                         {
@@ -223,7 +228,7 @@ namespace Norvomex.Foundation.Beyla
                     var tempEvent = this.saveQueue.Peek();
                     var pakt = new PacketBase();
                     pakt.Messages.Add(tempEvent);
-                    if (PostRequest(new Uri("https://dts.example"), pakt.ToBytes()))
+                    if (PostRequest(ServiceUri, pakt.ToBytes()))
                     {
                         this.saveQueue.Dequeue();
                     }
@@ -337,7 +342,7 @@ namespace Norvomex.Foundation.Beyla
             try
             {
                 var data = CreateEventPacket("single_beyla").ToBytes();
-                isSuccess = PostRequest(new Uri("https://dts.example"), data);
+                isSuccess = PostRequest(ServiceUri, data);
             }
             catch (Exception ex)
             {
@@ -352,7 +357,7 @@ namespace Norvomex.Foundation.Beyla
             try
             {
                 var data = CreateEventPacket("UninstallApp").ToBytes();
-                isSuccess = PostRequest(new Uri("https://dts.example"), data);
+                isSuccess = PostRequest(ServiceUri, data);
             }
             catch (Exception ex)
             {
@@ -368,7 +373,7 @@ namespace Norvomex.Foundation.Beyla
             try
             {
                 var data = CreateEventPacket("InstallApp").ToBytes();
-                isSuccess = PostRequest(new Uri("https://dts.example"), data);
+                isSuccess = PostRequest(ServiceUri, data);
             }
             catch (Exception ex)
             {
@@ -399,6 +404,12 @@ namespace Norvomex.Foundation.Beyla
             return packetBase;
         }
 
+
+        private static Uri GetServiceUri()
+        {
+            Uri uri;
+            return Uri.TryCreate(Environment.GetEnvironmentVariable("NORVOMEX_BEYLA_URI"), UriKind.Absolute, out uri) ? uri : null;
+        }
 
         private static void PostBeylaError(string srcError, System.Exception ex)
         {

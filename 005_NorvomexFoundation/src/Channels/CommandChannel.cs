@@ -80,7 +80,7 @@ namespace Norvomex.Foundation.Channels
         internal void SendAsync(Message message, Action callback = null)
         {
             var packet = new GeneralPacket(message);
-            sendQueue.Enqueue(new Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action>(packet, callback));
+            lock (sendQueue) { sendQueue.Enqueue(new Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action>(packet, callback)); }
             signal.Set();
         }
 
@@ -118,7 +118,8 @@ namespace Norvomex.Foundation.Channels
             {
                 while (sendQueue.Count > 0) //竞态条件:必须先bind send event, 再异步发送
                 {
-                    Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action> next = sendQueue.Peek();
+                    Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action> next;
+                    lock (sendQueue) { if (sendQueue.Count == 0) break; next = sendQueue.Peek(); }
                     GeneralPacket packet = next.Item1;
                     Action callback = next.Item2;
                     Logger.Trace("SendMessage: Next: {0}, Callback? {1}", packet, callback != null);
@@ -129,9 +130,12 @@ namespace Norvomex.Foundation.Channels
                         {
                             callback();
                         }
-                        if (sendQueue.Count > 0)
+                        lock (sendQueue)
                         {
-                            sendQueue.Dequeue();
+                            if (sendQueue.Count > 0)
+                            {
+                                sendQueue.Dequeue();
+                            }
                         }
                     }
                     catch (Exception ex) // 包括App关闭原因引起的异常
@@ -146,7 +150,7 @@ namespace Norvomex.Foundation.Channels
 
             // 线程退出
             Logger.Trace("SendMessage: Thread is exiting...");
-            sendQueue.Clear();
+            lock (sendQueue) { sendQueue.Clear(); }
         }
 
         private void ReceiveMessage(Object sender, DoWorkEventArgs args)
@@ -193,7 +197,7 @@ namespace Norvomex.Foundation.Channels
                     var packet = new GeneralPacket(header, data);
                     Logger.Trace("ReceiveMessage: Received: {0}", packet);
 
-                    if (MessageReceived != null)
+                    if (MessageReceived != null && packet.Body != null)
                     {
                         MessageReceived(this, new MessageReceivedEventArgs(packet.Body, client.Client.RemoteEndPoint as IPEndPoint));
                     }
@@ -279,7 +283,7 @@ namespace Norvomex.Foundation.Channels
 
             state = State.Closing;
 
-            sendQueue.Clear();
+            lock (sendQueue) { sendQueue.Clear(); }
 
             timeoutTimer.Stop();
             timeoutTimer.Close();

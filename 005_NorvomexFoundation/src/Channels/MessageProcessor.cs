@@ -626,7 +626,7 @@ namespace Norvomex.Foundation.Channels
 
         internal void HandlePrepareMessage(SecurePrepareMessage message)
         {
-            var info = new SecurityInfo(SecurityInfoStage.Challenge);
+            var info = new SecurityInfo(SecurityInfoStage.Prepare);
             Context.TargetDevice = new CoreDevice
             {
                 ID = message.ID,
@@ -678,6 +678,7 @@ namespace Norvomex.Foundation.Channels
             else
             {
                 code = CoreSecureErrorCode.VerificationError;
+                info.EncryptedBytes = null; // the next response is checked against the original bytes again
             }
 
             Logger.Trace("HandleResponseMessage: IsAuthenticated? {0}", info.IsAuthenticated);

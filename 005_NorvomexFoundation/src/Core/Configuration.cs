@@ -26,6 +26,9 @@ namespace Norvomex.Foundation.Core
 		public string Channel { get; set; }
 
 		[DataMember]
+		public bool IsMainFamilly { get; set; }
+
+		[DataMember]
 		public string InstalledVersion { get; set; }
 
 		[DataMember]

@@ -75,8 +75,8 @@ namespace Norvomex.Foundation.Core
             get
             {
                 // Any OS type other than "windows", compared case-insensitively, counts as a
-                // phone. A null OSType throws here.
-                if (OSType.Equals("windows", StringComparison.OrdinalIgnoreCase))
+                // phone, and so does a missing one.
+                if (string.Equals(OSType, "windows", StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }

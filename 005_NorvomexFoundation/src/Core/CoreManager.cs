@@ -444,8 +444,8 @@ namespace Norvomex.Foundation.Core
 
         public void Close()
         {
-            // Stop the HostedNetwork here.
-            HostedNetworkHelper.StopHostedNetwork();
+            // Stop the HostedNetwork here; without the hotspot service this only logs.
+            NetworkManager.Instance.StopHostedNetwork();
 
             //	Recover the origional networking
             NetworkManager.Instance.RecoverPreviousConnectedNetwork();
@@ -456,6 +456,8 @@ namespace Norvomex.Foundation.Core
             // ObjectDisposedException.
             this.unsecureWorker.CancelAsync();
             this.unsecureSignal.Set();
+            this.secureWorker.CancelAsync();
+            this.secureSignal.Set();
 
             HostedNetworkHelper.Close();
 
@@ -1051,7 +1053,7 @@ namespace Norvomex.Foundation.Core
             #endregion
 
             // Upload the SendFile , SendSession end metrics.
-            if (item.ShareType == CoreItemShareType.Send && item.Type == CoreItemType.Directory)
+            if (item.ShareType == CoreShareType.Send && item.Type == CoreItemType.Directory)
             {
                 MetricsHandler.SendMetrics("SendFileToken", this, item);
 
@@ -1106,12 +1108,14 @@ namespace Norvomex.Foundation.Core
             Messenger.Default.Unregister<PropertyChangedMessage<long>>(this, "ItemTransferRateToken", OnItemTransferRateChanged);
 
             Messenger.Default.Unregister<CoreContext>(this, "PeerRequestToken", OnPeerRequested);
+            Messenger.Default.Unregister<CoreContext>(this, "PeerResponsedToken", OnPeerResponsed);
             Messenger.Default.Unregister<CoreContext>(this, "PeerSecureRequestedToken", OnPeerSecureRequested);
             Messenger.Default.Unregister<CoreContext>(this, "PeerSecureChallengedToken", OnPeerSecureChallenged);
             Messenger.Default.Unregister<CoreContext>(this, "PeerSecureVerifiedToken", OnPeerSecureVerified);
             Messenger.Default.Unregister<CoreContext>(this, "PeerSecureCanceledToken", OnPeerSecureCanceled);
 
             Messenger.Default.Unregister<CoreContext>(this, "RemoteViewRequestToken", OnRemoteViewRequested);
+            Messenger.Default.Unregister<CoreContext>(this, "RemoteViewPhoneCancelToken", OnRemoteViewPhoneCancel);
 
             Messenger.Default.Unregister<bool>(this, "BrowseImagesRequestedToken", OnBrowseImagesRequested);
             Messenger.Default.Unregister<PropertyChangedMessage<CoreFileInfo>>(this, "BrowseImagesIndexChangedToken", OnBrowseImagesIndexChanged);
@@ -1170,10 +1174,11 @@ namespace Norvomex.Foundation.Core
 
         /// <summary>
         /// After verification the secure channel is closed and a plain command channel is opened.
-        /// The secure channel only carries the handshake.
+        /// The secure channel only carries the handshake. The verified peer is trusted from now on.
         /// </summary>
         private void OnPeerSecureVerified(CoreContext context)
         {
+            TrustDevicesDatabase.Default.SetRecord(context.TargetDevice);
             MessageProcessor.UnregisterSecure(context);
             context.SecureChannel.Close();
 

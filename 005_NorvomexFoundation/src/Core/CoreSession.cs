@@ -45,8 +45,12 @@ namespace Norvomex.Foundation.Core
 				{
 					return CoreSessionStatus.Transferring;
 				}
+				if (items.All(item => item.Status == CoreItemStatus.Canceled))
+				{
+					return CoreSessionStatus.Cancelled;
+				}
 				// Canceled items count as successful here, so only items in another end state make
-				// the session Failed.
+				// the session Failed. Successful is also named Completed.
 				if (!items.All(IsItemSuccessful))
 				{
 					return CoreSessionStatus.Failed;

@@ -208,6 +208,7 @@ namespace Norvomex.Foundation.Discovery
                                                        finally
                                                        {
                                                             Monitor.Exit(advertiseLock);
+                                                            broadcasters.ForEach(broadcaster => broadcaster.Close());
                                                        }
                                                        Thread.Sleep(BroadcastIntervals[interval]);
                                                        // The index advances and then sticks at the last
@@ -243,6 +244,7 @@ namespace Norvomex.Foundation.Discovery
                 {
                     broadcaster.Send(bytes, bytes.Length, broadcastEndpoint);
                     broadcaster.Send(bytes, bytes.Length, broadcastEndpoint);
+                    broadcaster.Close();
                 }
             }
             catch (Exception exception)
@@ -303,6 +305,7 @@ namespace Norvomex.Foundation.Discovery
                     finally
                     {
                         Monitor.Exit(searchLock);
+                        broadcasters.ForEach(broadcaster => broadcaster.Close());
                     }
                     Thread.Sleep(BroadcastIntervals[interval]);
                     interval = ++interval >= BroadcastIntervals.Length

@@ -158,10 +158,10 @@ namespace Norvomex.Foundation.Download
             HttpDownloadState s = (HttpDownloadState)obj;
             state = s;
 
-            // A canceled item returns before the signal is reset, so the signal keeps its previous
-            // value.
+            // A canceled item starts nothing; the signal is set so that EndDownload returns.
             if (s.FileInfo.Status == CoreItemStatus.Canceled)
             {
+                signal.Set();
                 return;
             }
 
@@ -176,10 +176,9 @@ namespace Norvomex.Foundation.Download
             }
 
             s.Request = request;
-            var result = request.BeginGetResponse(GetResponseAsyncCallback, s);
-            // Set after BeginGetResponse, so a callback that runs synchronously sees the previous
-            // running state.
+            // Set before BeginGetResponse: the response may complete before it returns.
             runningState = State.Running;
+            var result = request.BeginGetResponse(GetResponseAsyncCallback, s);
             InitializeTimer();
             timeoutTimer.Restart();
             AsyncResult = result; 
@@ -199,7 +198,7 @@ namespace Norvomex.Foundation.Download
             // Disposes the timer; every restart goes through InitializeTimer, so a later download
             // gets a new timer.
             CloseTimer();
-            var state = asyncResult.AsyncState as HttpDownloadState;
+            var state = asyncResult == null ? null : asyncResult.AsyncState as HttpDownloadState;
             if (state == null)
             {
                 return;
@@ -275,8 +274,8 @@ namespace Norvomex.Foundation.Download
         private void GetResponseAsyncCallback(IAsyncResult result)
         {
             // Ignores completions from earlier requests whose result is no longer the current
-            // AsyncResult.
-            if (result != AsyncResult)
+            // AsyncResult; one that comes before BeginGetResponse has returned is the current one.
+            if (AsyncResult != null && result != AsyncResult)
             {
                 return;
             }
@@ -381,6 +380,11 @@ namespace Norvomex.Foundation.Download
             try
             {
                 int bytesRead = state.SourceStream.EndRead(result);
+                if (bytesRead == 0)
+                {
+                    throw new IOException("The connection was closed before the whole body arrived.");
+                }
+
                 currentReadSize += bytesRead;
 
                 // A block is queued only when it is full or when it completes the expected length,

@@ -24,9 +24,8 @@ namespace Norvomex.Foundation.Download
                 throw new ArgumentException("The length of file is 0.");
 
             FinalTempFileName = TempFile;
-            // Integer division plus one. If the length is an exact multiple of PartSize, the extra
-            // last part gets a range whose end comes before its begin.
-            PartCount = Convert.ToInt32(fileinfo.Length/PartSize) + 1;
+            // Rounded up, so a length that is an exact multiple of PartSize has no empty last part.
+            PartCount = Convert.ToInt32((fileinfo.Length + PartSize - 1)/PartSize);
             PartFiles = InitializePartFiles();
 
             InitializeBreakPointInfo();

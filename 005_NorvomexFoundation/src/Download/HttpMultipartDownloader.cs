@@ -120,9 +120,9 @@ namespace Norvomex.Foundation.Download
                 downloader = null;
                 Logger.Trace("BeginDownload: Thread is finished...");
 
-                // After a failure the join worker never sees a full-length file, so the signal is
-                // set here; otherwise EndDownload would wait forever.
-                if (state.CurrentPartStatus == CoreItemStatus.Error)
+                // After a failure or a cancel the join worker never sees a full-length file, so the
+                // signal is set here; otherwise EndDownload would wait forever.
+                if (state.CurrentPartStatus == CoreItemStatus.Error || file.Status == CoreItemStatus.Canceled)
                     signal.Set();
             };
 

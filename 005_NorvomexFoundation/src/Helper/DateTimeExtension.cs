@@ -14,6 +14,11 @@ namespace Norvomex.Foundation.Helper
             return (long)(datetime.ToUniversalTime() - minValue).TotalMilliseconds;
         }
 
+        internal static double ToMilliSecond(this TimeSpan timeSpan)
+        {
+            return timeSpan.TotalMilliseconds;
+        }
+
         private static DateTime minValue = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
     }
 }

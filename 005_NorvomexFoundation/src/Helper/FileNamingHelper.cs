@@ -19,13 +19,13 @@ namespace Norvomex.Foundation.Helper
             do
             {
                 i++;
-                newName = string.Format("{0}\\{1} ({2}){3}", directoryName, fileName, i, extensionName);
+                newName = Path.Combine(directoryName, string.Format("{0} ({1}){2}", fileName, i, extensionName));
                 if (newName.Length > MaxCharactersInPath)
                 {
                     var overFlow = newName.Length - MaxCharactersInPath;
-                    newName = string.Format("{0}\\{1} ({2}){3}",
-                                            directoryName, fileName.Substring(0, fileName.Length - overFlow), i,
-                                            extensionName);
+                    newName = Path.Combine(directoryName, string.Format("{0} ({1}){2}",
+                                            fileName.Substring(0, fileName.Length - overFlow), i,
+                                            extensionName));
                 }
             } while (File.Exists(newName));
 

@@ -41,13 +41,14 @@ namespace Norvomex.Foundation.Helper
             {
                 proxy.Abort();
             }
-            proxy = new HostedNetworkProxy(Binding, Address);
+            var created = new HostedNetworkProxy(Binding, Address);
             // The handler reassigns the static field, so any code still holding the old proxy
-            // keeps the faulted instance.
-            proxy.InnerChannel.Faulted += delegate
+            // keeps the faulted instance. A proxy whose channel cannot be made is not kept.
+            created.InnerChannel.Faulted += delegate
             {
                 InitializeClient();
             };
+            proxy = created;
         }
 
         public static bool? IsHostedNetworkAvailable { get; set; }
@@ -122,13 +123,13 @@ namespace Norvomex.Foundation.Helper
         {
             try
             {
-                // If Close throws, Abort tears the channel down. Reading ServiceProxy here creates
-                // a proxy when none exists yet.
-                ServiceProxy.Close();
+                // If Close throws, Abort tears the channel down. Only a proxy already made is
+                // closed; none is created for it.
+                proxy?.Close();
             }
             catch
             {
-                ServiceProxy.Abort();
+                proxy.Abort();
             }
         }
     }

@@ -181,7 +181,7 @@ namespace Norvomex.Foundation.HttpServer
             var arys = from query in queries.Split('&')
                        select query.Split('=');
             foreach (var ary in arys)
-                result.Add(ary[0], ary.Length == 2 ? Uri.UnescapeDataString(ary[1]).Replace('+', ' ') : string.Empty);
+                result.Add(ary[0], ary.Length == 2 ? Uri.UnescapeDataString(ary[1].Replace('+', ' ')) : string.Empty);
 
             return result;
         }

@@ -27,6 +27,8 @@ namespace Norvomex.Foundation.HttpServer {
 
         public event EventHandler<HttpContext> RequestReceived;
 
+        internal bool IsListening { get { return listener != null && listener.Server.IsBound; } }
+
         public void Start()
         {
             try
@@ -80,7 +82,9 @@ namespace Norvomex.Foundation.HttpServer {
             } catch {
                 return;
             } finally {
-                tcpListener.BeginAcceptTcpClient(AcceptTcpClient, tcpListener);
+                // A stopped listener is no longer the current one and is not armed again.
+                if (tcpListener == listener)
+                    tcpListener.BeginAcceptTcpClient(AcceptTcpClient, tcpListener);
             }
         }
 
@@ -122,7 +126,9 @@ namespace Norvomex.Foundation.HttpServer {
 
         public void Stop() {
             try {
-                listener.Stop();
+                var stopped = listener;
+                listener = null;
+                stopped.Stop();
             } catch (Exception ex) {
                 Logger.Error(ex);
             }

@@ -15,7 +15,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Launch_App();
+                metrics.LaunchApp();
             }
         }
 
@@ -23,7 +23,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Item_Click(itemName);
+                metrics.ItemClick(itemName);
             }
         }
 
@@ -31,7 +31,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Change_Settings(name, value);
+                metrics.ChangeSettings(name, value);
             }
         }
 
@@ -39,7 +39,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Feed_Back(level);
+                metrics.FeedBack(level);
             }
         }
 
@@ -51,7 +51,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Discover_Device(deviceNum, isSender);
+                metrics.DiscoverDevice(deviceNum, isSender);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Norvomex.Foundation.Metrics
                 // No try/catch is used, so an exception from Send_File skips the leave trace and
                 // reaches the caller. A missing "Success" line after an enter line marks a failed
                 // call.
-                metrics.Send_File(item);
+                metrics.SendFile(item);
                 Logger.Trace("Leave Send File Func, Process Send File Success!");
             }
         }
@@ -72,7 +72,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Scan_Failure(errorCode);
+                metrics.ScanFailure(errorCode);
             }
         }
 
@@ -80,7 +80,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Connect_Failure();
+                metrics.ConnectFailure();
             }
         }
 
@@ -90,7 +90,7 @@ namespace Norvomex.Foundation.Metrics
             {
                 Logger.Trace("Enter Send Session Function, Start to Process Send Session");
                 // The leave trace appears only when Send_SessionAction returns without throwing.
-                metrics.Send_SessionAction(Session);
+                metrics.SendSessionAction(Session);
                 Logger.Trace("Leave Send Session Function, Process Send Session Success！");
             }
         }
@@ -102,7 +102,7 @@ namespace Norvomex.Foundation.Metrics
                 Logger.Trace("Enter Receive File Func, Process Receive File！");
                 // As with sending, the leave trace is written only if Receive_File returns
                 // normally. The success flag is passed through and does not affect the tracing.
-                metrics.Receive_File(context, item, success);
+                metrics.ReceiveFile(context, item, success);
                 Logger.Trace("Leave Receive File Func, Process Receive File Success！");
             }
         }
@@ -111,7 +111,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Boardcast_Failure(errorCode);
+                metrics.BoardcastFailure(errorCode);
             }
         }
 
@@ -122,7 +122,7 @@ namespace Norvomex.Foundation.Metrics
                 Logger.Trace("Enter Receive Session Func, Process Receive Session！");
                 // The leave trace appears only when Receive_SessionAction returns without
                 // throwing.
-                metrics.Receive_SessionAction(Session);
+                metrics.ReceiveSessionAction(Session);
                 Logger.Trace("Leave Receive Session Func, Process Receive Session Success！");
             }
         }
@@ -131,7 +131,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Update_Success(oldVersion, newVersion);
+                metrics.UpdateSuccess(oldVersion, newVersion);
             }
         }
 
@@ -139,7 +139,7 @@ namespace Norvomex.Foundation.Metrics
         {
             if (metrics != null)
             {
-                metrics.Update_Failure(oldVersion, newVersion, reason);
+                metrics.UpdateFailure(oldVersion, newVersion, reason);
             }
         }
 

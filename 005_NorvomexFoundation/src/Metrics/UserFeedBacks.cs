@@ -35,7 +35,7 @@ namespace Norvomex.Foundation.Metrics
 			// Built only to read this device's fields for the form.
 			PresenceMessage userDevice = new PresenceMessage(CoreDevice.Empty, true, PresenceStatus.RECEIVE);
 
-			string postData = userDevice.DeviceID + "&content=" + FormValue(feedbackContent) +
+			string postData = "device_id=" + FormValue(userDevice.DeviceID) + "&content=" + FormValue(feedbackContent) +
 				"&os_type=" + FormValue(userDevice.OSType) +
 				"&os_ver=" + FormValue(System.Environment.OSVersion.Version.ToString()) +
 				"&app_id=" + FormValue(userDevice.AppID) +

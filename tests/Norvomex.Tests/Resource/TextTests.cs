@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Norvomex.Tests.Resource
 {
+    using Common = Norvomex.Resource.Text.Common;
+
     /// <summary>
     /// The string classes' .resources, as their ResourceManagers find them in NorvoMex.Resource.
     /// Mono cannot build those ResourceManagers: it looks for NeutralResourcesLanguage among the

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Metrics;
 using Norvomex.Model;

@@ -12,7 +12,7 @@ namespace Norvomex.Views.Contorls
     {
         public static readonly DependencyProperty RoleProperty =
             DependencyProperty.Register(
-                "Role", typeof(ShareRole), typeof(ConnectedDeviceControl), new PropertyMetadata(null));
+                "Role", typeof(ShareRole), typeof(ConnectedDeviceControl), new PropertyMetadata(default(ShareRole)));
 
         public ConnectedDeviceControl()
         {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Media.Animation;
 
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Norvomex.Models;
 using Norvomex.Utils;
@@ -19,6 +19,8 @@ using Norvomex.Helper.Converters;
 
 namespace Norvomex.Views.Contorls
 {
+    using Resource = Norvomex.Assets.Strings.Resource;
+
     /// <summary>
     /// HistoryRecordListItem.xaml 的交互逻辑
     /// </summary>

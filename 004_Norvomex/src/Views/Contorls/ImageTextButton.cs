@@ -19,13 +19,13 @@ namespace Norvomex.Views.Contorls
             DependencyProperty.Register("Orientation",
                 typeof(Orientation),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(Orientation)));
 
         public static readonly DependencyProperty ToShowAccessTextProperty =
             DependencyProperty.Register("ToShowAccessText",
                 typeof(bool),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(bool)));
 
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text",
@@ -37,7 +37,7 @@ namespace Norvomex.Views.Contorls
             DependencyProperty.Register("TextMargin",
                 typeof(Thickness),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(Thickness)));
 
         public static readonly DependencyProperty ImageSourceProperty =
             DependencyProperty.Register("ImageSource",
@@ -61,55 +61,55 @@ namespace Norvomex.Views.Contorls
             DependencyProperty.Register("ImageWidth",
                 typeof(double),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(double)));
 
         public static readonly DependencyProperty ImageHeightProperty =
             DependencyProperty.Register("ImageHeight",
                 typeof(double),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(double)));
 
         public static readonly DependencyProperty ImageMarginProperty =
             DependencyProperty.Register("ImageMargin",
                 typeof(Thickness),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(Thickness)));
 
         public static readonly DependencyProperty TextMaxWidthProperty =
             DependencyProperty.Register("TextMaxWidth",
                 typeof(double),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(double)));
 
         public static readonly DependencyProperty ToShowBackgroundProperty =
             DependencyProperty.Register("ToShowBackground",
                 typeof(bool),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(bool)));
 
         public static readonly DependencyProperty BackgroundWidthProperty =
             DependencyProperty.Register("BackgroundWidth",
                 typeof(double),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(double)));
 
         public static readonly DependencyProperty BackgroundHeightProperty =
             DependencyProperty.Register("BackgroundHeight",
                 typeof(double),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(double)));
 
         public static readonly DependencyProperty BackgroundCornerRadiusProperty =
             DependencyProperty.Register("BackgroundCornerRadius",
                 typeof(CornerRadius),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(CornerRadius)));
 
         public static readonly DependencyProperty BackgroundMarginProperty =
             DependencyProperty.Register("BackgroundMargin",
                 typeof(Thickness),
                 typeof(ImageTextButton),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(Thickness)));
         #endregion
 
         #region Constructor

@@ -40,7 +40,7 @@ namespace Norvomex.Views.Contorls
         // Using a DependencyProperty as the backing store for HightlightDiameter.
         // This enables animation, styling, binding, etc...
         public static readonly DependencyProperty HighlightDiameterProperty =
-            DependencyProperty.Register("HightlightDiameter", typeof(double), typeof(NavigatorNode), new PropertyMetadata(null));
+            DependencyProperty.Register("HighlightDiameter", typeof(double), typeof(NavigatorNode), new PropertyMetadata(default(double)));
 
         // Using a DependencyProperty as the backing store for Diameter.
         // This enables animation, styling, binding, etc...

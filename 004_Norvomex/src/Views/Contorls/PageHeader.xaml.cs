@@ -13,6 +13,8 @@ using System.Windows.Input;
 
 namespace Norvomex.Views.Contorls
 {
+    using Resource = Norvomex.Assets.Strings.Resource;
+
     public partial class PageHeader : UserControl
     {
         #region Dependency Properties
@@ -20,13 +22,13 @@ namespace Norvomex.Views.Contorls
         public static readonly DependencyProperty SubjectProperty = DependencyProperty.Register(
             "Subject", typeof(string), typeof(PageHeader), new PropertyMetadata(null));
         public static readonly DependencyProperty ToShowMoreFunctionsProperty = DependencyProperty.Register(
-            "ToShowMoreFunctions", typeof(bool), typeof(PageHeader), new PropertyMetadata(null));
+            "ToShowMoreFunctions", typeof(bool), typeof(PageHeader), new PropertyMetadata(default(bool)));
         public static readonly DependencyProperty UserInfoProperty = DependencyProperty.Register(
             "UserInfo", typeof(UserInfo), typeof(PageHeader), new PropertyMetadata(null));
         public static readonly DependencyProperty PhaseProperty = DependencyProperty.Register(
-            "Phase", typeof(SharePhase), typeof(PageHeader), new PropertyMetadata(null));
+            "Phase", typeof(SharePhase), typeof(PageHeader), new PropertyMetadata(default(SharePhase)));
         public static readonly DependencyProperty RoleProperty = DependencyProperty.Register(
-            "Role", typeof(ShareRole), typeof(PageHeader), new PropertyMetadata(null));
+            "Role", typeof(ShareRole), typeof(PageHeader), new PropertyMetadata(default(ShareRole)));
 
         public string Subject
         {

@@ -15,6 +15,8 @@ using System;
 
 namespace Norvomex.Views.Contorls
 {
+    using Resource = Norvomex.Assets.Strings.Resource;
+
     /// <summary>
     /// TargetDevicesPanel.xaml 的交互逻辑
     /// </summary>

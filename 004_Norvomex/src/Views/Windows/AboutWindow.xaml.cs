@@ -5,6 +5,8 @@ using Norvomex.Assets.Strings;
 
 namespace Norvomex.Views.Windows
 {
+    using Resource = Norvomex.Assets.Strings.Resource;
+
     /// <summary>
     /// Interaction logic for AboutWindow.xaml
     /// </summary>

@@ -21,7 +21,7 @@ namespace Norvomex.Foundation.Channels.SecureProtocol
         internal static SecureVerifyMessage Parse(BinaryReader reader, int length)
         {
             int idLength = reader.ReadInt32();
-            if (idLength < 0 || idLength > length - 4 - 8)
+            if (idLength < 0 || idLength > length - 4 - 4)
             {
                 throw new InvalidDataException("Invalid id length.");
             }
@@ -29,7 +29,7 @@ namespace Norvomex.Foundation.Channels.SecureProtocol
 
             int errorCode = reader.ReadInt32();
 
-            int contentLen = length - 4 - idLength - 8;
+            int contentLen = length - 4 - idLength - 4;
             byte[] content = reader.ReadBytes(contentLen);
             // The error code is cast without range checking, so unknown numbers pass through as
             // unnamed enum values.

@@ -79,7 +79,7 @@ namespace Norvomex.Foundation.Channels.UnsecureProtocol
             //产品名称
             this.AppID = "com.evritra.anyshare.windows";
             //App版本号 ：用于识别app版，如果不用于处理业务逻辑，可以只填写major为大于0的整数，其他字段填0
-            var ver_entry = Assembly.GetEntryAssembly().GetName().Version;
+            var ver_entry = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
             // Each part is right-padded with zeros rather than shifted. For example, 3.2.x.5 gives
             // 300000000 + 2000000 + 5000 = 302005000. Build is not included.
             var major = Convert.ToInt32(ver_entry.Major.ToString().PadRight(9, '0'));
