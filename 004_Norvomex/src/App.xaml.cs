@@ -17,11 +17,18 @@ namespace Norvomex
         /// </summary>
         public static CultureInfo cuf;
 
-        protected override void OnStartup(StartupEventArgs e)
+        /// <summary>
+        /// Runs before the resources (and so the view model locator) are created.
+        /// </summary>
+        public App()
         {
             DispatcherHelper.Initialize();
             cuf = new CultureInfo(Norvomex.Properties.Settings.Default.CultureInfoStr);
             Thread.CurrentThread.CurrentUICulture = cuf;
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
             // Files handed over on the command line (e.g. Explorer's "Send to") wait for a peer.
             foreach (var file in e.Args)
             {

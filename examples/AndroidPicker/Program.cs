@@ -26,13 +26,24 @@ namespace AndroidPicker
             ((SearchView)Host.Menu.FindItem(Resource.Id.audiosearch).ActionView).SetQuery("rock", true);
             var results = Host.Top.FindViewById<ListView>(Resource.Id.lstMusic);
             Console.WriteLine("Matches for \"rock\": " + results.ChildCount);
-            results.PerformItemClick(results.GetChildAt(0), 0, 0);
+            if (results.ChildCount > 0)
+            {
+                results.PerformItemClick(results.GetChildAt(0), 0, 0);
+            }
             Host.SelectMenuItem(Resource.Id.cancelSearch);
 
             // Tick the last file of the full list, then send and confirm.
-            list.PerformItemClick(list.GetChildAt(list.ChildCount - 1), list.ChildCount - 1, 0);
+            if (list.ChildCount > 1)
+            {
+                list.PerformItemClick(list.GetChildAt(list.ChildCount - 1), list.ChildCount - 1, 0);
+            }
             Host.SelectMenuItem(Resource.Id.sendMusic);
-            var dialog = (AlertDialog)Host.Dialog;
+            var dialog = Host.Dialog as AlertDialog;
+            if (dialog == null)
+            {
+                Console.WriteLine(Host.Toasts.LastOrDefault());
+                return;
+            }
             Console.WriteLine(dialog.Message);
             dialog.GetButton((int)DialogButtonType.Positive).PerformClick();
 

@@ -3,7 +3,6 @@ namespace Norvomex.Examples.FoundationPeer
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using System.Linq;
 
     using Norvomex.Foundation.Core;
     using Norvomex.Foundation.Discovery;
@@ -93,6 +92,9 @@ namespace Norvomex.Examples.FoundationPeer
                 Print("close: {0}", ex.Message);
             }
             Print("closed");
+            // Under Mono the discovery listener, blocked in its receive, can hold up the runtime's
+            // shutdown after Main returns; exiting ends it as a Windows process exit does.
+            Environment.Exit(0);
             return 0;
         }
 
@@ -162,7 +164,7 @@ namespace Norvomex.Examples.FoundationPeer
             // it; with no other passphrase to try, the user cancels.
             if (passphrase == null || ++challenges > 1)
             {
-                Print("passphrase refused by {0}; cancelling", context.TargetDevice.Name);
+                Print("{0} by {1}; cancelling", passphrase == null ? "passphrase asked" : "passphrase refused", context.TargetDevice.Name);
                 share.BeginSecureCancel(context, null, null);
                 return;
             }

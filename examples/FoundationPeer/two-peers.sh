@@ -59,13 +59,14 @@ round() {
   start alice $NS_A $r --connect bob "${alice[@]}" "$W/alice/out"/*; exec 6>"$W/alice.in"
   for ((i = 0; i < secs; i++)); do
     sleep 1
-    if [ "$r" = wrong ]; then grep -q "passphrase refused" "$W/alice-$r.log" && sleep 3 && ok=1 && break
+    if [ "$r" = wrong ]; then grep -q "passphrase refused" "$W/alice-$r.log" && grep -q "pairing cancelled" "$W/bob-$r.log" && ok=1 && break
     elif got alice $r bob && got bob $r alice; then sleep 2; ok=1; break; fi
   done
-  exec 5>&- 6>&-; sleep 3
-  for p in $(jobs -p); do kill $p 2>/dev/null; done; wait
+  exec 5>&- 6>&-
+  for ((i = 0; i < 15; i++)); do sleep 1; [ -z "$(jobs -rp)" ] && break; done
+  for p in $(jobs -rp); do kill $p; done; wait
   rm -f "$W/alice.in" "$W/bob.in"
-  if [ "$r" = wrong ] && [ -n "$(find "$W/bob/save-$r" "$W/alice/save-$r" -type f 2>/dev/null)" ]; then ok=0; fi
+  if [ "$r" = wrong ] && grep -q ": Connected" "$W/alice-$r.log" "$W/bob-$r.log"; then ok=0; fi
   grep -hv "^$" "$W/bob-$r.log" "$W/alice-$r.log" | sort -s -k1,1
   [ $ok = 1 ] && echo "== round $r: OK" || echo "== round $r: FAILED"
   [ $ok = 1 ]

@@ -207,8 +207,9 @@ namespace Android.Views
 
         public bool PerformIdentifierAction(int id, int flags)
         {
-            var item = FindItem(id) ?? new Item { ItemId = id };
-            return activity.OnMenuItemSelected(0, item);
+            // The action bar's Up button is no menu item, but is dispatched as one.
+            var item = FindItem(id) ?? (id == Android.Resource.Id.Home ? new Item { ItemId = id } : null);
+            return item != null && activity.OnMenuItemSelected(0, item);
         }
     }
 

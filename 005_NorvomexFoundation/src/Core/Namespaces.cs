@@ -1,6 +1,2 @@
-// Namespaces of this library that files import without using any of their types.
+// A namespace of this library that a file imports without using any of its types.
 namespace Norvomex.Foundation.ComponentModel { }
-namespace Norvomex.Foundation.Core.Log { }
-namespace Norvomex.Foundation.Entity { }
-namespace Norvomex.Foundation.Exceptions { }
-namespace Norvomex.Foundation.Utilities { }

@@ -9,10 +9,12 @@ namespace Norvomex.Foundation.Helper
     /// </summary>
     public static class OperatingSystemExtension
     {
+        /// <summary>
+        /// Windows 7 or later, the systems that have libraries (Pictures, Music).
+        /// </summary>
         public static bool IsWindows7(this OperatingSystem os)
         {
-            Version version = GetWindowsVersion(os);
-            return version != null && version.Major == 6 && version.Minor == 1;
+            return os.IsWindows7OrAbove();
         }
 
         public static bool IsWindows7OrAbove(this OperatingSystem os)

@@ -114,8 +114,7 @@ namespace Norvomex.Foundation.Native
         }
 
         /// <summary>
-        /// WLAN_HOSTED_NETWORK_STATUS without its trailing peer list, which starts at
-        /// <see cref="WlanHostedNetworkStatusPeerListOffset"/>.
+        /// WLAN_HOSTED_NETWORK_STATUS without its trailing peer list.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct WlanHostedNetworkStatus
@@ -128,8 +127,6 @@ namespace Norvomex.Foundation.Native
             public uint ulChannelFrequency;
             public uint dwNumberOfPeers;
         }
-
-        public const int WlanHostedNetworkStatusPeerListOffset = 40;
 
         [StructLayout(LayoutKind.Sequential)]
         public struct WlanHostedNetworkDataPeerStateChange

@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.InteropServices;
+using Norvomex.Foundation.Native;
+using Norvomex.Service;
+using Xunit;
+
+namespace Norvomex.Tests.Service
+{
+    /// <summary>
+    /// The hotspot service's operations in process, as the service host creates it, down to the
+    /// Wi-Fi adapter stand-in (stubs/wlanapi), whose state lives for the whole test process.
+    /// </summary>
+    public class HostedNetworkServiceTests : IDisposable
+    {
+        private readonly HostedNetworkService service = new HostedNetworkService();
+
+        public void Dispose()
+        {
+            service.Dispose();
+        }
+
+        [Fact]
+        public void NameIsOneTo32Bytes()
+        {
+            string longest = new string('n', 32);
+            service.SetHostedNetworkName(longest);
+            Assert.Equal(longest, service.GetHostedNetworkName());
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => service.SetHostedNetworkName(longest + "n"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => service.SetHostedNetworkName(String.Empty));
+            Assert.Throws<ArgumentNullException>(() => service.SetHostedNetworkName(null));
+            Assert.Equal(longest, service.GetHostedNetworkName());
+        }
+
+        [Fact]
+        public void KeyIsEightTo63Bytes()
+        {
+            service.SetHostedNetworkKey("12345678");
+            Assert.Equal("12345678", service.GetHostedNetworkKey());
+            string longest = new string('k', 63);
+            service.SetHostedNetworkKey(longest);
+            Assert.Equal(longest, service.GetHostedNetworkKey());
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => service.SetHostedNetworkKey("1234567"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => service.SetHostedNetworkKey(longest + "k"));
+            Assert.Throws<ArgumentNullException>(() => service.SetHostedNetworkKey(null));
+            Assert.Equal(longest, service.GetHostedNetworkKey());
+        }
+
+        [Fact]
+        public void StartsAndStopsTheHostedNetwork()
+        {
+            Assert.Equal("RSNA_PSK", service.GetHostedNetworkAuthAlgorithm());
+            Assert.True(service.StartHostedNetwork());
+            Assert.Equal(NativeMethods.WlanHostedNetworkState.Active, service.GetHostedNetworkStatus());
+
+            service.SetIPAddress(IPAddress.Parse("10.77.0.1"), IPAddress.Parse("255.255.255.0"));
+            Assert.Equal(5010 /* ERROR_OBJECT_ALREADY_EXISTS */, AddAddressToHostedNetworkAdapter(IPAddress.Parse("10.77.0.1")));
+
+            Assert.True(service.StopHostedNetwork());
+            Assert.Equal(NativeMethods.WlanHostedNetworkState.Idle, service.GetHostedNetworkStatus());
+        }
+
+        [Fact]
+        public void StartIsRefusedWhenHostedNetworkingIsNotAllowed()
+        {
+            SetAllowed(false);
+            try
+            {
+                Assert.False(service.StartHostedNetwork());
+                Assert.Equal(NativeMethods.WlanHostedNetworkState.Unavailable, service.GetHostedNetworkStatus());
+            }
+            finally
+            {
+                SetAllowed(true);
+            }
+            Assert.True(service.StartHostedNetwork());
+            Assert.True(service.StopHostedNetwork());
+        }
+
+        /// <summary>
+        /// Without wlanapi (here: an application domain whose folder lacks the stand-in) the
+        /// service has no manager and answers every call emptily instead of throwing.
+        /// </summary>
+        [Fact]
+        public void WithoutWlanApiEveryOperationAnswersEmpty()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "norvomex-svc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var domain = (AppDomain)null;
+            try
+            {
+                foreach (Type type in new[] { typeof(NoWlanApiProbe), typeof(HostedNetworkService), typeof(NativeMethods), typeof(NLog.Logger) })
+                {
+                    File.Copy(type.Assembly.Location, Path.Combine(dir, Path.GetFileName(type.Assembly.Location)));
+                }
+                domain = AppDomain.CreateDomain("no-wlanapi", null, new AppDomainSetup { ApplicationBase = dir });
+                var probe = (NoWlanApiProbe)domain.CreateInstanceAndUnwrap(typeof(NoWlanApiProbe).Assembly.FullName, typeof(NoWlanApiProbe).FullName);
+
+                Assert.Equal("||Unavailable|False|False", probe.Run());
+            }
+            finally
+            {
+                if (domain != null)
+                {
+                    AppDomain.Unload(domain);
+                }
+                Directory.Delete(dir, true);
+            }
+        }
+
+        public class NoWlanApiProbe : MarshalByRefObject
+        {
+            public string Run()
+            {
+                using (var service = new HostedNetworkService())
+                {
+                    service.SetHostedNetworkName(null);
+                    service.SetHostedNetworkKey(null);
+                    service.SetIPAddress(IPAddress.Loopback, IPAddress.Broadcast);
+                    return String.Join("|", service.GetHostedNetworkName(), service.GetHostedNetworkKey(), service.GetHostedNetworkStatus(),
+                        service.StartHostedNetwork(), service.StopHostedNetwork());
+                }
+            }
+        }
+
+        /// <summary>
+        /// What "netsh wlan set hostednetwork mode=allow|disallow" does.
+        /// </summary>
+        private static void SetAllowed(bool allowed)
+        {
+            uint version;
+            WlanHandle handle;
+            Assert.Equal(0, NativeMethods.WlanOpenHandle(NativeMethods.WLAN_CLIENT_VERSION_VISTA, IntPtr.Zero, out version, out handle));
+            IntPtr data = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                Marshal.WriteInt32(data, allowed ? 1 : 0);
+                NativeMethods.WlanHostedNetworkReason reason;
+                Assert.Equal(0, NativeMethods.WlanHostedNetworkSetProperty(handle, NativeMethods.WlanHostedNetworkOpcode.Enable, sizeof(int), data, out reason, IntPtr.Zero));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(data);
+                handle.Dispose();
+            }
+        }
+
+        private static int AddAddressToHostedNetworkAdapter(IPAddress address)
+        {
+            uint index;
+            uint context;
+            uint instance;
+            Assert.Equal(0, NativeMethods.GetAdapterIndex(@"\DEVICE\TCPIP_{52AEBBE0-2DD6-4A97-9F2E-A051402273F4}", out index));
+            return NativeMethods.AddIPAddress(BitConverter.ToUInt32(address.GetAddressBytes(), 0), 0x00ffffff, index, out context, out instance);
+        }
+    }
+}
