@@ -138,7 +138,7 @@ namespace Norvomex.Foundation.Servlets
                         IsLoaded = false,
                         IsRoot = false,
                         IsVolume = true,
-                        Name = string.IsNullOrEmpty(drive.VolumeLabel) ? "Drive(" + drive.Name.Substring(0, 2) + ")" : drive.VolumeLabel + "(" + drive.Name.Substring(0, 2) + ")",
+                        Name = string.IsNullOrEmpty(drive.VolumeLabel) ? "Drive(" + drive.Name.TrimEnd('\\') + ")" : drive.VolumeLabel + "(" + drive.Name.TrimEnd('\\') + ")",
                         Type = "file",
                         Version = string.Empty
                     };

@@ -12,9 +12,14 @@ namespace Norvomex.Tests.Service
     /// The hotspot service's operations in process, as the service host creates it, down to the
     /// Wi-Fi adapter stand-in (stubs/wlanapi), whose state lives for the whole test process.
     /// </summary>
-    public class HostedNetworkServiceTests : IDisposable
+    public class HostedNetworkServiceTests : IClassFixture<OutputFolderDomain>, IDisposable
     {
-        private readonly HostedNetworkService service = new HostedNetworkService();
+        private readonly ServiceInDomain service;
+
+        public HostedNetworkServiceTests(OutputFolderDomain domain)
+        {
+            service = ServiceInDomain.Create(domain.Domain);
+        }
 
         public void Dispose()
         {
@@ -57,7 +62,7 @@ namespace Norvomex.Tests.Service
             Assert.Equal(NativeMethods.WlanHostedNetworkState.Active, service.GetHostedNetworkStatus());
 
             service.SetIPAddress(IPAddress.Parse("10.77.0.1"), IPAddress.Parse("255.255.255.0"));
-            Assert.Equal(5010 /* ERROR_OBJECT_ALREADY_EXISTS */, AddAddressToHostedNetworkAdapter(IPAddress.Parse("10.77.0.1")));
+            Assert.Equal(5010 /* ERROR_OBJECT_ALREADY_EXISTS */, service.AddAddressToHostedNetworkAdapter(IPAddress.Parse("10.77.0.1")));
 
             Assert.True(service.StopHostedNetwork());
             Assert.Equal(NativeMethods.WlanHostedNetworkState.Idle, service.GetHostedNetworkStatus());
@@ -66,7 +71,7 @@ namespace Norvomex.Tests.Service
         [Fact]
         public void StartIsRefusedWhenHostedNetworkingIsNotAllowed()
         {
-            SetAllowed(false);
+            Assert.Equal(0, service.SetAllowed(false));
             try
             {
                 Assert.False(service.StartHostedNetwork());
@@ -74,7 +79,7 @@ namespace Norvomex.Tests.Service
             }
             finally
             {
-                SetAllowed(true);
+                Assert.Equal(0, service.SetAllowed(true));
             }
             Assert.True(service.StartHostedNetwork());
             Assert.True(service.StopHostedNetwork());
@@ -92,14 +97,23 @@ namespace Norvomex.Tests.Service
             var domain = (AppDomain)null;
             try
             {
-                foreach (Type type in new[] { typeof(NoWlanApiProbe), typeof(HostedNetworkService), typeof(NativeMethods), typeof(NLog.Logger) })
+                foreach (Type type in new[] { typeof(ServiceInDomain), typeof(HostedNetworkService), typeof(NativeMethods), typeof(NLog.Logger) })
                 {
                     File.Copy(type.Assembly.Location, Path.Combine(dir, Path.GetFileName(type.Assembly.Location)));
                 }
                 domain = AppDomain.CreateDomain("no-wlanapi", null, new AppDomainSetup { ApplicationBase = dir });
-                var probe = (NoWlanApiProbe)domain.CreateInstanceAndUnwrap(typeof(NoWlanApiProbe).Assembly.FullName, typeof(NoWlanApiProbe).FullName);
-
-                Assert.Equal("||Unavailable|False|False", probe.Run());
+                using (var noWlanApi = ServiceInDomain.Create(domain))
+                {
+                    noWlanApi.SetHostedNetworkName(null);
+                    noWlanApi.SetHostedNetworkKey(null);
+                    noWlanApi.SetIPAddress(IPAddress.Parse("10.77.0.1"), IPAddress.Parse("255.255.255.0"));
+                    Assert.Null(noWlanApi.GetHostedNetworkName());
+                    Assert.Null(noWlanApi.GetHostedNetworkKey());
+                    Assert.Null(noWlanApi.GetHostedNetworkAuthAlgorithm());
+                    Assert.Equal(NativeMethods.WlanHostedNetworkState.Unavailable, noWlanApi.GetHostedNetworkStatus());
+                    Assert.False(noWlanApi.StartHostedNetwork());
+                    Assert.False(noWlanApi.StopHostedNetwork());
+                }
             }
             finally
             {
@@ -110,36 +124,60 @@ namespace Norvomex.Tests.Service
                 Directory.Delete(dir, true);
             }
         }
+    }
 
-        public class NoWlanApiProbe : MarshalByRefObject
+    /// <summary>
+    /// A domain that loads the assemblies from the test output folder, beside the stand-in;
+    /// xunit runs them from shadow copies, where Mono does not look for it.
+    /// </summary>
+    public class OutputFolderDomain : IDisposable
+    {
+        public readonly AppDomain Domain = AppDomain.CreateDomain("wlanapi", null,
+            new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ShadowCopyFiles = "false" });
+
+        public void Dispose()
         {
-            public string Run()
-            {
-                using (var service = new HostedNetworkService())
-                {
-                    service.SetHostedNetworkName(null);
-                    service.SetHostedNetworkKey(null);
-                    service.SetIPAddress(IPAddress.Loopback, IPAddress.Broadcast);
-                    return String.Join("|", service.GetHostedNetworkName(), service.GetHostedNetworkKey(), service.GetHostedNetworkStatus(),
-                        service.StartHostedNetwork(), service.StopHostedNetwork());
-                }
-            }
+            AppDomain.Unload(Domain);
         }
+    }
+
+    /// <summary>
+    /// A HostedNetworkService created inside another domain, called through this object.
+    /// </summary>
+    public class ServiceInDomain : MarshalByRefObject, IDisposable
+    {
+        private readonly HostedNetworkService service = new HostedNetworkService();
+
+        public static ServiceInDomain Create(AppDomain domain)
+        {
+            return (ServiceInDomain)domain.CreateInstanceAndUnwrap(typeof(ServiceInDomain).Assembly.FullName, typeof(ServiceInDomain).FullName);
+        }
+
+        public string GetHostedNetworkName() => service.GetHostedNetworkName();
+        public void SetHostedNetworkName(string name) => service.SetHostedNetworkName(name);
+        public string GetHostedNetworkKey() => service.GetHostedNetworkKey();
+        public void SetHostedNetworkKey(string key) => service.SetHostedNetworkKey(key);
+        public string GetHostedNetworkAuthAlgorithm() => service.GetHostedNetworkAuthAlgorithm();
+        public NativeMethods.WlanHostedNetworkState GetHostedNetworkStatus() => service.GetHostedNetworkStatus();
+        public bool StartHostedNetwork() => service.StartHostedNetwork();
+        public bool StopHostedNetwork() => service.StopHostedNetwork();
+        public void SetIPAddress(IPAddress ipAddress, IPAddress mask) => service.SetIPAddress(ipAddress, mask);
+        public void Dispose() => service.Dispose();
 
         /// <summary>
         /// What "netsh wlan set hostednetwork mode=allow|disallow" does.
         /// </summary>
-        private static void SetAllowed(bool allowed)
+        public int SetAllowed(bool allowed)
         {
             uint version;
             WlanHandle handle;
-            Assert.Equal(0, NativeMethods.WlanOpenHandle(NativeMethods.WLAN_CLIENT_VERSION_VISTA, IntPtr.Zero, out version, out handle));
+            NativeMethods.WlanOpenHandle(NativeMethods.WLAN_CLIENT_VERSION_VISTA, IntPtr.Zero, out version, out handle);
             IntPtr data = Marshal.AllocHGlobal(sizeof(int));
             try
             {
                 Marshal.WriteInt32(data, allowed ? 1 : 0);
                 NativeMethods.WlanHostedNetworkReason reason;
-                Assert.Equal(0, NativeMethods.WlanHostedNetworkSetProperty(handle, NativeMethods.WlanHostedNetworkOpcode.Enable, sizeof(int), data, out reason, IntPtr.Zero));
+                return NativeMethods.WlanHostedNetworkSetProperty(handle, NativeMethods.WlanHostedNetworkOpcode.Enable, sizeof(int), data, out reason, IntPtr.Zero);
             }
             finally
             {
@@ -148,12 +186,12 @@ namespace Norvomex.Tests.Service
             }
         }
 
-        private static int AddAddressToHostedNetworkAdapter(IPAddress address)
+        public int AddAddressToHostedNetworkAdapter(IPAddress address)
         {
             uint index;
             uint context;
             uint instance;
-            Assert.Equal(0, NativeMethods.GetAdapterIndex(@"\DEVICE\TCPIP_{52AEBBE0-2DD6-4A97-9F2E-A051402273F4}", out index));
+            NativeMethods.GetAdapterIndex(@"\DEVICE\TCPIP_{52AEBBE0-2DD6-4A97-9F2E-A051402273F4}", out index);
             return NativeMethods.AddIPAddress(BitConverter.ToUInt32(address.GetAddressBytes(), 0), 0x00ffffff, index, out context, out instance);
         }
     }

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Norvomex.Foundation.Channels;
+using Norvomex.Foundation.Channels.SecureProtocol;
+using Norvomex.Foundation.Channels.UnsecureProtocol;
+using Norvomex.Foundation.Core;
+using Norvomex.Foundation.Download;
+using Norvomex.Foundation.HttpServer;
+using Norvomex.Foundation.Security;
+using Xunit;
+
+namespace Norvomex.Tests.FoundationChannels
+{
+    public class ProtocolTests
+    {
+        [Fact]
+        public void CommandChannelFramesJsonAndSkipsABodyThatIsNotJson()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var sender = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            var received = new System.Collections.Concurrent.BlockingCollection<Message>();
+            var channel = new CommandChannel(listener.AcceptTcpClient());
+            channel.MessageReceived += (s, e) => received.Add(e.Message);
+            try
+            {
+                var content = new SkipMessageContent { ID = "record-1", IsCollection = true, Path = "a b" };
+                byte[] frame = new GeneralPacket(new SkipMessage(new CoreDevice { ID = "peer" }, content)).ToBytes();
+                PacketHeader header = PacketHeader.Parse(frame.Take(PacketHeader.Length).ToArray());
+                Assert.Equal(PacketType.General, header.Type);
+                Assert.Equal(frame.Length - PacketHeader.Length, header.BodyLength);
+
+                byte[] garbage = Encoding.UTF8.GetBytes("not json");
+                byte[] bad = new PacketHeader { Version = 1, Type = PacketType.General, BodyLength = garbage.Length }.ToBytes().Concat(garbage).ToArray();
+                sender.Client.Send(bad.Concat(frame).ToArray());
+
+                Message message;
+                Assert.True(received.TryTake(out message, 5000));
+                SkipMessage skip = SkipMessage.CreateFormMessageBase(message);
+                Assert.Equal("content_item_exist", message.MessageType);
+                Assert.Equal("record-1", skip.MessageContent.ID);
+                Assert.Equal("a b", skip.MessageContent.Path);
+            }
+            finally
+            {
+                channel.Close();
+                sender.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void PacketHeaderParsesOnlySixBytes()
+        {
+            Assert.Throws<ArgumentException>(() => PacketHeader.Parse(new byte[7]));
+        }
+
+        [Fact]
+        public void VerifyAndChallengeMessagesRoundTripWholeFields()
+        {
+            var verify = (SecureVerifyMessage)Parse(new SecureVerifyMessage("peer-id", CoreSecureErrorCode.VerificationError, "okay-reason").ToBytes());
+            Assert.Equal("okay-reason", verify.Reason);
+            Assert.Equal(CoreSecureErrorCode.VerificationError, verify.ErrorCode);
+            Assert.Equal("Success", ((SecureVerifyMessage)Parse(new SecureVerifyMessage("p", CoreSecureErrorCode.Success).ToBytes())).Reason);
+
+            var challenge = (SecureChallengeMessage)Parse(new SecureChallengeMessage("peer-id", "name", CoreAvatar.Boy, 77, new byte[] { 1, 2, 3 }).ToBytes());
+            Assert.Equal(new object[] { "peer-id", "name", CoreAvatar.Boy, 77L }, new object[] { challenge.ID, challenge.Name, challenge.Avatar, challenge.SessionID });
+            Assert.Equal(new byte[] { 1, 2, 3 }, challenge.CryptoCode);
+        }
+
+        [Fact]
+        public void SecureStreamDecryptsAResumedBodyWrittenByThePeer()
+        {
+            var challenger = new SecurityInfo(SecurityInfoStage.Prepare) { Passphrase = Secure("pass") };
+            var responder = new SecurityInfo(SecurityInfoStage.Response) { SessionID = challenger.SessionID, Passphrase = Secure("pass") };
+            byte[] plain = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
+
+            var served = new SecureStream(new MemoryStream(plain), challenger);
+            served.Seek(300, SeekOrigin.Begin);
+            var wire = new byte[700];
+            Assert.Equal(700, served.Read(wire, 0, 700));
+            Assert.NotEqual(plain.Skip(300).ToArray(), wire);
+
+            var file = new MemoryStream();
+            file.Write(plain, 0, 300);
+            var written = new SecureStream(file, responder);
+            written.Write(wire, 0, 500);
+            written.Write(wire, 500, 200);
+            Assert.Equal(plain, file.ToArray());
+        }
+
+        [Theory]
+        [InlineData("bytes=0-99", 1000, "bytes 0-99/1000")]
+        [InlineData("bytes=500-", 1000, "bytes 500-999/1000")]
+        [InlineData("bytes=-100", 1000, "bytes 900-999/1000")]
+        [InlineData("bytes=900-5000", 1000, "bytes 900-999/1000")]
+        [InlineData("bytes=9-3", 1000, null)]
+        [InlineData("items=0-1", 1000, null)]
+        [InlineData("bytes=x-1", 1000, null)]
+        public void HttpRangeParsesAndResolvesAgainstTheFileLength(string header, long length, string expected)
+        {
+            HttpRange range;
+            bool parsed = HttpRange.TryParse(header, out range);
+            Assert.Equal(expected != null, parsed && !HttpRange.IsEmpty(range));
+            if (parsed)
+            {
+                Assert.Equal(expected, HttpRange.GetResponseRangeBy(range, length).GetContentRangeString(length));
+            }
+        }
+
+        [Fact]
+        public void MultipartDownloadHasNoEmptyPartAtAnExactMultiple()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "big.bin");
+            Assert.Equal(2, new HttpMultipartDownloadState(new CoreFileInfo(path) { Length = 2 * HttpMultipartDownloadState.PartSize }).PartCount);
+            Assert.Equal(3, new HttpMultipartDownloadState(new CoreFileInfo(path) { Length = 2 * HttpMultipartDownloadState.PartSize + 1 }).PartCount);
+        }
+
+        [Fact]
+        public void ServerAnswers404ToAnUnhandledPathAndStopsCleanly()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new Server(new IPEndPoint(IPAddress.Loopback, port));
+            server.RequestReceived += (s, context) => { };
+            server.Start();
+
+            using (var client = new WebClient())
+            {
+                var error = Assert.Throws<WebException>(() => client.DownloadString("http://127.0.0.1:" + port + "/nothing?a=1"));
+                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
+            }
+
+            server.Stop();
+            Thread.Sleep(200);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
+        }
+
+        private static SecureMessageBase Parse(byte[] bytes)
+        {
+            using (var reader = new BinaryReader(new MemoryStream(bytes)))
+            {
+                SecureMessageHeader header = SecureMessageHeader.Parse(reader);
+                Assert.Equal(bytes.Length, header.FullMessageLength);
+                switch (header.MessageType)
+                {
+                    case CoreSecureMessageType.Verify:
+                        return SecureVerifyMessage.Parse(reader, header.MessageLength);
+                    default:
+                        return SecureChallengeMessage.Parse(reader);
+                }
+            }
+        }
+
+        private static System.Security.SecureString Secure(string text)
+        {
+            var secure = new System.Security.SecureString();
+            text.ToList().ForEach(secure.AppendChar);
+            return secure;
+        }
+    }
+}
