@@ -122,8 +122,12 @@ namespace Norvomex.Bulletin.Internal
 
         private void Cleanup()
         {
-            // Saved before the history is cleared and dropped.
-            this.TrySaveReadHistory(this.readHistory);
+            // Saved before the history is cleared and dropped, once an update in progress has
+            // recorded its count.
+            lock (this.UpdatingLock)
+            {
+                this.TrySaveReadHistory(this.readHistory);
+            }
 
             this.readHistory.Clear();
             this.readHistory = null;

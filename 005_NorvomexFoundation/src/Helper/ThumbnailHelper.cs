@@ -4,13 +4,13 @@ using System.Drawing.Drawing2D;
 
 namespace Norvomex.Foundation.Helper
 {
-    internal static class ThumbnailHelper
+    public static class ThumbnailHelper
     {
         /// <summary>
         /// The image scaled to fit width × height, keeping its proportions; a smaller image keeps
         /// its size.
         /// </summary>
-        internal static Bitmap GetThumbnailBitmap(string path, int width, int height)
+        public static Bitmap GetThumbnailBitmap(string path, int width, int height)
         {
             using (var image = Image.FromFile(path))
             {
