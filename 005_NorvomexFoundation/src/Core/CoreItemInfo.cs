@@ -70,8 +70,9 @@ namespace Norvomex.Foundation.Core
         public abstract CoreItemStatus Status { get; set; }
 
         /// <summary>
-        /// Transferred moves up only when every sibling is Transferred, while Error moves up at
-        /// once. Other states never reach the parent from here.
+        /// Transferred moves up only when every sibling is Transferred (an empty folder has nothing
+        /// to transfer and never holds it up), while Error moves up at once. Other states never
+        /// reach the parent from here.
         /// </summary>
         protected void ManagerParentStatus()
         {
@@ -81,7 +82,7 @@ namespace Norvomex.Foundation.Core
             }
             if (Status == CoreItemStatus.Transferred)
             {
-                if (Parent.Children.All(c => c.Status == CoreItemStatus.Transferred))
+                if (Parent.Children.All(c => c.Status == CoreItemStatus.Transferred || (c is CoreDirectoryInfo && ((CoreDirectoryInfo)c).FileCount == 0)))
                 {
                     Parent.Status = CoreItemStatus.Transferred;
                 }

@@ -68,7 +68,7 @@ namespace Norvomex.Tests.FoundationChannels
                 peers.A.Send(clash, resume, folder);
 
                 Expect(peers.B, b, "item clash (1).txt Transferred", "item resume.bin Transferred", "item album Transferred");
-                Expect(peers.A, a, "item clash.txt Transferred", "item resume.bin Transferred");
+                Expect(peers.A, a, "item clash.txt Transferred", "item resume.bin Transferred", "item album Transferred");
             }
             finally
             {
