@@ -5,7 +5,9 @@ namespace Norvomex.Tests.FoundationCore
 {
     /// <summary>
     /// Each FoundationDomain is a fresh start of the library that reads what the last one saved.
+    /// The other Foundation tests save the same Configuration.xml, so they don't run alongside.
     /// </summary>
+    [Collection("FoundationPorts")]
     public class ConfigurationTests
     {
         [Fact]
