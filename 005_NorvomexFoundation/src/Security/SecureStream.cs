@@ -3,6 +3,7 @@ namespace Norvomex.Foundation.Security
     using System;
     using System.IO;
     using System.Security.Cryptography;
+    using Norvomex.Foundation.IO;
 
     /// <summary>
     /// Encrypts what is read from, and decrypts what is written to, the stream it wraps. The data
@@ -10,11 +11,10 @@ namespace Norvomex.Foundation.Security
     /// passes through this stream: the serving side seeks to the requested offset first and the
     /// receiving side appends, so both count from the start of the same response body.
     /// </summary>
-    internal class SecureStream : Stream
+    internal class SecureStream : HugeFileStream
     {
         private const int BlockSize = 16;
 
-        private readonly Stream inner;
         private readonly ICryptoTransform transform;
         private readonly byte[] counter = new byte[BlockSize];
         private readonly byte[] keyBlock = new byte[BlockSize];
@@ -22,55 +22,19 @@ namespace Norvomex.Foundation.Security
         private long processed;
 
         internal SecureStream(Stream inner, SecurityInfo info)
+            : base(inner)
         {
-            if (inner == null)
-            {
-                throw new ArgumentNullException("inner");
-            }
-
             if (info == null)
             {
                 throw new ArgumentNullException("info");
             }
 
-            this.inner = inner;
             this.transform = info.CreateStreamTransform();
-        }
-
-        public override bool CanRead
-        {
-            get { return this.inner.CanRead; }
-        }
-
-        public override bool CanSeek
-        {
-            get { return this.inner.CanSeek; }
-        }
-
-        public override bool CanWrite
-        {
-            get { return this.inner.CanWrite; }
-        }
-
-        public override long Length
-        {
-            get { return this.inner.Length; }
-        }
-
-        public override long Position
-        {
-            get { return this.inner.Position; }
-            set { this.inner.Position = value; }
-        }
-
-        public override void Flush()
-        {
-            this.inner.Flush();
         }
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            var read = this.inner.Read(buffer, offset, count);
+            var read = base.Read(buffer, offset, count);
             this.Apply(buffer, offset, read);
             return read;
         }
@@ -80,24 +44,13 @@ namespace Norvomex.Foundation.Security
             var data = new byte[count];
             Array.Copy(buffer, offset, data, 0, count);
             this.Apply(data, 0, count);
-            this.inner.Write(data, 0, count);
-        }
-
-        public override long Seek(long offset, SeekOrigin origin)
-        {
-            return this.inner.Seek(offset, origin);
-        }
-
-        public override void SetLength(long value)
-        {
-            this.inner.SetLength(value);
+            base.Write(data, 0, count);
         }
 
         protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
-                this.inner.Dispose();
                 this.transform.Dispose();
             }
 
