@@ -29,7 +29,6 @@ namespace Norvomex.Foundation.Servlets
 
         private HttpServerStarter()
         {
-            Status = HttpServerStatus.Stopped;
         }
 
         internal static HttpServerStarter Instance
@@ -37,7 +36,10 @@ namespace Norvomex.Foundation.Servlets
             get { return instance; }
         }
 
-        internal HttpServerStatus Status { get; private set; }
+        internal HttpServerStatus Status
+        {
+            get { return server != null && server.IsListening ? HttpServerStatus.Running : HttpServerStatus.Stopped; }
+        }
 
         /// <summary>
         /// Starts listening once; a port already taken is reported by the server through
@@ -59,11 +61,6 @@ namespace Norvomex.Foundation.Servlets
                 }
 
                 server.Start();
-                if (server.IsListening)
-                {
-                    Status = HttpServerStatus.Running;
-                }
-
                 Logger.Trace("Start: {0}", Status);
             }
         }
