@@ -10,6 +10,7 @@ using Norvomex.Foundation.Channels.SecureProtocol;
 using Norvomex.Foundation.Channels.UnsecureProtocol;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Download;
+using Norvomex.Foundation.Helper;
 using Norvomex.Foundation.HttpServer;
 using Norvomex.Foundation.Security;
 using Xunit;
@@ -76,8 +77,8 @@ namespace Norvomex.Tests.FoundationChannels
         [Fact]
         public void SecureStreamDecryptsAResumedBodyWrittenByThePeer()
         {
-            var challenger = new SecurityInfo(SecurityInfoStage.Prepare) { Passphrase = Secure("pass") };
-            var responder = new SecurityInfo(SecurityInfoStage.Response) { SessionID = challenger.SessionID, Passphrase = Secure("pass") };
+            var challenger = new SecurityInfo(SecurityInfoStage.Prepare) { Passphrase = "pass".ToSecureString() };
+            var responder = new SecurityInfo(SecurityInfoStage.Response) { SessionID = challenger.SessionID, Passphrase = "pass".ToSecureString() };
             byte[] plain = Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray();
 
             var served = new SecureStream(new MemoryStream(plain), challenger);
@@ -157,13 +158,6 @@ namespace Norvomex.Tests.FoundationChannels
                         return SecureChallengeMessage.Parse(reader);
                 }
             }
-        }
-
-        private static System.Security.SecureString Secure(string text)
-        {
-            var secure = new System.Security.SecureString();
-            text.ToList().ForEach(secure.AppendChar);
-            return secure;
         }
     }
 }
