@@ -166,6 +166,7 @@ namespace Norvomex.Foundation.Network
                 var adapter = CoreLocalDevice.Instance.WirelessAdapter;
                 if (adapter != null)
                 {
+                    string connected = CoreLocalDevice.Instance.ConnectedWirelessSSID;
                     foreach (var available in adapter.GetAvailableNetworkList(WlanGetAvailableNetworkFlags.IncludeAllAdhocProfiles))
                     {
                         string ssid = available.dot11Ssid.ToString();
@@ -182,7 +183,7 @@ namespace Norvomex.Foundation.Network
                             Avatar = CoreAvatar.More,
                             DeviceType = isPC ? CoreDeviceType.Desktop : CoreDeviceType.ANDROID_WIFIAP,
                             IsOpen = !available.securityEnabled,
-                            ConnectionStatus = ssid == CoreLocalDevice.Instance.ConnectedWirelessSSID
+                            ConnectionStatus = ssid == connected
                                                    ? CoreNetworkConnectionStatus.Connected
                                                    : CoreNetworkConnectionStatus.Connectable
                         };
