@@ -84,17 +84,9 @@ namespace Norvomex.Foundation.Native
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        public struct WlanHostedNetworkSsid
-        {
-            public uint uSSIDLength;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
-            public byte[] ucSSID;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
         public struct WlanHostedNetworkConnectionSettings
         {
-            public WlanHostedNetworkSsid hostedNetworkSSID;
+            public Helper.Wlan.Dot11Ssid hostedNetworkSSID;
             public uint dwMaxNumberOfPeers;
         }
 

@@ -63,22 +63,14 @@ namespace Norvomex.Service.Wlan
         {
             get
             {
-                IntPtr data = QueryProperty( NativeMethods.WlanHostedNetworkOpcode.Enable );
-                try
-                {
-                    return Marshal.ReadInt32( data ) != 0;
-                }
-                finally
-                {
-                    NativeMethods.WlanFreeMemory( data );
-                }
+                return QueryProperty<int>( NativeMethods.WlanHostedNetworkOpcode.Enable ) != 0;
             }
         }
 
         public override string GetHostedNetworkName()
         {
             var settings = QueryProperty<NativeMethods.WlanHostedNetworkConnectionSettings>( NativeMethods.WlanHostedNetworkOpcode.ConnectionSettings );
-            return Encoding.Default.GetString( settings.hostedNetworkSSID.ucSSID, 0, (int)settings.hostedNetworkSSID.uSSIDLength );
+            return Encoding.Default.GetString( settings.hostedNetworkSSID.SSID, 0, (int)settings.hostedNetworkSSID.SSIDLength );
         }
 
         /// <summary>
@@ -88,9 +80,9 @@ namespace Norvomex.Service.Wlan
         {
             var settings = QueryProperty<NativeMethods.WlanHostedNetworkConnectionSettings>( NativeMethods.WlanHostedNetworkOpcode.ConnectionSettings );
             byte[] ssid = Encoding.Default.GetBytes( name );
-            settings.hostedNetworkSSID.ucSSID = new byte[32];
-            Array.Copy( ssid, settings.hostedNetworkSSID.ucSSID, ssid.Length );
-            settings.hostedNetworkSSID.uSSIDLength = (uint)ssid.Length;
+            settings.hostedNetworkSSID.SSID = new byte[32];
+            Array.Copy( ssid, settings.hostedNetworkSSID.SSID, ssid.Length );
+            settings.hostedNetworkSSID.SSIDLength = (uint)ssid.Length;
 
             IntPtr data = Marshal.AllocHGlobal( Marshal.SizeOf( settings ) );
             try
