@@ -15,7 +15,7 @@ namespace Norvomex.Updater.Helper
         private static readonly Logger _Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// The same members as XMLFileValidator.TrustStatus.
+        /// The members of XMLFileValidator.TrustStatus that a signature check of a file can give.
         /// </summary>
         public enum TrustStatus
         {
@@ -23,9 +23,6 @@ namespace Norvomex.Updater.Helper
             FileNotTrusted,
             FileNotSigned,
             FileNotFound,
-            FileSignedMultipleTimes,
-            InvalidXmlFile,
-            InvalidPublicKey,
             ExceptionThrown,
             FileNameNullOrEmpty,
             NotSignedWithTrustedCertificate,
