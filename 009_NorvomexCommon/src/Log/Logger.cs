@@ -20,11 +20,11 @@ namespace Norvomex.Common.Log
         static Logger()
         {
             LogTypes = LOGSEVERITY.DEBUG | LOGSEVERITY.DETAIL | LOGSEVERITY.INFO | LOGSEVERITY.WARN | LOGSEVERITY.ERROR | LOGSEVERITY.FATAL;
-            LogLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorvoMex", "Logs");
+            var logLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorvoMex", "Logs");
 
             var target = new FileTarget("common")
             {
-                FileName = Path.Combine(LogLocation, Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log"),
+                FileName = Path.Combine(logLocation, Path.GetFileNameWithoutExtension(AppDomain.CurrentDomain.FriendlyName) + ".log"),
                 Layout = "${longdate} ${level:uppercase=true} [${threadid}] ${message}",
             };
             var config = new LoggingConfiguration();
@@ -36,11 +36,6 @@ namespace Norvomex.Common.Log
         /// The kinds of lines that are written; the share SDK is initialised with the same set.
         /// </summary>
         public static LOGSEVERITY LogTypes { get; set; }
-
-        /// <summary>
-        /// Folder of the log files.
-        /// </summary>
-        public static string LogLocation { get; private set; }
 
         public static void Log(string message, LOGSEVERITY severity = LOGSEVERITY.DEBUG)
         {
