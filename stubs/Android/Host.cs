@@ -160,8 +160,9 @@ namespace Android.App
                     return -1;
                 }
                 var name = reference.Substring(reference.IndexOf('/') + 1);
-                var ids = reference.StartsWith("@android:") ? typeof(Android.Resource.Id) : resourceClass.GetNestedType("Id");
-                var field = ids.GetField(name, BindingFlags.Public | BindingFlags.Static | (ids == resourceClass.GetNestedType("Id") ? 0 : BindingFlags.IgnoreCase));
+                var platform = reference.StartsWith("@android:");
+                var ids = platform ? typeof(Android.Resource.Id) : resourceClass.GetNestedType("Id");
+                var field = ids.GetField(name, BindingFlags.Public | BindingFlags.Static | (platform ? BindingFlags.IgnoreCase : 0));
                 if (field == null)
                 {
                     throw new KeyNotFoundException("No id " + reference);
