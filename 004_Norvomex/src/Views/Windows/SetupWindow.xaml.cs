@@ -14,7 +14,7 @@ namespace Norvomex.Views.Windows
             DataContext = new ViewModelLocator().SetupViewModel;
         }
 
-        //When user clicked Save; the command has already saved the changes
+        //When user clicked Save; the button runs the bound save command right after this handler
         private void OnSaveButtonClick(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
