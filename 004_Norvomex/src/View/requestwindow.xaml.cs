@@ -149,7 +149,13 @@ namespace Norvomex.View
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
+            // The password's validation rule runs on what the field holds now, typed into or not;
+            // while it refuses the entry the dialog stays open.
+            PasswordBox.GetBindingExpression(Norvomex.Resource.Controls.PasswordBox.PasswordProperty).UpdateSource();
+            if (!System.Windows.Controls.Validation.GetHasError(PasswordBox))
+            {
+                DialogResult = true;
+            }
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)

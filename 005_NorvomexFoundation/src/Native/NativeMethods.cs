@@ -20,8 +20,17 @@ namespace Norvomex.Foundation.Native
             get { return (wmShowme ?? (wmShowme = RegisterWindowMessage("WM_SHOWME"))).Value; }
         }
 
+        /// <summary>
+        /// The window handle that posts a message to every top-level window.
+        /// </summary>
+        public static readonly IntPtr HwndBroadcast = new IntPtr(0xffff);
+
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern int RegisterWindowMessage(string message);
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
         [DllImport("gdi32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
