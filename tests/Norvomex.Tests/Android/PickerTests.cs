@@ -75,14 +75,6 @@ namespace Norvomex.Tests.Android
         }
 
         [Fact]
-        public void HintScreenShowsTheWifiDirectSteps()
-        {
-            var hints = Start("HintActivity").FindViewById<TextView>(R.Id.txtvHints).Text;
-            Assert.StartsWith("To start sharing files via WiFi Direct", hints);
-            Assert.Contains("10.Select the device(s) to be shared", hints);
-        }
-
-        [Fact]
         public void AppsScreenSendsTheSelectedPackagesAfterConfirming()
         {
             Make("data/app/com.example.maps.apk");

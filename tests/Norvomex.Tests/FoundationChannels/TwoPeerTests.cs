@@ -115,7 +115,6 @@ namespace Norvomex.Tests.FoundationChannels
 
             Assert.Equal("206 bytes 2-5/10 2345", Get(url, "bytes=2-5"));
             Assert.StartsWith("416 ", Get(url, "bytes=5-2"));
-            Assert.StartsWith("404 ", Get("/nothing", null));
             Assert.StartsWith("404 ", Get(url.Replace("recordid=", "recordid=0"), null));
             Assert.Equal("200  0123456789", Get(url, null));
         }

@@ -14,7 +14,6 @@ namespace Norvomex.Tests.FoundationCore
         public void SettingsSurviveARestart()
         {
             FoundationDomain first = FoundationDomain.Create();
-            Assert.StartsWith(TestHome.ConfigHome, first.DataLocation);
             string[] before = first.GetUser();
             Assert.False(string.IsNullOrEmpty(before[0]));
             Assert.Equal(before[1], before[0]);

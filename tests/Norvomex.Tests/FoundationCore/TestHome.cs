@@ -20,15 +20,10 @@ namespace Norvomex.Tests.FoundationCore
     {
         private const string Marker = "norvomex-tests-";
 
-        public static string ConfigHome
-        {
-            get { return Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"); }
-        }
-
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Ensure()
         {
-            string current = ConfigHome;
+            string current = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             if (current != null && current.Contains(Marker))
             {
                 return;

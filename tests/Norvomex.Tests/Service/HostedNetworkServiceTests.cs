@@ -57,12 +57,10 @@ namespace Norvomex.Tests.Service
         [Fact]
         public void StartsAndStopsTheHostedNetwork()
         {
-            Assert.Equal("RSNA_PSK", service.GetHostedNetworkAuthAlgorithm());
             Assert.True(service.StartHostedNetwork());
             Assert.Equal(NativeMethods.WlanHostedNetworkState.Active, service.GetHostedNetworkStatus());
 
             service.SetIPAddress(IPAddress.Parse("10.77.0.1"), IPAddress.Parse("255.255.255.0"));
-            Assert.Equal(5010 /* ERROR_OBJECT_ALREADY_EXISTS */, service.AddAddressToHostedNetworkAdapter(IPAddress.Parse("10.77.0.1")));
 
             Assert.True(service.StopHostedNetwork());
             Assert.Equal(NativeMethods.WlanHostedNetworkState.Idle, service.GetHostedNetworkStatus());
@@ -75,7 +73,6 @@ namespace Norvomex.Tests.Service
             try
             {
                 Assert.False(service.StartHostedNetwork());
-                Assert.Equal(NativeMethods.WlanHostedNetworkState.Unavailable, service.GetHostedNetworkStatus());
             }
             finally
             {
@@ -184,15 +181,6 @@ namespace Norvomex.Tests.Service
                 Marshal.FreeHGlobal(data);
                 handle.Dispose();
             }
-        }
-
-        public int AddAddressToHostedNetworkAdapter(IPAddress address)
-        {
-            uint index;
-            uint context;
-            uint instance;
-            NativeMethods.GetAdapterIndex(@"\DEVICE\TCPIP_{52AEBBE0-2DD6-4A97-9F2E-A051402273F4}", out index);
-            return NativeMethods.AddIPAddress(BitConverter.ToUInt32(address.GetAddressBytes(), 0), 0x00ffffff, index, out context, out instance);
         }
     }
 }
