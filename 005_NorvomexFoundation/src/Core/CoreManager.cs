@@ -1174,11 +1174,10 @@ namespace Norvomex.Foundation.Core
 
         /// <summary>
         /// After verification the secure channel is closed and a plain command channel is opened.
-        /// The secure channel only carries the handshake. The verified peer is trusted from now on.
+        /// The secure channel only carries the handshake.
         /// </summary>
         private void OnPeerSecureVerified(CoreContext context)
         {
-            TrustDevicesDatabase.Default.SetRecord(context.TargetDevice);
             MessageProcessor.UnregisterSecure(context);
             context.SecureChannel.Close();
 

@@ -20,13 +20,10 @@ namespace Norvomex.Foundation.TrustDevices
         private static readonly Lazy<TrustDevicesDatabase> defaultDatabase =
             new Lazy<TrustDevicesDatabase>(() => new TrustDevicesDatabase(Path.Combine(ConfigurationManager.DataLocation, "TrustDevices.json")));
 
-        private readonly object syncRoot = new object();
-        private readonly string path;
         private readonly Dictionary<string, TrustDeviceRecord> records;
 
         private TrustDevicesDatabase(string path)
         {
-            this.path = path;
             try
             {
                 records = File.Exists(path)
@@ -50,25 +47,8 @@ namespace Norvomex.Foundation.TrustDevices
         /// </summary>
         public TrustDeviceRecord GetRecord(string storeDeviceType)
         {
-            lock (syncRoot)
-            {
-                TrustDeviceRecord record;
-                return records.TryGetValue(storeDeviceType, out record) ? record : null;
-            }
-        }
-
-        /// <summary>
-        /// Trusts the phone in place of the one stored for its type, and saves the list.
-        /// </summary>
-        public void SetRecord(CoreDevice device)
-        {
-            lock (syncRoot)
-            {
-                records[TrustDeviceRecord.GetStoreDeviceType(device.DeviceType)] =
-                    new TrustDeviceRecord { Id = device.ID, Name = device.Name, Avatar = device.Avatar };
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, JsonConvert.SerializeObject(records, Formatting.Indented));
-            }
+            TrustDeviceRecord record;
+            return records.TryGetValue(storeDeviceType, out record) ? record : null;
         }
     }
 }

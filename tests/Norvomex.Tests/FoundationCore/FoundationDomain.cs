@@ -1,11 +1,10 @@
 using System;
 using Norvomex.Foundation.Core;
-using Norvomex.Foundation.TrustDevices;
 
 namespace Norvomex.Tests.FoundationCore
 {
     /// <summary>
-    /// Runs Foundation's singletons (CoreManager, ConfigurationManager, the trusted devices) in
+    /// Runs Foundation's singletons (CoreManager, ConfigurationManager) in
     /// an AppDomain of their own, so each test starts them afresh and reads back what an earlier
     /// domain saved, as a restarted program would. Domains are left to the end of the run; a test
     /// that starts the core closes it.
@@ -60,22 +59,6 @@ namespace Norvomex.Tests.FoundationCore
                 CoreLocalDevice.Instance.ID, configuration.UserID, CoreLocalDevice.Instance.Name,
                 CoreLocalDevice.Instance.Avatar.ToString(), configuration.SavePath, configuration.LogLevel.Name
             };
-        }
-
-        public void Trust(string id, string name, CoreDeviceType type)
-        {
-            TrustDevicesDatabase.Default.SetRecord(new CoreDevice { ID = id, Name = name, DeviceType = type, OSType = "android" });
-        }
-
-        public bool IsTrusted(string id, CoreDeviceType type, string osType)
-        {
-            return new CoreDevice { ID = id, DeviceType = type, OSType = osType }.IsTrusted;
-        }
-
-        public string GetTrustDeviceNameByType(CoreDeviceType type)
-        {
-            CoreDevice device = CoreManager.Instance.GetTrustDeviceByType(type);
-            return device == null ? null : device.Name;
         }
 
         public override object InitializeLifetimeService()
