@@ -660,10 +660,9 @@ namespace Norvomex.Foundation
                         if (handler != null && userInfo != null)
                         {
                             // Remote users get no SSID and are marked as having no discovery type;
-                            // the connect type is the one last set through SetConnectType. Each of the four
-                            // events means the user is on the channel, so it is reported as DataTransferring.
+                            // the connect type is the one last set through SetConnectType.
                             var device = new DeviceInfo(null, userInfo.UserName, userInfo.UserId, (AvatarType)(userInfo.UserIcon), userInfo.DeviceType, userInfo.DeviceModel, userInfo.OsType, userInfo.OsVer.ToString(), StaticStrings.DiscoveryTypeNotExist);
-                            handler(this, new ConnectionStatesChangedEventArgs(device, UserStatesType.DataTransferring, userInfo.Pending, _connectType));
+                            handler(this, new ConnectionStatesChangedEventArgs(device, (UserStatesType)type, userInfo.Pending, _connectType));
                         }
                         break;
                     default:
