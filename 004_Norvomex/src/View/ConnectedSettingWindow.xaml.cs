@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
@@ -39,7 +40,7 @@ namespace Norvomex.View
             {
                 vm.Load.Execute(null);
                 vm.TempPassword = ServiceLocator.Current.GetInstance<ViewModel.DiscoverViewModel>().PersonalNetworkPWD;
-                vm.SelectedLanguageInfo = System.Linq.Enumerable.FirstOrDefault(vm.LanguageCollection,
+                vm.SelectedLanguageInfo = vm.LanguageCollection.FirstOrDefault(
                     item => item.LeftTag == Properties.Settings.Default.CultureInfoStr) ?? vm.SelectedLanguageInfo;
             }
         }

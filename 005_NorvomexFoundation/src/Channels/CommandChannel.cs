@@ -80,7 +80,10 @@ namespace Norvomex.Foundation.Channels
         internal void SendAsync(Message message, Action callback = null)
         {
             var packet = new GeneralPacket(message);
-            lock (sendQueue) { sendQueue.Enqueue(new Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action>(packet, callback)); }
+            lock (sendQueue)
+            {
+                sendQueue.Enqueue(new Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action>(packet, callback));
+            }
             signal.Set();
         }
 
@@ -119,7 +122,11 @@ namespace Norvomex.Foundation.Channels
                 while (sendQueue.Count > 0) //竞态条件:必须先bind send event, 再异步发送
                 {
                     Norvomex.Foundation.Helper.Tuple<GeneralPacket, Action> next;
-                    lock (sendQueue) { if (sendQueue.Count == 0) break; next = sendQueue.Peek(); }
+                    lock (sendQueue)
+                    {
+                        if (sendQueue.Count == 0) { break; }
+                        next = sendQueue.Peek();
+                    }
                     GeneralPacket packet = next.Item1;
                     Action callback = next.Item2;
                     Logger.Trace("SendMessage: Next: {0}, Callback? {1}", packet, callback != null);
@@ -150,7 +157,10 @@ namespace Norvomex.Foundation.Channels
 
             // 线程退出
             Logger.Trace("SendMessage: Thread is exiting...");
-            lock (sendQueue) { sendQueue.Clear(); }
+            lock (sendQueue)
+            {
+                sendQueue.Clear();
+            }
         }
 
         private void ReceiveMessage(Object sender, DoWorkEventArgs args)
@@ -283,7 +293,10 @@ namespace Norvomex.Foundation.Channels
 
             state = State.Closing;
 
-            lock (sendQueue) { sendQueue.Clear(); }
+            lock (sendQueue)
+            {
+                sendQueue.Clear();
+            }
 
             timeoutTimer.Stop();
             timeoutTimer.Close();
