@@ -1,3 +1,4 @@
+using Norvomex.Updater.ViewModels;
 using Norvomex.Share.Adapter;
 
 using GalaSoft.MvvmLight.Command;

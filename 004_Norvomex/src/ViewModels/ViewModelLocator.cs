@@ -32,7 +32,7 @@ namespace Norvomex.ViewModels
                 // SimpleIoc builds each view model on its first GetInstance call and returns that
                 // same instance after that.
                 SimpleIoc.Default.Register<GuideViewModel>();
-                SimpleIoc.Default.Register<UpdateViewModel>();
+                SimpleIoc.Default.Register<Norvomex.Updater.ViewModels.UpdateViewModel>();
                 SimpleIoc.Default.Register<HeaderViewModel>();
                 SimpleIoc.Default.Register<ChooseRoleViewModel>();
                 SimpleIoc.Default.Register<SetupViewModel>();
@@ -82,7 +82,7 @@ namespace Norvomex.ViewModels
                 var guideViewModel = ServiceLocator.Current.GetInstance<GuideViewModel>();
                 guideViewModel.Cleanup();
 
-                var updateViewModel = ServiceLocator.Current.GetInstance<UpdateViewModel>();
+                var updateViewModel = ServiceLocator.Current.GetInstance<Norvomex.Updater.ViewModels.UpdateViewModel>();
                 updateViewModel.Cleanup();
 
                 var headerViewModel = ServiceLocator.Current.GetInstance<HeaderViewModel>();
@@ -129,11 +129,11 @@ namespace Norvomex.ViewModels
             }
         }
 
-        public UpdateViewModel UpdateViewModel
+        public Norvomex.Updater.ViewModels.UpdateViewModel UpdateViewModel
         {
             get
             {
-                return ServiceLocator.Current.GetInstance<UpdateViewModel>(); 
+                return ServiceLocator.Current.GetInstance<Norvomex.Updater.ViewModels.UpdateViewModel>(); 
             }
         }
 
