@@ -97,9 +97,9 @@ namespace Norvomex
 			ListView listView = FindViewById<ListView> (Resource.Id.lstPictures);
 			listView.Adapter = AllPictures.myAdapter;
 			Button buttonAdd = FindViewById<Button> (Resource.Id.buttonAdd);
-			// The pick intent uses the shared-storage images collection. OnActivityResult handles the
+			// The pick intent uses the internal images collection. OnActivityResult handles the
 			// chosen item.
-			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.ExternalContentUri);
+			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.InternalContentUri);
 			buttonAdd.Click += (sender, e) => StartActivityForResult (imageIntent, 0);
 			Button buttonClear = FindViewById<Button> (Resource.Id.buttonClear);
 			buttonClear.Click += (sender, e) => {

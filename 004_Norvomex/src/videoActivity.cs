@@ -140,8 +140,8 @@ namespace Norvomex
 
 
             var getVideo = FindViewById<Button>(Resource.Id.Videos);
-            // Picks from the shared-storage video collection.
-            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.ExternalContentUri);
+            // Picks from the internal-storage video collection only.
+            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.InternalContentUri);
 
             getVideo.Click += delegate
             {

@@ -1,7 +1,7 @@
 // Stand-in for the Android system around an app: the device (a folder: sdcard/ is its shared
-// storage, data/app/ its installed .apk files), the app's resources (its layout, menu and xml
-// files, read at run time), the activity stack, and what the app hands to other apps (share
-// chooser, viewers, gallery), recorded and not performed.
+// storage, system/media/ its internal media, data/app/ its installed .apk files), the app's
+// resources (its layout, menu and xml files, read at run time), the activity stack, and what the
+// app hands to other apps (share chooser, viewers, gallery), recorded and not performed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +22,9 @@ namespace Android.App
         public static string DeviceFolder { get; set; } = System.Environment.GetEnvironmentVariable("ANDROID_DEVICE") ?? "device";
 
         public static string ExternalStorage => Path.GetFullPath(Path.Combine(DeviceFolder, "sdcard"));
+
+        /// <summary>The internal media volume: the system/media folder of the device folder.</summary>
+        public static string InternalStorage => Path.GetFullPath(Path.Combine(DeviceFolder, "system", "media"));
 
         public static Application Application { get; } = new Application();
 
@@ -62,8 +65,7 @@ namespace Android.App
         {
             var collection = Sent.Last(i => i.Action == Intent.ActionPick).Data;
             var segments = collection.Path.Trim('/').Split('/');
-            var row = Provider.MediaStore.Index(segments[0])
-                .FirstOrDefault(f => f.Value == Path.GetFullPath(path) && Provider.MediaStore.IsKind(f.Value, segments[1]));
+            var row = Provider.MediaStore.Index(segments[0], segments[1]).FirstOrDefault(f => f.Value == Path.GetFullPath(path));
             var caller = pendingCaller;
             pendingCaller = null;
             if (row.Key == 0)

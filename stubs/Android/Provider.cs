@@ -1,6 +1,6 @@
 // Stand-in for the media provider (Android.Provider.MediaStore, Android.Content.ContentResolver,
 // Android.Database.ICursor): the external volume indexes the files of the device's sdcard
-// folder, by type from their extensions; the internal volume holds none.
+// folder, the internal volume those of its system/media folder, by type from their extensions.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,8 +67,8 @@ namespace Android.Content
             var kind = segments.Length > 1 ? segments[1] : "";
             long id;
             var item = long.TryParse(segments.Last(), out id) ? id : 0;
-            var rows = MediaStore.Index(segments[0])
-                .Where(f => MediaStore.IsKind(f.Value, kind) && (item == 0 || f.Key == item))
+            var rows = MediaStore.Index(segments[0], kind)
+                .Where(f => item == 0 || f.Key == item)
                 .Select(f => projection.Select(c => c == MediaStore.MediaColumns.Data ? f.Value : c == MediaStore.MediaColumns.Id ? f.Key.ToString() : null).ToArray())
                 .ToList();
             return new Cursor(projection, rows);
@@ -92,16 +92,17 @@ namespace Android.Provider
             { "video", new[] { ".mp4", ".3gp", ".mkv", ".webm", ".avi" } },
         };
 
-        /// <summary>Every file of a volume with its row id (1, 2, ... in path order).</summary>
-        internal static IEnumerable<KeyValuePair<long, string>> Index(string volume)
+        /// <summary>The files of a volume of one kind with their row ids (1, 2, ... over all files in path order).</summary>
+        internal static IEnumerable<KeyValuePair<long, string>> Index(string volume, string kind)
         {
-            var root = Host.ExternalStorage;
-            if (volume != "external" || !Directory.Exists(root))
+            var root = volume == "external" ? Host.ExternalStorage : volume == "internal" ? Host.InternalStorage : null;
+            if (root == null || !Directory.Exists(root))
             {
                 return Enumerable.Empty<KeyValuePair<long, string>>();
             }
             return Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal)
-                .Select((p, i) => new KeyValuePair<long, string>(i + 1, p)).ToList();
+                .Select((p, i) => new KeyValuePair<long, string>(i + 1, p))
+                .Where(f => IsKind(f.Value, kind)).ToList();
         }
 
         internal static bool IsKind(string path, string kind)
