@@ -292,12 +292,12 @@ namespace Android.Widget
             QueryHint = hint;
         }
 
-        /// <summary>As typing, then (with submit) as pressing the search key.</summary>
+        /// <summary>As typing, then (with submit) as pressing the search key, which submits only a query with text.</summary>
         public void SetQuery(string query, bool submit)
         {
             Query = query;
             QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(query));
-            if (submit)
+            if (submit && !string.IsNullOrWhiteSpace(query))
             {
                 QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(query));
             }
