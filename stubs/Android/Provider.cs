@@ -1,6 +1,7 @@
 // Stand-in for the media provider (Android.Provider.MediaStore, Android.Content.ContentResolver,
 // Android.Database.ICursor): the external volume indexes the files of the device's sdcard
-// folder, the internal volume those of its system/media folder, by type from their extensions.
+// folder, the internal volume those of its system/media folder, by type from their extensions;
+// audio, images and video leave out hidden folders and folders holding a .nomedia file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,7 +103,20 @@ namespace Android.Provider
             }
             return Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal)
                 .Select((p, i) => new KeyValuePair<long, string>(i + 1, p))
-                .Where(f => IsKind(f.Value, kind)).ToList();
+                .Where(f => IsKind(f.Value, kind) && !(Extensions.ContainsKey(kind) && IsNoMedia(root, f.Value))).ToList();
+        }
+
+        /// <summary>Whether a folder from the volume's root down to the file is hidden or holds a .nomedia file.</summary>
+        private static bool IsNoMedia(string root, string path)
+        {
+            for (var folder = System.IO.Path.GetDirectoryName(path); folder.Length >= root.Length; folder = System.IO.Path.GetDirectoryName(folder))
+            {
+                if (File.Exists(System.IO.Path.Combine(folder, ".nomedia")) || folder.Length > root.Length && System.IO.Path.GetFileName(folder).StartsWith("."))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         internal static bool IsKind(string path, string kind)
