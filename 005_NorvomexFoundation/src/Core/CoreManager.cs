@@ -866,15 +866,16 @@ namespace Norvomex.Foundation.Core
                 throw new ArgumentNullException("context");
 
             PresenceMessage message = new PresenceMessage(CoreDevice.Empty, false);
+            // The status changes first and does not wait for the send, so the channel's fault when
+            // it closes is taken as this disconnect and not as a lost connection to recover.
+            context.Status = CoreContextStatus.Disconnected;
+
             // The channel is closed in the send completion, so the presence-off message goes out
-            // before the socket closes. The status changes right away and does not wait for the
-            // send.
+            // before the socket closes.
             context.CommandChannel.SendAsync(message, new Action(delegate()
             {
                 context.CommandChannel.Close();
             }));
-
-            context.Status = CoreContextStatus.Disconnected;
         }
 
         private void Accept(CoreContext context)

@@ -23,6 +23,9 @@ namespace Norvomex.Tests.FoundationCore
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Ensure()
         {
+            // The process hosts several peers, each keeping listener and channel workers on the
+            // thread pool, so the pool starts with room for them rather than growing slowly.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             string current = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             if (current != null && current.Contains(Marker))
             {
