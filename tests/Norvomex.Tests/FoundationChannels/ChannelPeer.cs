@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using Norvomex.Foundation.Channels.UnsecureProtocol;
 using Norvomex.Foundation.Core;
 using Norvomex.Foundation.Servlets;
 
@@ -11,8 +12,8 @@ namespace Norvomex.Tests.FoundationChannels
     /// <summary>
     /// One Norvomex peer (CoreManager and its singletons) in an AppDomain of its own, as a client
     /// program would drive it: it accepts every request, answers challenges with the passphrases
-    /// it is given, and logs what it hears. The first peer started owns the fixed listening ports;
-    /// the other one connects to it on 127.0.0.1.
+    /// it is given, allows remote view when told to, and logs what it hears. The first peer
+    /// started owns the fixed listening ports; the other one connects to it on 127.0.0.1.
     /// </summary>
     public sealed class ChannelPeer : MarshalByRefObject
     {
@@ -20,6 +21,7 @@ namespace Norvomex.Tests.FoundationChannels
         private readonly Queue<string> answers = new Queue<string>();
         private string challenge;
         private CoreContext context;
+        private CoreContext remoteView;
 
         public static ChannelPeer Create(string name)
         {
@@ -43,7 +45,10 @@ namespace Norvomex.Tests.FoundationChannels
             challenge = passphrase;
 
             CoreManager core = CoreManager.Instance;
-            core.PeerRequested += c => { Watch(c); Add("requested"); core.BeginAccept(c, null, null); };
+            core.PeerRequested += c => { context = c; Watch(c); Add("requested"); core.BeginAccept(c, null, null); };
+            core.RemoteViewRequested += c => { remoteView = c; Add("remote view requested"); };
+            core.BrowseImagesRequested += open => Add("browse " + open);
+            core.BrowseImagesIndexChanged += (c, photo) => Add("shown " + photo.Name);
             core.PeerSecureRequested += c => { Add("secure-requested"); core.BeginSecureChallenge(c, challenge, null, null); };
             core.PeerSecureChallenged += c =>
             {
@@ -91,6 +96,23 @@ namespace Norvomex.Tests.FoundationChannels
             list.ForEach(item => item.Context = context);
             list.OfType<CoreDirectoryInfo>().ToList().ForEach(d => d.Length = d.ActualLength);
             CoreManager.Instance.EndSend(CoreManager.Instance.BeginSend(context, list, null, null));
+        }
+
+        /// <summary>
+        /// Asks the connected peer to let this one browse its files, as a phone does.
+        /// </summary>
+        public void RequestRemoteView()
+        {
+            var content = new ControlMessageContent { Permit = 1, Type = ControlMessageContent.FileType };
+            context.CommandChannel.SendAsync(new ControlMessage(context.TargetDevice, content, Command.REQUEST_PERMIT));
+        }
+
+        /// <summary>
+        /// The user's yes to the last remote-view request, as the client's prompt hands it on.
+        /// </summary>
+        public void AllowRemoteView()
+        {
+            CoreManager.Instance.EndAllowRemoteView(CoreManager.Instance.BeginAllowRemoteView(remoteView, null, null));
         }
 
         public void Disconnect()

@@ -36,7 +36,7 @@ namespace Norvomex.Tests.FoundationChannels
     }
 
     [Collection("FoundationPorts")]
-    public class TwoPeerTests : IClassFixture<TwoPeers>
+    public partial class TwoPeerTests : IClassFixture<TwoPeers>
     {
         private readonly TwoPeers peers;
 
