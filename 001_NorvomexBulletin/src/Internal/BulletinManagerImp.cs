@@ -90,6 +90,11 @@ namespace Norvomex.Bulletin.Internal
             // Handlers are removed before each Dispose, so nothing raised while shutting down
             // reaches this object's listeners. Loader.Dispose is where the read history gets
             // saved.
+            if (this.Loader == null)
+            {
+                return;
+            }
+
             this.Loader.BulletinHistoryUpdated -= this.OnBulletinHistoryUpdated;
             this.Loader.BulletinLoaded -= this.OnBulletinLoaded;
             this.Loader.Dispose();
