@@ -38,9 +38,10 @@ namespace Norvomex.Bulletin.Internal
         {
             // Each phase throws on failure, so a failed phase stops the later ones. The lock makes
             // a second UpdateAsync call wait until the first pass ends.
+            object updatingLock = this.UpdatingLock ?? new object();
             ThreadPool.QueueUserWorkItem((object status) =>
             {
-                lock (UpdatingLock)
+                lock (updatingLock)
                 {
                     try
                     {
@@ -262,10 +263,12 @@ namespace Norvomex.Bulletin.Internal
                         // do not remain.
                         this.Config.DeleteFolder(this.Config.GetItemFolderPath(item.Guid));
 
-                        // The result is ignored: a failed item download is only traced and the
-                        // pass goes on. The list is still finalized in Cleaning, so a failed item
-                        // is not retried unless its modify count rises again.
-                        this.DownloadItemFiles(item);
+                        // A failed item download aborts the pass, so the list is not finalized in
+                        // Cleaning and the next pass retries the item.
+                        if (!this.DownloadItemFiles(item))
+                        {
+                            throw new Exception(string.Format("download item {0} failed.", item.Guid));
+                        }
 
                         // TotalProgress is overwritten by each notify, so adding the step each
                         // time accumulates.
@@ -478,8 +481,8 @@ namespace Norvomex.Bulletin.Internal
                     throw new Exception(string.Format("item {0} content file was broken already.", item.Guid));
                 }
                 Content content = Content.Load(this.Config.GetItemContentFilePath(item.Guid));
-                // Every paragraph adds its image name, including the empty default, so a paragraph
-                // without an image still requests a file named "".
+                // A paragraph adds its image name only when it has one, so no file named "" is
+                // requested.
                 List<string> imageNames = this.ParseImageNames(content);
                 foreach (string imageName in imageNames)
                 {
@@ -504,7 +507,10 @@ namespace Norvomex.Bulletin.Internal
             {
                 foreach (Paragraph paragraph in content.Paragraphs)
                 {
-                    imageNames.Add(paragraph.Image);
+                    if (!string.IsNullOrEmpty(paragraph.Image))
+                    {
+                        imageNames.Add(paragraph.Image);
+                    }
                 }
             }
             catch { }

@@ -89,7 +89,7 @@ namespace Norvomex.Bulletin.Internal
         public Paragraph()
         {
             this.Index = -1;
-            // Image defaults to "", which the updater still adds to its list of image names.
+            // Image defaults to "", which the updater leaves out of its list of image names.
             this.Image = string.Empty;
             this.Description = new List<Resource>();
             this.More = new Action();
