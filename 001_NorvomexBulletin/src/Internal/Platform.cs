@@ -226,9 +226,10 @@ namespace Norvomex.Bulletin.Internal
             try
             {
                 RegistryKey root = Registry.LocalMachine;
-                RegistryKey key = root.OpenSubKey(InstalledPackageChannelKey);
-
-                channel = ((string)key.GetValue(InstalledPackageChannelValueName)).Trim();
+                using (RegistryKey key = root.OpenSubKey(InstalledPackageChannelKey))
+                {
+                    channel = ((string)key.GetValue(InstalledPackageChannelValueName)).Trim();
+                }
             }
             catch
             {
