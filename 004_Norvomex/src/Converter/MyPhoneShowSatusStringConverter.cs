@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 using Norvomex.Foundation.Core;
 
@@ -9,11 +10,15 @@ namespace Norvomex.Converter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            // These casts throw on null or unexpected types; values must hold binding status,
+            // Unset or unexpected values yield no value so the binding falls back; values must hold binding status,
             // device status and name in that order.
+            if (!(values[0] is CoreMyPhoneBindingStatus) || !(values[1] is CoreDeviceStatus))
+            {
+                return DependencyProperty.UnsetValue;
+            }
             var status = (CoreMyPhoneBindingStatus)values[0];
             var isOnline = (CoreDeviceStatus)values[1];
-            var name = (string)values[2];
+            var name = values[2] as string;
             // Unbound phones keep the connect prompt whatever their online state; the name is only
             // formatted into the text when bound.
             var showText = Resource.Text.MyPhonePage.ConnectToMyPhone;
