@@ -23,6 +23,15 @@ namespace Norvomex.Extensions.CommandEx
                                                 new PropertyMetadata(null, OnScrollCommandChanged));
 
         /// <summary>
+        /// The scroll handler attached for an element.
+        /// </summary>
+        private static readonly DependencyProperty ScrollHandlerProperty =
+            DependencyProperty.RegisterAttached("ScrollHandler",
+                                                typeof (ScrollChangedEventHandler),
+                                                typeof (ListViewCommandEx),
+                                                new PropertyMetadata(null));
+
+        /// <summary>
         /// The sv.
         /// </summary>
         private static ScrollViewer sv = null;
@@ -73,11 +82,17 @@ namespace Norvomex.Extensions.CommandEx
         private static void AttachEvent(FrameworkElement d)
         {
             var command = GetScrollCommand(d);
+            var oldHandler = (ScrollChangedEventHandler) d.GetValue(ScrollHandlerProperty);
+            if (oldHandler != null)
+            {
+                sv.ScrollChanged -= oldHandler;
+                d.ClearValue(ScrollHandlerProperty);
+            }
             if (command != null)
             {
                 // The handler captures the command value current at attach time; later changes to
                 // the property are not seen here.
-                sv.ScrollChanged += (s, a) =>
+                ScrollChangedEventHandler handler = (s, a) =>
                 {
                                         // No horizontal overflow hides both chevrons.
                                         if (sv.ScrollableWidth <= 0)
@@ -107,6 +122,8 @@ namespace Norvomex.Extensions.CommandEx
                                         command.Execute(ChevronVi.VisibleRight);
                                         command.Execute(ChevronVi.HiddenLeft);
                 };
+                d.SetValue(ScrollHandlerProperty, handler);
+                sv.ScrollChanged += handler;
             }
         }
 
