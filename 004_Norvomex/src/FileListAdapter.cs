@@ -194,14 +194,15 @@ namespace Norvomex
 			//if folder Set without preview
 			if (!fileName.IsDirectory()) 
 			{
-				TextViewSize.Text = Math.Round ((new Java.IO.File (fileName.FullName).Length ()) / 1048511.058, 2) + "MB";
+				TextViewSize.Text = Math.Round ((new Java.IO.File (fileName.FullName).Length ()) / 1048576.0, 2) + "MB";
 				preview_Button.Visibility = ViewStates.Visible;
 			}
 			else  
 			{
 				// A folder shows its entry count; ListFiles returns null when the folder cannot be
-				// read, which throws here.
-				TextViewSize.Text = new Java.IO.File (fileName.FullName).ListFiles().Length + " Items";
+				// read, which is shown as 0 Items.
+				var entries = new Java.IO.File (fileName.FullName).ListFiles();
+				TextViewSize.Text = (entries == null ? 0 : entries.Length) + " Items";
 				preview_Button.Visibility = ViewStates.Invisible;
 			}
 
