@@ -39,6 +39,7 @@ namespace Norvomex
 			ICursor cursor = cr.Query ( uri, projection, null, null, null ); 
 			var list = new List<string>();
 
+			try {
 			if (cursor != null && cursor.MoveToFirst () ) {
 				do {
 					var pathColumn = cursor.GetColumnIndex ( Android.Provider.MediaStore.MediaColumns.Data );
@@ -50,8 +51,12 @@ namespace Norvomex
 					}
 				} while ( cursor.MoveToNext () );
 			} 
-			// Called even when the query returned null, which throws.
-			cursor.Close (); 
+			} finally {
+				// Closed only when the query returned a cursor.
+				if (cursor != null) {
+					cursor.Close (); 
+				}
+			}
 			FileHelperClass.allFilesPaths = list.ToList (); 
 		}
 
