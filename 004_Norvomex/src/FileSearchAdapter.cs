@@ -75,14 +75,14 @@ namespace Norvomex
 
 			if (!file.IsDirectory) 
 			{
-				sizeTextView.Text = Math.Round((file.Length())/1048511.058,2) + "MB";
+				sizeTextView.Text = Math.Round((file.Length())/1048576.0,2) + "MB";
 				imageView.SetImageResource(Resource.Drawable.file);
 				btnPreview.Visibility = ViewStates.Visible;
 			}
 			else 
 			{
-				// Throws if the folder cannot be listed, since ListFiles then returns null.
-				sizeTextView.Text = file.ListFiles ().Length + " Items";
+				// A folder that cannot be listed, where ListFiles returns null, shows 0 items.
+				sizeTextView.Text = (file.ListFiles () ?? new File[0]).Length + " Items";
 				imageView.SetImageResource(Resource.Drawable.folder);
 				btnPreview.Visibility = ViewStates.Invisible;
 			}
