@@ -115,7 +115,7 @@ namespace Norvomex.Helper
                     return;
                 }
 
-                RegistryKey appKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EVRITRA\\NorvoMexBetaUser");
+                using (RegistryKey appKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EVRITRA\\NorvoMexBetaUser"))
                 if (appKey != null)
                 {
                     int iBeta = (int)appKey.GetValue("BetaUser", -1);
@@ -157,7 +157,7 @@ namespace Norvomex.Helper
         {
             try
             {
-                RegistryKey appKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EVRITRA\\NorvoMex");
+                using (RegistryKey appKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\EVRITRA\\NorvoMex"))
                 if (appKey != null)
                 {
                     string myLocalStr = (string)appKey.GetValue("Version", "0.0.0.0");
@@ -218,7 +218,7 @@ namespace Norvomex.Helper
                                 WebBetaMD5 = xn.InnerText.Trim();
                     }
 
-                    Logger.Log("AutoUpdate.ParseSubscriptionFile" + " Version = " + WebVersion.ToString() + " BetaVersion = " + WebBetaVersion.ToString() + " PackageURL = " + PackageURL + " BetaPackageURL = " + BetaPackageURL, LOGSEVERITY.LOG_INFO);
+                    Logger.Log("AutoUpdate.ParseSubscriptionFile" + " Version = " + WebVersion + " BetaVersion = " + WebBetaVersion + " PackageURL = " + PackageURL + " BetaPackageURL = " + BetaPackageURL, LOGSEVERITY.LOG_INFO);
                 }
                 return true;
             }
@@ -234,7 +234,7 @@ namespace Norvomex.Helper
             try
             {
                 CleanUpdateFolder();
-                WebClient webclient = new WebClient();
+                using (WebClient webclient = new WebClient())
                 webclient.DownloadFile(SubscriptionfileURL, SubscriptionFullName);
                 return true;
             }
