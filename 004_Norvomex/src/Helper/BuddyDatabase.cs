@@ -210,9 +210,8 @@ namespace Norvomex.Helper
             {
                 if (_SQLiteDatabase == null)
                 {
-                    // Reopens the helper if Dispose cleared it. The default path is always used,
-                    // not the path given to the constructor.
-                    _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DefaultDatabaseFileFullPath, _TableName, _TableRowStructure);
+                    // Reopens the helper if Dispose cleared it, on the path given to the constructor.
+                    _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DatabaseFileFullPath, _TableName, _TableRowStructure);
                 }
                 records = _ParseRecordsFromDataReader(_SQLiteDatabase.QueryDataFromTable(_ConstructTableQueryCondition(null)));
             }
@@ -240,7 +239,7 @@ namespace Norvomex.Helper
                 {
                     if (_SQLiteDatabase == null)
                     {
-                        _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DefaultDatabaseFileFullPath, _TableName, _TableRowStructure);
+                        _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DatabaseFileFullPath, _TableName, _TableRowStructure);
                     }
                     _temp_result = _SQLiteDatabase.AddRowDataToTable(_ConstructTableRowData(record));
                 }
@@ -264,8 +263,11 @@ namespace Norvomex.Helper
 
             try
             {
-                // There is no null check on the database: after Dispose this throws, is caught,
-                // and returns false.
+                // Reopens the helper if Dispose cleared it.
+                if (_SQLiteDatabase == null)
+                {
+                    _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DatabaseFileFullPath, _TableName, _TableRowStructure);
+                }
                 _temp_result = _SQLiteDatabase.RemoveRowDataFromTable("Id", record.Id);
             }
             catch (Exception e)
@@ -310,9 +312,8 @@ namespace Norvomex.Helper
                 _DatabaseFileFullPath = databaseFileFullPath;
                 if (_SQLiteDatabase == null)
                 {
-                    // The path argument is stored, but the helper is still opened on the default
-                    // database file.
-                    _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DefaultDatabaseFileFullPath, _TableName, _TableRowStructure);
+                    // The path argument is stored and the helper is opened on it.
+                    _SQLiteDatabase = SQLiteDatabaseHelper.GetInstance(_DatabaseFileFullPath, _TableName, _TableRowStructure);
                 }
             }
             catch (Exception e)
