@@ -53,6 +53,10 @@ namespace Norvomex.Helper
             {
                 return CoreFileType.Picture;
             }
+            else if (appArr.Contains(extension))
+            {
+                return CoreFileType.Apk;
+            }
             else
             {
                 return CoreFileType.Other;
