@@ -40,13 +40,13 @@ namespace Norvomex.Helper
                 externalMode = Norvomex.Properties.Settings.Default.MetricDebug;
 
                 this.GetSystemInformation(ref mtm, ref systemBrand, ref systemSubBrand, ref systemFamily);
-                // Only culture names with exactly one hyphen are split. For en-US, country
-                // receives en and language receives US; names such as zh-Hans-CN keep both values
+                // Only culture names with exactly one hyphen are split. For en-US, language
+                // receives en and country receives US; names such as zh-Hans-CN keep both values
                 // as unknown.
                 if (CultureInfo.CurrentCulture.Name.Split('-').Length == 2)
                 {
-                    country = CultureInfo.CurrentCulture.Name.Split('-')[0];
-                    language = CultureInfo.CurrentCulture.Name.Split('-')[1];
+                    language = CultureInfo.CurrentCulture.Name.Split('-')[0];
+                    country = CultureInfo.CurrentCulture.Name.Split('-')[1];
                 }
                 this._MetricCollectionAgent = new EvritraMetricCollectionCSharp(
                                     "NorvoMex",
