@@ -296,11 +296,16 @@ namespace Norvomex.Helper
                 _TableName = tableName;
                 _TableRowStructrue = tableRowStructure;
 
-                _PrepareDatabase();
+                if (!_PrepareDatabase())
+                {
+                    throw new InvalidOperationException("Database could not be prepared: " + databaseFileFullPath);
+                }
             }
             catch (Exception exp)
             {
                 Logger.Error(exp.Message);
+                _ReleaseDatabase();
+                throw;
             }
         }
 
