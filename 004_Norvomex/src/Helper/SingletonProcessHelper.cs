@@ -64,15 +64,26 @@ namespace Norvomex.Helper
             string name = "";
             SelectQuery query = new SelectQuery("Select * from Win32_Process WHERE processID=" + pID);
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            ManagementObjectCollection results = null;
             try
             {
-                foreach (ManagementObject disk in searcher.Get())
+                results = searcher.Get();
+                foreach (ManagementObject disk in results)
                 {
                     ManagementBaseObject outPut = null;
                     ManagementBaseObject inPut = null;
-                    inPut = disk.GetMethodParameters("GetOwner");
-                    outPut = disk.InvokeMethod("GetOwner", inPut, null);
-                    name = outPut["User"].ToString();
+                    try
+                    {
+                        inPut = disk.GetMethodParameters("GetOwner");
+                        outPut = disk.InvokeMethod("GetOwner", inPut, null);
+                        name = outPut["User"].ToString();
+                    }
+                    finally
+                    {
+                        if (outPut != null) outPut.Dispose();
+                        if (inPut != null) inPut.Dispose();
+                        disk.Dispose();
+                    }
                     break;
                 }
             }
@@ -88,6 +99,11 @@ namespace Norvomex.Helper
             {
                 name = "";
             }
+            finally
+            {
+                if (results != null) results.Dispose();
+                searcher.Dispose();
+            }
 
             return name;
         }
@@ -99,8 +115,8 @@ namespace Norvomex.Helper
         static string __GetLoginName()
         {
             string loginName = string.Empty;
-            ManagementClass klass;
-            ManagementObjectCollection classObjects; 
+            ManagementClass klass = null;
+            ManagementObjectCollection classObjects = null; 
             try
             {
                 klass = new ManagementClass("Win32_ComputerSystem");
@@ -110,6 +126,8 @@ namespace Norvomex.Helper
                     loginName = obj["UserName"].ToString();
                     break;
                 }
+                classObjects.Dispose();
+                klass.Dispose();
                 klass = null;
                 classObjects = null;
 
@@ -126,6 +144,11 @@ namespace Norvomex.Helper
             catch (Exception)
             {
                 return "";
+            }
+            finally
+            {
+                if (classObjects != null) classObjects.Dispose();
+                if (klass != null) klass.Dispose();
             }
 
             return loginName;
