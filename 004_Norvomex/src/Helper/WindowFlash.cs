@@ -92,12 +92,12 @@ namespace Norvomex.Helper
             ThreadPool.QueueUserWorkItem(delegate
                                          {
                                              // At most two flashes, two seconds apart. The loop
-                                             // stops early once the window becomes active or
-                                             // FlashWindow returns false.
+                                             // stops early once the window becomes active.
                                              for (var i = 0;
-                                                  !IsActive && FlashWindow(handle, true) && i < 2;
+                                                  i < 2 && !IsActive;
                                                   i++)
                                              {
+                                                 FlashWindow(handle, true);
                                                  Thread.Sleep(2000);
                                              }
                                          });
