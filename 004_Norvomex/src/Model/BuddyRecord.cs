@@ -54,7 +54,7 @@ namespace Norvomex.Model
             {
                 if (Set(ref _avatar, value))
                 {
-                    RaisePropertyChanged("UserAvatar");
+                    RaisePropertyChanged("Avatar");
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace Norvomex.Model
             {
                 if (Set(ref _name, value))
                 {
-                    RaisePropertyChanged("UserName");
+                    RaisePropertyChanged("Name");
                 }
             }
         }
