@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Text;
 using Norvomex.Common.Log;
 using Norvomex.Helper;
@@ -57,7 +58,7 @@ namespace Norvomex.Models
                 builder.AppendFormat("'{0}',", EscapeSqlText(record.Guid));
                 // Whole seconds only. This fixed-width text sorts in time order, which the string
                 // comparison in ConstructTableQueryCondition relies on.
-                builder.AppendFormat("'{0}',", record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss"));
+                builder.AppendFormat("'{0}',", record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                 builder.AppendFormat("{0},", (Int32) record.Role);
                 builder.AppendFormat("'{0}',", EscapeSqlText(record.DeviceName));
                 builder.AppendFormat("{0},", (Int32) record.DeviceAvatar);
@@ -103,7 +104,7 @@ namespace Norvomex.Models
                 else
                 {
                     // Strictly greater, so a record exactly at the boundary is left out.
-                    rtStr = string.Format("WHERE Timestamp>'{0}'", spanDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                    rtStr = string.Format("WHERE Timestamp>'{0}'", spanDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                 }
 
                 Logger.LogMethodExit();
@@ -141,13 +142,18 @@ namespace Norvomex.Models
                     records.Add(aRecord);
                 }
 
-                reader.Close();
-
                 Logger.LogMethodExit();
             }
             catch (Exception ex)
             {
                 Logger.LogMethodException(ex.Message);
+            }
+            finally
+            {
+                if (null != reader)
+                {
+                    reader.Close();
+                }
             }
 
             return records;
