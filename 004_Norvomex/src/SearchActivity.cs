@@ -124,9 +124,9 @@ namespace Norvomex
 
                 nameview.Text = f.Name;
 
-                // Bytes divided by 1048511.058 and rounded to two decimals, so 2097022 bytes shows
+                // Bytes divided by 1048576 and rounded to two decimals, so 2097022 bytes shows
                 // as "2MB".
-                sizeview.Text = Math.Round((f.Length() / 1048511.058), 2).ToString() + "MB";
+                sizeview.Text = Math.Round((f.Length() / 1048576.0), 2).ToString() + "MB";
 
 
                 // Check state is reset on every bind because convertView rows are reused and would
