@@ -69,9 +69,8 @@ namespace Norvomex.UIControl.UserControls
                     }
                     else
                     {
-                        // In between it opens above the button by 120 plus the button's width, not
-                        // its height.
-                        offsetY = btnFromScreenY - (120 + btnWidth);
+                        // In between it opens above the button by 120 plus the button's height.
+                        offsetY = btnFromScreenY - (120 + btnHeight);
                     }
                     p.VerticalOffset = offsetY;
                     p.HorizontalOffset = offsetX;
