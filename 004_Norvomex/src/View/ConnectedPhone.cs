@@ -360,7 +360,14 @@ namespace Norvomex.View
             {
                 fileName = FileNamingHelper.GetNewName(fileName);
             }
-            image.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+            try
+            {
+                image.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            finally
+            {
+                image.Dispose();
+            }
             // The file is sent only if the save actually produced it.
             if (System.IO.File.Exists(fileName))
             {
