@@ -56,15 +56,17 @@ namespace Norvomex.View
         /// </summary>
         private void OnFolderBrowserShow(NotificationMessageAction<string> message)
         {
-            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
-            dialog.SelectedPath = message.Notification;
-            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                BorwseButton.Visibility = Visibility.Hidden;
-                SaveButton.Visibility = Visibility.Visible;
-                // The callback runs only for OK, handing the chosen path back to the sender of the
-                // message.
-                message.Execute(dialog.SelectedPath);
+                dialog.SelectedPath = message.Notification;
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    BorwseButton.Visibility = Visibility.Hidden;
+                    SaveButton.Visibility = Visibility.Visible;
+                    // The callback runs only for OK, handing the chosen path back to the sender of the
+                    // message.
+                    message.Execute(dialog.SelectedPath);
+                }
             }
         }
 
