@@ -157,7 +157,8 @@ namespace Norvomex.View
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    ShowRetryWindow();
+                    if (!ViewLocator.HotspotRetryWindow.Window.IsVisible)
+                        ShowRetryWindow();
                 });
             }
         }
@@ -168,8 +169,8 @@ namespace Norvomex.View
             // it is modal.
             DestoryTimer();
             ViewLocator.HotspotRetryWindow.Window.Owner = Application.Current.MainWindow;
-            // The window is a shared singleton. Handlers added here build up across calls, so one
-            // Retry click may run every handler added so far.
+            // The window is a shared singleton, but it is made anew after each close, so these
+            // handlers last for this dialog only.
             ViewLocator.HotspotRetryWindow.Window.Retry += () =>
             {
                 retryCount = 0;
