@@ -24,6 +24,10 @@ namespace Norvomex.View
         public ManageWlanWindow()
         {
             InitializeComponent();
+            this.Closed += delegate
+            {
+                ServiceLocator.Current.GetInstance<IMessenger>().Unregister<string>(this);
+            };
         }
 
         private void Onloaded(object sender, RoutedEventArgs e)
