@@ -47,7 +47,8 @@ namespace Norvomex.View
         private void SettingWindow_Unloaded(object sender, RoutedEventArgs e)
         {
             // Unregistering on unload keeps the messenger from opening a folder dialog for a
-            // closed window; TempPasswordChanged stays registered.
+            // closed window or updating its toggle.
+            messenger.Unregister<bool>(this, "TempPasswordChanged", OnTempPasswordChanged);
             messenger.Unregister<NotificationMessageAction<string>>(this, "SetPathToken", OnFolderBrowserShow);
         }
 
