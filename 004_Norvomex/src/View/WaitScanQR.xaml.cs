@@ -224,6 +224,7 @@ namespace Norvomex.View
             // WaitFileServer.Instance outlives this page, so the handler is detached here to match
             // the attach in OnLoaded.
             WaitFileServer.Instance.AddFile -= WaitFileServer_AddFile;
+            ServiceLocator.Current.GetInstance<IMessenger>().Unregister(this);
 		}
 
 		/// <summary>
@@ -1051,7 +1052,7 @@ namespace Norvomex.View
                 MetricsCollection.GetMetricsInstance().BtnClick("MainWindow-btnGetMobileApp");
                 // The channel is lower-cased before comparing, so its case does not matter. That
                 // one channel gets the in-app QR window; all others open the web page.
-                if (Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLower().Equals("ironsrc"))
+                if (Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLowerInvariant().Equals("ironsrc"))
                 {
                     var window = new ShowMobileQRCode();
                     window.Owner = this.Parent as Window;
@@ -1107,7 +1108,7 @@ namespace Norvomex.View
             {
                 // The same channel rule as btnGetMobileApp_Click decides whether the video guide
                 // link is shown. Any error leaves the visibility as it is.
-                if (Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLower().Equals("ironsrc"))
+                if (Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLowerInvariant().Equals("ironsrc"))
                 {
                     btnVideoGuide.Visibility = System.Windows.Visibility.Visible;
                 }
