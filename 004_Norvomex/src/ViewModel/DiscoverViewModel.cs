@@ -722,9 +722,12 @@ namespace Norvomex.ViewModel
                      // Networks are matched by BSSID, so two entries with the same SSID but
                      // different access points stay separate.
                      var existedNetwork = MobileAndPCTempNetworks.FirstOrDefault(n => n.SourceNetwork.BSSID == network.BSSID);
-                     // Runs for every availability event, including removals, so a QR-announced
-                     // auto-hotspot is joined as soon as it appears.
-                     ConnectViaQR(network);
+                     // Runs only for availability events that add or refresh a network, so a
+                     // QR-announced auto-hotspot is joined as soon as it appears.
+                     if (existed)
+                     {
+                         ConnectViaQR(network);
+                     }
                      if (!existed)
                      {
                          MobileAndPCTempNetworks.Remove(existedNetwork);
@@ -780,14 +783,17 @@ namespace Norvomex.ViewModel
 
         private void OnNetworkConnectionStatusChanged(string ssid, CoreNetworkConnectionStatus status)
         {
-            // Runs on the raising thread, not marshalled, so property changes here can be raised
-            // off the UI thread.
+            // This call runs on the raising thread, not marshalled, so property changes here can
+            // be raised off the UI thread. The list lookup below is marshalled to the UI thread.
             UpdateCurrentConnectedWirelessNetwork(status, ssid);
 
             // Matched by SSID, not BSSID, so with duplicate SSIDs only the first listed entry is
             // updated. The list is copied with ToList before the search.
-            var coreNetwork = MobileAndPCTempNetworks.ToList().FirstOrDefault(n => n.SourceNetwork.SSID == ssid);
-            UpdateNetwordStatus(status, coreNetwork);
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                var coreNetwork = MobileAndPCTempNetworks.ToList().FirstOrDefault(n => n.SourceNetwork.SSID == ssid);
+                UpdateNetwordStatus(status, coreNetwork);
+            });
         }
 
         #endregion
