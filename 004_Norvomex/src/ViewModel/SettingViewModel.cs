@@ -213,7 +213,7 @@ namespace Norvomex.ViewModel
 
             set
             {
-                Set("SelectedLanguageTag", ref _SelectedLanguageInfo, value);
+                Set("SelectedLanguageInfo", ref _SelectedLanguageInfo, value);
             }
         }
 
