@@ -795,6 +795,7 @@ namespace Norvomex.ViewModel
                 else
                 {
                     this.Share.BeginSecureCancel(context, null, null);
+                    this.CurrentContext = null;
                 }
             });
             // 添加LocalPasswordToken监听，显示本机密码窗体
