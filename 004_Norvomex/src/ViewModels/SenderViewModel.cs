@@ -462,7 +462,7 @@ namespace Norvomex.ViewModels
                 {
                     Logger.LogMethodEntry(LOGSEVERITY.DEBUG);
 
-                    DevicesCollection.Clear();
+                    DispatcherHelper.CheckBeginInvokeOnUI(() => DevicesCollection.Clear());
                     _DeviceSignalScanner.Start(HeaderViewModel.UserInfo.UserName, HeaderViewModel.UserInfo.AvatarType);
 
                     Logger.LogMethodExit(LOGSEVERITY.DEBUG);
@@ -560,7 +560,13 @@ namespace Norvomex.ViewModels
                     {
                         if (are != null)
                         {
-                            are.Set();
+                            try
+                            {
+                                are.Set();
+                            }
+                            catch (ObjectDisposedException)
+                            {
+                            }
                         }
                     }
                 });
