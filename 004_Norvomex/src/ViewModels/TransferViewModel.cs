@@ -173,7 +173,7 @@ namespace Norvomex.ViewModels
         /// </summary>
         public void CancelAllOngoingItems()
         {
-            foreach (var item in this.ItemsCollection)
+            foreach (var item in this.ItemsCollection.ToList())
             {
                 if (item.States != TransferStatesType.Completed)
                 {
@@ -548,10 +548,13 @@ namespace Norvomex.ViewModels
                                 // from being set if an item went back to Transfer in the meantime.
                                 Thread.Sleep(30 * 1000);
                             }
-                            if (this.ItemsCollection.Any(item => item.States == TransferStatesType.Transfer) == false)
+                            DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
-                                this.Status = TransferStatus.TransferFailed;
-                            }
+                                if (this.ItemsCollection.Any(item => item.States == TransferStatesType.Transfer) == false)
+                                {
+                                    this.Status = TransferStatus.TransferFailed;
+                                }
+                            });
                         });
                     }
                 }
