@@ -162,8 +162,8 @@ namespace Norvomex.Views.Contorls
         }
 
         /// <summary>
-        /// Only disables or collapses items and never enables or shows one again, so changes carry
-        /// over to later openings of the same menu.
+        /// Enables and shows every item first, then disables or collapses those that do not apply,
+        /// so each opening reflects the current record.
         /// </summary>
         private void _UpdateContextMenuItemsStatus(Button button)
         {
@@ -176,6 +176,8 @@ namespace Norvomex.Views.Contorls
                 // catch then leaves the remaining items unchanged.
                 foreach (MenuItem i in button.ContextMenu.Items)
                 {
+                    i.IsEnabled = true;
+                    i.Visibility = Visibility.Visible;
                     // Items are matched by header text, so the headers must stay bound to these
                     // same Resource strings. Delete record stays available in every case.
                     switch (_Record.ItemType)
