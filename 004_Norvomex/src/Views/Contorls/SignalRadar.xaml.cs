@@ -107,6 +107,12 @@ namespace Norvomex.Views.Contorls
                 // set when it happens; changing them later does not redraw. The rebuilt
                 // storyboards start only when ToShowAnimation next changes, so set that after
                 // WaveCount.
+                foreach (Shape oldWave in control.waveContainer.Children)
+                {
+                    var oldStoryboard = oldWave.Tag as Storyboard;
+                    if (oldStoryboard != null)
+                        oldStoryboard.Stop(oldWave);
+                }
                 control.waveContainer.Children.Clear();
                 // Size comes from the outermost ring, index WaveCount - 1. Circle uses the full
                 // diameter: core 20, margin 15 and 5 waves give (20 + 4 * 15) * 2 = 160. Arc uses
@@ -384,6 +390,8 @@ namespace Norvomex.Views.Contorls
                     // Segments[1] is the ArcSegment, because Segments[0] is the leading
                     // LineSegment that _CreateArcWave adds first.
                     var arcForAnimation = temp.Figures[0].Segments[1] as ArcSegment;
+                    if (wave.FindName("arc") != null)
+                        wave.UnregisterName("arc");
                     wave.RegisterName("arc", arcForAnimation);
 
                     var storyboardForWave = new PointAnimationUsingPath();
