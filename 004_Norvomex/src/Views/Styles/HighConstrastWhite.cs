@@ -45,8 +45,7 @@ namespace Norvomex.Views.Styles
 
         public void ApplyCurrentTheme()
         {
-            // Nothing happens when high contrast is off, so IsHighContrastWhite keeps its last
-            // value.
+            // When high contrast is off, IsHighContrastWhite is set to false.
             if (SystemParameters.HighContrast)
             {
                 // Detect whether the high contrast theme has a white window background
@@ -64,6 +63,10 @@ namespace Norvomex.Views.Styles
                 {
                     Instance.IsHighContrastWhite = false;
                 }
+            }
+            else
+            {
+                Instance.IsHighContrastWhite = false;
             }
         }
 
