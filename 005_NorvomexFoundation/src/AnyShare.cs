@@ -21,11 +21,9 @@ namespace Norvomex.Foundation
     {
         static AnyShare()
         {
-            // The singleton is built before ComInitFail gets its handler, but the constructor only
-            // queues its work, so a failure raised on the pool thread usually finds the handler
-            // attached; this ordering is not guaranteed.
+            // The constructor attaches the ComInitFail handler before it queues its work, so a
+            // failure raised on the pool thread always finds the handler attached.
             Current = new AnyShare();
-            Current.ComInitFail += AnyShareInitResult.OnFail;
         }
 
         #region Public Properties
@@ -58,7 +56,14 @@ namespace Norvomex.Foundation
             // picked up; it becomes empty if the lookup fails or returns nonzero.
             ThreadPool.QueueUserWorkItem(state => 
                 {
-                    _localUserMgr.SetLocalUserSsid(SoftAPSsid, _softAPIp);
+                    try
+                    {
+                        _localUserMgr.SetLocalUserSsid(SoftAPSsid, _softAPIp);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
+                    }
                 });
         }
 
@@ -475,6 +480,7 @@ namespace Norvomex.Foundation
         private AnyShare()
         {
             Logger.LogMethodEntry(LOGSEVERITY.DEBUG);
+            ComInitFail += AnyShareInitResult.OnFail;
             // All COM setup runs on a pool thread, so the constructor returns before _channel,
             // _localUserMgr and _userManager exist; public methods called early can find them null
             // and fail inside their own try blocks.
@@ -499,9 +505,10 @@ namespace Norvomex.Foundation
                     else
                     {
                         Logger.Log("EPBaseDiscoveryCreator.GetLocalDeviceInfo return empty or null SSID.", LOGSEVERITY.ERROR);
-                        // With no device ID the rest of setup is skipped without raising
-                        // ComInitFail, so the channel and listeners stay null while no failure is
+                        // With no device ID the rest of setup is skipped and ComInitFail is
+                        // raised, so the channel and listeners stay null and the failure is
                         // reported.
+                        OnComInitFail();
                         return;
                     }
 
@@ -551,7 +558,7 @@ namespace Norvomex.Foundation
                 }
                 catch (Exception ex)
                 {
-                    // Any failure in the steps above raises ComInitFail, which the static
+                    // Any failure in the steps above raises ComInitFail, which the
                     // constructor wires to AnyShareInitResult.OnFail; steps after the failing one
                     // do not run.
                     Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
