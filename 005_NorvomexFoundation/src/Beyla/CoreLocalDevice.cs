@@ -86,9 +86,14 @@ namespace Norvomex.Foundation.Beyla
             {
                 // Only the first WMI instance is read. Any failure, including a null property,
                 // leaves "Unknown".
-                foreach (ManagementObject item in new ManagementClass("Win32_ComputerSystemProduct").GetInstances())
+                using (var productClass = new ManagementClass("Win32_ComputerSystemProduct"))
+                using (var instances = productClass.GetInstances())
+                foreach (ManagementObject item in instances)
                 {
-                    manufacture = item["Vendor"].ToString();
+                    using (item)
+                    {
+                        manufacture = item["Vendor"].ToString();
+                    }
                     break;
                 }
             }
@@ -104,9 +109,14 @@ namespace Norvomex.Foundation.Beyla
             {
                 // Uses the product's Version property as the model, with the same fallback as
                 // GetManufacture.
-                foreach (ManagementObject item in new ManagementClass("Win32_ComputerSystemProduct").GetInstances())
+                using (var productClass = new ManagementClass("Win32_ComputerSystemProduct"))
+                using (var instances = productClass.GetInstances())
+                foreach (ManagementObject item in instances)
                 {
-                    manufacture = item["Version"].ToString();
+                    using (item)
+                    {
+                        manufacture = item["Version"].ToString();
+                    }
                     break;
                 }
             }
