@@ -372,6 +372,11 @@ namespace Norvomex.Foundation.Channels
                     Context.IncomingSessions.Add(sessionInfo);
                 }
 
+                if (string.IsNullOrEmpty(folder.SessionID))
+                {
+                    folder.SessionID = sessionid;
+                }
+
                 Logger.Trace("FolderMessageHandler: Session ID: {0}", folder.SessionID);
                 CoreSession session = Context.IncomingSessions.FirstOrDefault(s => s.ID == folder.SessionID);
                 CoreDirectoryInfo folderInfo = CoreItemManager.ToCoreDirectoryInfo(folder, Context);
