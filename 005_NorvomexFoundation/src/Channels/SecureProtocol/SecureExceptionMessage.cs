@@ -24,10 +24,9 @@ namespace Norvomex.Foundation.Channels.SecureProtocol
             var idLength = reader.ReadInt32();
             var idBytes = ReadCountedBytes(reader, idLength);
             var errorCode = reader.ReadInt32();
-            // Only the error code's size is taken off length, not the ID length prefix or the ID
-            // bytes, so the requested reason count is larger than the bytes actually left;
-            // ReadCountedBytes stops early at end of stream.
-            var dataLength = length - sizeof(int);
+            // The ID length prefix, the ID bytes and the error code are taken off length; what is
+            // left is the reason.
+            var dataLength = length - sizeof(int) - idLength - sizeof(int);
             var reasonBytes = ReadCountedBytes(reader, dataLength);
 
             return new SecureExceptionMessage(
