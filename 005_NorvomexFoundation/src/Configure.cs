@@ -84,13 +84,15 @@ namespace Norvomex.Foundation
             try
             {
                 RegistryKey reg = Registry.CurrentUser;
-                RegistryKey softwarekey = reg.OpenSubKey("SOFTWARE", true);
-                RegistryKey Lenovokey = softwarekey.OpenSubKey(@"Evritra\NorvoMex", true);
-                // A missing subkey or value throws here and is caught below, which turns it into
-                // an empty string.
-                string path = Lenovokey.GetValue(_RegisterKey).ToString();
+                using (RegistryKey softwarekey = reg.OpenSubKey("SOFTWARE", true))
+                using (RegistryKey Lenovokey = softwarekey.OpenSubKey(@"Evritra\NorvoMex", true))
+                {
+                    // A missing subkey or value throws here and is caught below, which turns it into
+                    // an empty string.
+                    string path = Lenovokey.GetValue(_RegisterKey).ToString();
 
-                return path;
+                    return path;
+                }
             }
             catch
             {
