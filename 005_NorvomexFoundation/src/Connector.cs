@@ -5,6 +5,7 @@ using Norvomex.Share.Adapter;
 using Norvomex.Common.Data;
 using Norvomex.Common.Log;
 using System.Threading;
+using System.Runtime.InteropServices;
 using Norvomex.Common.Type;
 using EasyPlusDiscoveryComLib;
 using Norvomex.Discovery.Adapter;
@@ -472,6 +473,8 @@ namespace Norvomex.Foundation
                 catch(Exception ex)
                 {
                     Logger.Log(string.Format("Got exception - {0}", ex.Message), Common.Log.LOGSEVERITY.ERROR);
+                    ConnectionInfoCom connectionInfo = new ConnectionInfoCom();
+                    OnConnect(Marshal.GetHRForException(ex), ref connectionInfo);
                 }
             }
 
