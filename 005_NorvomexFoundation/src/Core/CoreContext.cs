@@ -143,11 +143,10 @@ namespace Norvomex.Foundation.Core
                     return;
                 }
 
-                // Closes the old channel only when the new one comes from the same remote address.
+                // Closes the old channel whenever a different one replaces it.
                 // Its Faulted handler is cleared first so that closing it does not move this
                 // context to LosingConnection.
-                if(commandchannel != null && commandchannel != value
-                    && commandchannel.RemoteIPEndPoint.Address.Equals(value.RemoteIPEndPoint.Address))
+                if(commandchannel != null && commandchannel != value)
                 {
                     commandchannel.Faulted = null;
                     commandchannel.Close();
