@@ -62,7 +62,7 @@ namespace Norvomex.Foundation.Core
                 {
                     return;
                 }
-                if (this.Parent == null)
+                if (this.Parent == null && this.status != CoreItemStatus.Transferred && this.status != CoreItemStatus.Canceled)
                 {
                     Messenger.Default.Send<PropertyChangedMessage<CoreItemStatus>>(new PropertyChangedMessage<CoreItemStatus>(this, this.status, value, "ItemStatus"), token: "ItemStatusToken");
                 }
