@@ -138,8 +138,9 @@ namespace Norvomex.Foundation.Core
         /// </summary>
         protected string FixInvalidPath(string path)
         {
-            var value = Path.GetFileName(path).Replace(":", "_").Replace("*", "_").Replace("?", "_").Replace("\"", "_").Replace("<", "_").Replace(">", "_").Replace("|", "_");
-            return Path.Combine(Path.GetDirectoryName(path), value);
+            var index = path.LastIndexOfAny(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
+            var value = path.Substring(index + 1).Replace(":", "_").Replace("*", "_").Replace("?", "_").Replace("\"", "_").Replace("<", "_").Replace(">", "_").Replace("|", "_");
+            return path.Substring(0, index + 1) + value;
         }
         protected abstract bool IsPathInvalid(string path);
 
