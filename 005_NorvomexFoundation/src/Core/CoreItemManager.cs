@@ -205,7 +205,7 @@ namespace Norvomex.Foundation.Core
                 Sender = senderName,
                 LastWriteTimeUtc = fileInfo.LastWriteTimeUtc,
                 ReceiveDate = DateTime.Now,
-                SentTimeUtc = DateTime.Now,
+                SentTimeUtc = DateTime.UtcNow,
             };
         }
 
