@@ -547,7 +547,13 @@ namespace Norvomex.Foundation.Core
 
             if (client == null || !client.Connected)
             {
+                if (client != null)
+                    client.Close();
+
                 Logger.Error("Connect: Unable to connect to {0}:{1}", context.TargetDevice.CurrentEndPoint.EndPoint.Address, CoreManager.SecurePort);
+
+                if (context.Status == CoreContextStatus.Canceled)
+                    return;
 
                 context.Status = CoreContextStatus.Failed;
                 MetricsHandler.SendMetrics("ConnectFailureToken", this, "Secure_ConnectFailure");
@@ -590,6 +596,9 @@ namespace Norvomex.Foundation.Core
 
             if (client == null || !client.Connected)
             {
+                if (client != null)
+                    client.Close();
+
                 Logger.Error("Connect: Unable to connect to {0}:{1}", context.TargetDevice.CurrentEndPoint.EndPoint.Address, CoreManager.UnsecurePort);
 
                 // A reconnect from LosingConnection that fails ends as Disconnected and sends no
