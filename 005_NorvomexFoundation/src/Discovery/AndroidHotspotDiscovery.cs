@@ -17,6 +17,7 @@ namespace Norvomex.Foundation.Discovery
 
 		private Timer timer_scanhotspot = null;
 		private WlanClient wlanclient;
+		private NetworkAddressChangedEventHandler addresschangedhandler = null;
 
 		public AndroidHotspotDiscovery ()
 		{
@@ -46,9 +47,12 @@ namespace Norvomex.Foundation.Discovery
 					if (string.Compare (s, TargetSearchHotspot, true) == 0){
 						// This runs on every address change on the machine, not only this link, so
 						// the handler re-reads this interface's own address each time.
-						NetworkChange.NetworkAddressChanged += (sender, args) =>{
+						if (addresschangedhandler != null)
+							NetworkChange.NetworkAddressChanged -= addresschangedhandler;
+						addresschangedhandler = (sender, args) =>{
 							HotspotAddressChanged (this, wlaninterface);
 						};
+						NetworkChange.NetworkAddressChanged += addresschangedhandler;
 						wlaninterface.Connect (WlanConnectionMode.Auto, network.dot11BssType, ssid, WlanConnectionFlags.AdhocJoinOnly);
 					}
 				}
@@ -96,6 +100,10 @@ namespace Norvomex.Foundation.Discovery
 		public void StopSearch()
 		{
 			timer_scanhotspot.Stop ();
+			if (addresschangedhandler != null) {
+				NetworkChange.NetworkAddressChanged -= addresschangedhandler;
+				addresschangedhandler = null;
+			}
 		}
 
 		/// <summary>
