@@ -116,8 +116,8 @@ namespace Norvomex.Foundation.Discovery
                 {
                     try
                     {
-                        // The flag changes before the COM calls, so if one of them throws it still
-                        // reports the new value even though discovery may not have switched.
+                        // The flag changes before the COM calls and is restored below if one of
+                        // them throws, so a later set of the same value tries again.
                         _IsEnable = value;
                         Logger.Log(string.Format("Need to {0} SoftAP with IsEnable value <{1}>.", value ? "Set up" : "Tear down", value), LOGSEVERITY.DETAIL);
 
@@ -174,6 +174,7 @@ namespace Norvomex.Foundation.Discovery
                     catch (Exception ex)
                     {
                         Logger.Log(string.Format("Got Exception - {0}", ex.Message), LOGSEVERITY.ERROR);
+                        _IsEnable = !value;
                     }
                 }
             }
