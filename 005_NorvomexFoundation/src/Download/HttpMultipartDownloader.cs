@@ -31,6 +31,7 @@ namespace Norvomex.Foundation.Download
         private HttpDownloader downloader;
         private BackgroundWorker concatationWorker;
         private Queue<string> concatFileNames;
+        private readonly object concatLock = new object();
 
         public IAsyncResult AsyncResult { get; set; }
 
@@ -138,16 +139,36 @@ namespace Norvomex.Foundation.Download
             concatFileNames = new Queue<string>();
             concatationWorker = new BackgroundWorker();
 
+            // A part that arrives while a run is finishing is not taken by that run, so the run is
+            // started again here once the worker is no longer busy.
+            concatationWorker.RunWorkerCompleted += (s, a) =>
+            {
+                lock (concatLock)
+                {
+                    if (a.Error == null && concatFileNames.Count > 0 && !concatationWorker.IsBusy)
+                        concatationWorker.RunWorkerAsync();
+                }
+            };
+
             concatationWorker.DoWork += (s, a) =>
             {
                 using (var outStream = File.Open(state.FinalTempFileName, FileMode.Append, FileAccess.Write))
                 {
-                    while (concatFileNames.Count > 0)
+                    while (true)
                     {
-                        // Peek, then Dequeue only after the copy and delete succeed. On an
-                        // exception the same part is retried at the head of the queue, which keeps
-                        // the parts in order.
-                        var fileName = concatFileNames.Peek();
+                        // Peek, then Dequeue once the copy succeeds. A part that cannot be joined
+                        // ends the join and reports the download as failed, since the parts after
+                        // it would not be in order.
+                        string fileName;
+                        var joined = false;
+
+                        lock (concatLock)
+                        {
+                            if (concatFileNames.Count == 0)
+                                break;
+
+                            fileName = concatFileNames.Peek();
+                        }
 
                         try
                         {
@@ -158,12 +179,31 @@ namespace Norvomex.Foundation.Download
 
                             Logger.Trace("ConcatationWorker: Concating: {0}", fileName);
 
-                            File.Delete(fileName);
+                            lock (concatLock)
+                                concatFileNames.Dequeue();
 
-                            concatFileNames.Dequeue();
+                            joined = true;
+
+                            File.Delete(fileName);
                         }
-                        catch
+                        catch (Exception e)
                         {
+                            if (joined)
+                            {
+                                Logger.Warn(e, "ConcatationWorker: Could not delete: {0}", fileName);
+                                continue;
+                            }
+
+                            Logger.Error(e, "ConcatationWorker: Could not join: {0}", fileName);
+
+                            lock (concatLock)
+                                concatFileNames.Clear();
+
+                            if (DownloadFailed != null)
+                                DownloadFailed(state);
+
+                            signal.Set();
+                            return;
                         }
                     }
                 }
@@ -205,11 +245,14 @@ namespace Norvomex.Foundation.Download
 
                 // Part 0 is downloaded directly into FinalTempFileName, so only later parts need
                 // joining.
-                if (state.CurrentPartIndex != 0)
-                    concatFileNames.Enqueue(fileName);
+                lock (concatLock)
+                {
+                    if (state.CurrentPartIndex != 0)
+                        concatFileNames.Enqueue(fileName);
 
-                if (!concatationWorker.IsBusy)
-                    concatationWorker.RunWorkerAsync();
+                    if (!concatationWorker.IsBusy)
+                        concatationWorker.RunWorkerAsync();
+                }
             };
 
             actualDownloader.DownloadFailed += s => state.CurrentPartStatus = CoreItemStatus.Error;
@@ -250,10 +293,12 @@ namespace Norvomex.Foundation.Download
 
         public void CancelDownload(IAsyncResult asyncResult)
         {
-            if (downloader == null)
+            var current = downloader;
+
+            if (current == null)
                 return;
 
-            downloader.CancelDownload(asyncResult);
+            current.CancelDownload(asyncResult);
         }
     }
 }
