@@ -93,8 +93,18 @@ namespace Norvomex.Foundation.Download
                     }
                 }
 
+                args.Cancel = worker.CancellationPending;
                 workerSignal.Set();
                 Logger.Trace("PlayToDownload thread: Download is completed.");
+            };
+            worker.RunWorkerCompleted += (sender, args) =>
+            {
+                // Items added while the loop was exiting would otherwise wait for the next add.
+                lock (l)
+                {
+                    if (!args.Cancelled && !worker.IsBusy && GetNext() != null)
+                        worker.RunWorkerAsync();
+                }
             };
         }
 
@@ -175,7 +185,11 @@ namespace Norvomex.Foundation.Download
                 }
             }
             else
-                worker.RunWorkerAsync(item.Context);
+                lock (l)
+                {
+                    if (!worker.IsBusy)
+                        worker.RunWorkerAsync(item.Context);
+                }
         }
 
         private void Cancel(CoreItemInfo item)
@@ -235,9 +249,9 @@ namespace Norvomex.Foundation.Download
                     else
                     {
                         ManageItemStatus(item);
-                        // The status is set to Pending after ManageItemStatus, which overwrites a
-                        // Transferred status it may have just set, so an already-downloaded file
-                        // is queued again.
+                        // The status is set to Pending after ManageItemStatus. A Transferred
+                        // status it may have just set is kept, since a file's Transferred status
+                        // no longer changes, so an already-downloaded file is not queued again.
                         item.Status = CoreItemStatus.Pending;
                         // These handlers are attached only the first time an item enters the list,
                         // so re-adding it does not double the timers.
@@ -266,19 +280,22 @@ namespace Norvomex.Foundation.Download
 
         private Helper.Tuple<CoreItemInfo, LinkedList<CoreItemInfo>> GetNext()
         {
-            if (playtoTaskList.Count > 0)
+            lock (l)
             {
-                // The first eligible item in list order comes first, which is the most recently
-                // added one.
-                var next = playtoTaskList.Where(item => item.Status == default(CoreItemStatus) || item.Status == CoreItemStatus.Paused || item.Status == CoreItemStatus.Pending).ToList();
+                if (playtoTaskList.Count > 0)
+                {
+                    // The first eligible item in list order comes first, which is the most recently
+                    // added one.
+                    var next = playtoTaskList.Where(item => item.Status == default(CoreItemStatus) || item.Status == CoreItemStatus.Paused || item.Status == CoreItemStatus.Pending).ToList();
 
-                if (next == null || next.Count == 0)
-                    return null;
+                    if (next == null || next.Count == 0)
+                        return null;
 
-                return MakeTuple(next.FirstOrDefault(), playtoTaskList);
+                    return MakeTuple(next.FirstOrDefault(), playtoTaskList);
+                }
+
+                return null;
             }
-
-            return null;
         }
 
         private Helper.Tuple<CoreItemInfo, LinkedList<CoreItemInfo>> MakeTuple(CoreItemInfo info, LinkedList<CoreItemInfo> list)
@@ -321,7 +338,8 @@ namespace Norvomex.Foundation.Download
             downloader.DownloadStopping += s =>
             {
                 ManageFileRenaming(file, s);
-                s.FileInfo.Status = CoreItemStatus.Transferred;
+                if (file.Status != CoreItemStatus.Error)
+                    s.FileInfo.Status = CoreItemStatus.Transferred;
             };
 
             downloader.DownloadTimedOut += s => { s.FileInfo.Status = CoreItemStatus.Error; };
@@ -360,6 +378,8 @@ namespace Norvomex.Foundation.Download
             catch (Exception e)
             {
                 Logger.Error(e, "ManageFileName: Caught unexpected exception.");
+                file.Status = CoreItemStatus.Error;
+                return;
             }
 
             if (overwiteFile)
