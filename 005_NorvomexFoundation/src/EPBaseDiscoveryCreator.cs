@@ -10,7 +10,44 @@ namespace Norvomex.Foundation
     {
         private static EPBaseDeviceCom _EPBaseDeviceClass;
 
-        public static EPBaseDiscoveryCom EPBaseDiscovery { get; private set; }
+        private static EPBaseDiscoveryCom _EPBaseDiscovery;
+
+        private static readonly object _discoveryLock = new object();
+
+        public static EPBaseDiscoveryCom EPBaseDiscovery
+        {
+            get
+            {
+                if (_EPBaseDiscovery == null)
+                {
+                    try
+                    {
+                        CreateDiscovery();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
+                    }
+                }
+                return _EPBaseDiscovery;
+            }
+            private set { _EPBaseDiscovery = value; }
+        }
+
+        private static void CreateDiscovery()
+        {
+            lock (_discoveryLock)
+            {
+                if (_EPBaseDiscovery != null)
+                {
+                    return;
+                }
+                EPBaseDiscoveryCom discovery = _EPBaseDeviceClass.GetDiscoveryObject(EPDiscoveryType.EP_DISCOVERY_SOFTAP_DATA_SHARING | EPDiscoveryType.EP_DISCOVERY_IP_MULTICAST);
+                int initValue = 100;
+                discovery.Init("Evritra.NorvomexApp", ref initValue);
+                _EPBaseDiscovery = discovery;
+            }
+        }
 
         public static int GetLocalDeviceInfo (ref EPDeviceInfoCom devinfo)
         {
@@ -18,8 +55,8 @@ namespace Norvomex.Foundation
         }
 
         /// <summary>
-        /// Runs once on first use; if init fails, the exception is only logged and EPBaseDiscovery
-        /// stays null, so callers fail later when they use it.
+        /// Runs once on first use; if init fails, the exception is logged and EPBaseDiscovery
+        /// creation is tried again on its next access.
         /// </summary>
         static EPBaseDiscoveryCreator()
         {
@@ -38,9 +75,7 @@ namespace Norvomex.Foundation
 
                 // One discovery object covers both soft AP and IP multicast, matching the filter
                 // in GetSoftApDiscoveryInfo.
-                EPBaseDiscovery = _EPBaseDeviceClass.GetDiscoveryObject(EPDiscoveryType.EP_DISCOVERY_SOFTAP_DATA_SHARING | EPDiscoveryType.EP_DISCOVERY_IP_MULTICAST);
-                int initValue = 100;
-                EPBaseDiscovery.Init("Evritra.NorvomexApp", ref initValue);
+                CreateDiscovery();
 
                 Logger.Log(string.Format("Create EPHotspotDiscovery instance finished."), LOGSEVERITY.DETAIL);
 
