@@ -22,13 +22,15 @@ namespace Norvomex.Foundation.Helper
                 byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
                 byte[] rgbIV = Keys;
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
-                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
-
-                cStream.Write(inputByteArray, 0, inputByteArray.Length);
-                cStream.FlushFinalBlock();
-                return Convert.ToBase64String(mStream.ToArray());
+                using (DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider())
+                using (ICryptoTransform transform = dCSP.CreateEncryptor(rgbKey, rgbIV))
+                using (MemoryStream mStream = new MemoryStream())
+                using (CryptoStream cStream = new CryptoStream(mStream, transform, CryptoStreamMode.Write))
+                {
+                    cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                    cStream.FlushFinalBlock();
+                    return Convert.ToBase64String(mStream.ToArray());
+                }
             }
             catch (Exception)
             {
@@ -43,15 +45,17 @@ namespace Norvomex.Foundation.Helper
                 byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey);
                 byte[] rgbIV = Keys;
                 byte[] inputByteArray = Convert.FromBase64String(decryptString);
-                DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                using (DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider())
+                using (ICryptoTransform transform = DCSP.CreateDecryptor(rgbKey, rgbIV))
+                using (MemoryStream mStream = new MemoryStream())
+                using (CryptoStream cStream = new CryptoStream(mStream, transform, CryptoStreamMode.Write))
+                {
+                    cStream.Write(inputByteArray, 0, inputByteArray.Length);
 
-                cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                    cStream.FlushFinalBlock();
 
-                cStream.FlushFinalBlock();
-
-                return Encoding.UTF8.GetString(mStream.ToArray());
+                    return Encoding.UTF8.GetString(mStream.ToArray());
+                }
             }
             catch
             {
