@@ -1,5 +1,6 @@
 using Norvomex.Foundation.Core;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 
 namespace Norvomex.Foundation.Helper
@@ -30,10 +31,10 @@ namespace Norvomex.Foundation.Helper
             StringBuilder builder = new StringBuilder();
             builder.AppendLine("<?xml version=\"1.0\" encoding=\"US-ASCII\"?>");
             builder.AppendLine("<WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">");
-            builder.AppendLine(string.Format("    <name>{0}</name>", ssid));
+            builder.AppendLine(string.Format("    <name>{0}</name>", SecurityElement.Escape(ssid)));
             builder.AppendLine("    <SSIDConfig>");
             builder.AppendLine("        <SSID>");
-            builder.AppendLine(string.Format("<name>{0}</name>", ssid));
+            builder.AppendLine(string.Format("<name>{0}</name>", SecurityElement.Escape(ssid)));
             builder.AppendLine("        </SSID>");
             builder.AppendLine("    </SSIDConfig>");
             builder.AppendLine("    <connectionType>ESS</connectionType>");
@@ -53,7 +54,7 @@ namespace Norvomex.Foundation.Helper
             builder.AppendLine("                <protected>false</protected>");
             // With protected set to false, the passphrase goes in as plain text. WPA2PSK
             // passphrases must be 8 to 63 characters.
-            builder.AppendLine(string.Format("                <keyMaterial>{0}</keyMaterial>", passphrase));
+            builder.AppendLine(string.Format("                <keyMaterial>{0}</keyMaterial>", SecurityElement.Escape(passphrase)));
             builder.AppendLine("            </sharedKey>");
             builder.AppendLine("        </security>");
             builder.AppendLine("    </MSM>");
