@@ -64,6 +64,10 @@ namespace Norvomex.Foundation.HttpServer {
                     Logger.Trace("total reading time is:{0}", readDataTimer.ElapsedMilliseconds / 1000);
                 }
             };
+            readFileTask.RunWorkerCompleted += (send, args) => {
+                if (args.Error != null)
+                    Logger.Error("Reading response content failed: {0}", args.Error);
+            };
             readFileTask.RunWorkerAsync();
 
             Write(response, queue, readFileTask);
@@ -75,6 +79,7 @@ namespace Norvomex.Foundation.HttpServer {
             using (var writer = new BinaryWriter(response.UnderlyingStream)) {
                 writeDataTimer.Start();
                 while (true) {
+                    var busy = readDataTask.IsBusy;
                     byte[] data;
                     if (queue.TryDequeue(out data)) {
                         try {
@@ -87,7 +92,7 @@ namespace Norvomex.Foundation.HttpServer {
                         if (response.ContentTransferredChanged != null)
                             response.ContentTransferredChanged
                                 .Invoke(data.Length);
-                    } else if (readDataTask.IsBusy)
+                    } else if (busy)
                         Thread.Sleep(10);
                     else
                         break;
