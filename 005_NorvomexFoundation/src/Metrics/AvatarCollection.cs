@@ -129,9 +129,9 @@ namespace Norvomex.Foundation.Metrics
         /// <summary>%UL埋点－单个按钮</summary>
         public void ItemClick(string userAction, string pageName)
         {
-            // Unlike the event methods, this call ignores IsEnable and reaches the native library
-            // even before Initialize.
-            Avatar.TrackUserAction(userAction, pageName);
+            // Like the event methods, this call reaches the native library only while IsEnable is set.
+            if (IsEnable)
+                Avatar.TrackUserAction(userAction, pageName);
         }
 
         public void DoTrackEvent(string category, string action)
