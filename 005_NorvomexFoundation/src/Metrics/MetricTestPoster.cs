@@ -44,7 +44,7 @@ namespace Norvomex.Foundation.Metrics
                 string channel = string.Empty;
                 try
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\NorvoMex Technologies\NorvoMex");
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\NorvoMex Technologies\NorvoMex"))
                     if (key != null)
                     {
                         string channelValue = ((string)key.GetValue("Channel")).Trim();
