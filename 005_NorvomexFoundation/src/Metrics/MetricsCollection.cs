@@ -368,8 +368,8 @@ namespace Norvomex.Foundation.Metrics
                             // The name is split at its first space. For example, "Intel Ethernet
                             // I219" gives vendor "Intel" and model "Ethernet I219".
                             int pos = name.IndexOf(" ");
-                            string vendor = name.Substring(0, pos);
-                            string managedname = name.Substring(pos + 1);
+                            string vendor = pos < 0 ? name : name.Substring(0, pos);
+                            string managedname = pos < 0 ? "" : name.Substring(pos + 1);
                             wiredInfo = vendor + ";" + managedname + ";";
                             // Backslashes and single quotes are escaped so the name can sit inside
                             // the quoted WQL string literal below.
@@ -416,11 +416,11 @@ namespace Norvomex.Foundation.Metrics
                 {
                     foreach (NetworkInterface ni in nics)
                     {
-                        if (ni.Description.Equals(name) && ni.NetworkInterfaceType != NetworkInterfaceType.Ethernet)
+                        if (ni.Description.Equals(name) && ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                         {
                             int pos = name.IndexOf(" ");
-                            string vendor = name.Substring(0, pos);
-                            string managedname = name.Substring(pos + 1);
+                            string vendor = pos < 0 ? name : name.Substring(0, pos);
+                            string managedname = pos < 0 ? "" : name.Substring(pos + 1);
                             wirelessInfo = vendor + ";" + managedname + ";";
 
                             string escapedName = name.Replace("\\", "\\\\").Replace("'", "\\'");
