@@ -111,7 +111,8 @@ namespace Norvomex.Foundation.Metrics
         {
             TimeZone CurrTZ = TimeZone.CurrentTimeZone;
             DateTime now = DateTime.Now;
-            return CurrTZ.GetUtcOffset(now).ToString();
+            TimeSpan offset = CurrTZ.GetUtcOffset(now);
+            return (offset < TimeSpan.Zero ? "-" : "+") + Math.Abs(offset.Hours).ToString("00") + ":" + Math.Abs(offset.Minutes).ToString("00");
         }
 
         private static string Read(string name, bool perUser)
@@ -182,7 +183,7 @@ namespace Norvomex.Foundation.Metrics
             locale = arrItems[0];
             if (arrItems.Length > 1)
             {
-                country = arrItems[1];
+                country = arrItems.Length > 2 && arrItems[1].Length == 4 ? arrItems[2] : arrItems[1];
                 return;
             }
             country = arrItems[0];
