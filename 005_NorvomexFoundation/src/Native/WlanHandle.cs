@@ -26,8 +26,8 @@ namespace Norvomex.Foundation.Native
         protected override bool ReleaseHandle()
         {
             // SafeHandle calls this at most once, and only for a value other than 0 or -1. A
-            // nonzero native result maps to true here.
-            return Convert.ToBoolean(NativeMethods.WlanCloseHandle(handle, IntPtr.Zero));
+            // zero native result maps to true here.
+            return NativeMethods.WlanCloseHandle(handle, IntPtr.Zero) == 0;
         }
     }
 }
