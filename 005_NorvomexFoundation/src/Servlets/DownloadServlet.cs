@@ -301,7 +301,7 @@ namespace Norvomex.Foundation.Servlets
                 }
                 else
                 {
-                    return;
+                    break;
                 }
             }
 
