@@ -71,6 +71,9 @@ namespace Norvomex.Foundation.Servlets
             }
             catch
             {
+                response.StatusCode = 500;
+                context.IsHandled = true;
+                context.Handler = this;
             }
         }
 
