@@ -80,13 +80,13 @@ namespace Norvomex.Foundation
         public static IntPtr GetWindowsHWNDbyTitle(string title)
         {
             SearchData data = new SearchData { Title = title };
-            // SearchData is a class, so the handle set by EnumProc is visible in data after
+            // SearchData is passed by ref, so the handle set by EnumProc is visible in data after
             // enumeration.
             EnumWindows(new EnumWindowsProc(EnumProc), ref data);
             return data.hWnd;
         }
 
-        private class SearchData
+        private struct SearchData
         {
             // Searchparameters
             public string Title;
