@@ -146,8 +146,11 @@ namespace Norvomex.Service
                             break;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logger.Error("Main: install/uninstall failed: {0}", ex);
+                    Console.Error.WriteLine(ex.Message);
+                    Environment.ExitCode = 1;
                 }
             }
             else
