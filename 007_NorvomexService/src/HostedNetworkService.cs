@@ -35,6 +35,7 @@ namespace Norvomex.Service
                     var nativeManager = new HostedNetworkManager();
                     if ( !nativeManager.IsHostedNetworkFunctionAvailable )
                     {
+                        nativeManager.Dispose();
                         // The working directory is set to the entry assembly's folder before that
                         // load.
                         Environment.CurrentDirectory = Path.GetDirectoryName( Assembly.GetEntryAssembly().Location );
