@@ -49,7 +49,7 @@ namespace Norvomex.Updater
 			{
 				var app = Application.Current as App;
 				if(app != null
-					 && !app._ToRunInBackground)
+					 && app._ToRunInBackground)
 				{
 					System.Threading.Thread.Sleep(timeout);
 				}
@@ -193,6 +193,7 @@ namespace Norvomex.Updater
 			catch (System.Exception ex)
 			{
 				_Logger.Error(ex);
+				Shutdown();
 			}
 		}
 
