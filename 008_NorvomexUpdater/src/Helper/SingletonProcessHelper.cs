@@ -83,10 +83,11 @@ namespace Norvomex.Updater.Helper
         {
             string sUserName = "";
             SelectQuery oQuery = new SelectQuery("Select * from Win32_Process WHERE processID=" + pID);
-            ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oQuery);
+            using (ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oQuery))
             try
             {
-                foreach (ManagementObject oManagementObject in oSearcher.Get())
+                using (ManagementObjectCollection oResults = oSearcher.Get())
+                foreach (ManagementObject oManagementObject in oResults)
                 {
                     ManagementBaseObject oInvokeParameters = null;
                     oInvokeParameters = oManagementObject.GetMethodParameters("GetOwner");
