@@ -378,7 +378,7 @@ namespace Norvomex.Updater.Models
         {
             get
             {
-                return "[0-9]+.[0-9]+.[0-9]+.[0-9]+";
+                return @"[0-9]+\.[0-9]+\.[0-9]+\.[0-9]+";
             }
         }
 
