@@ -492,7 +492,7 @@ namespace Norvomex.Updater.Models
                     _CheckInternetConnectionClient.Dispose(); 
                     _CheckInternetConnectionClient = null;
                     _DownloadWebSubscriptionClient.Dispose();
-                    _CheckInternetConnectionClient = null;
+                    _DownloadWebSubscriptionClient = null;
                     _DownloadWebPackageClient.Dispose();
                     _DownloadWebPackageClient = null;
                     _DownloadWebPackageProgress = 0.0;
@@ -570,7 +570,7 @@ namespace Norvomex.Updater.Models
                 {
                     if (File.Exists(UpdateConfig.PackageFilePath))
                     {
-                        _TryToDeleteFiles(_StorageFolder, UpdateConfig.PackageFilePath);
+                        _TryToDeleteFiles(_StorageFolder, Path.GetFileName(UpdateConfig.PackageFilePath));
                     }
 
                     bool isCheckPackageMD5Valid = CheckPackageMD5.CheckInstallPackageMD5(_PackageTempFilePath, _WebPackageMD5);
@@ -578,10 +578,11 @@ namespace Norvomex.Updater.Models
                     if (App.ToVerify ? (isCheckPackageMD5Valid && isTrustStatusValid) : true)
                     {
                         _TryToRenameFile(_PackageTempFilePath, UpdateConfig.PackageFilePath);
+                        bool isRenamed = !File.Exists(_PackageTempFilePath) && File.Exists(UpdateConfig.PackageFilePath);
                         IsActionFinished = true;
-                        IsActionSuccessful = true;
+                        IsActionSuccessful = isRenamed;
                         TotalProgress = UpdateConfig.ProgressEnd;
-                        Phase = UpdatePhase.Finished;
+                        Phase = isRenamed ? UpdatePhase.Finished : UpdatePhase.Failed;
                         _NotifyRegistersWhenStatusUpated();
                     }
                     else
@@ -593,12 +594,20 @@ namespace Norvomex.Updater.Models
                                                               string.Format("package MD5 is {0}, and Package Certificate is {1}.", 
                                                                             isCheckPackageMD5Valid?"valid":"invalid",
                                                                             isTrustStatusValid?"valid":"invalid"));
+                        IsActionFinished = true;
+                        IsActionSuccessful = false;
+                        TotalProgress = UpdateConfig.ProgressEnd;
+                        _NotifyRegistersWhenStatusUpated();
                     }
                 }
                 else
                 {
                     _Logger.Warn("_OnDownloadWebPackageCompleted Error Message = " + e.Error.Message);
                     MetricsWrapper.ReportSelfUpdateStatus(_InstalledPackageVersion, _WebPackageVersion, false, e.Error.Message);
+                    IsActionFinished = true;
+                    IsActionSuccessful = false;
+                    TotalProgress = UpdateConfig.ProgressEnd;
+                    _NotifyRegistersWhenStatusUpated();
                 }
 
                 _TryToDeleteFiles(_StorageFolder, UpdateConfig.PackageTempFileFilterPattern);
@@ -639,6 +648,7 @@ namespace Norvomex.Updater.Models
                     {
                         _WebPackageURL = string.Format(UpdateConfig.WebRequestFormat, subscription.Address, DateTime.Now.Ticks);
                         _WebPackageMD5 = subscription.MD5;
+                        _WebPackageVersion = webPackageVersion;
                         isValid = true;
                     }
                 }
@@ -668,7 +678,11 @@ namespace Norvomex.Updater.Models
                     return toKeepStable;
                 }
 
-                string strInstallDate = ((string)Registry.LocalMachine.OpenSubKey(UpdateConfig.InstallDateTimeKey).GetValue(UpdateConfig.InstallDateTimeValueName)).Trim();
+                string strInstallDate;
+                using (RegistryKey installDateKey = Registry.LocalMachine.OpenSubKey(UpdateConfig.InstallDateTimeKey))
+                {
+                    strInstallDate = ((string)installDateKey.GetValue(UpdateConfig.InstallDateTimeValueName)).Trim();
+                }
                 DateTime installDate = DateTime.ParseExact(strInstallDate, "G", CultureInfo.InvariantCulture);
                 toKeepStable = (DateTime.Now - installDate).TotalDays < days;
             }
@@ -825,8 +839,10 @@ namespace Norvomex.Updater.Models
             string channel = UpdateConfig.DefaultChannelValue;
             try
             {
-                RegistryKey channelKey = Registry.LocalMachine.OpenSubKey(UpdateConfig.InstalledPackageChannelKey);
-                channel = ((string)channelKey.GetValue(UpdateConfig.InstalledPackageChannelValueName)).Trim();
+                using (RegistryKey channelKey = Registry.LocalMachine.OpenSubKey(UpdateConfig.InstalledPackageChannelKey))
+                {
+                    channel = ((string)channelKey.GetValue(UpdateConfig.InstalledPackageChannelValueName)).Trim();
+                }
             }
             catch
             {
