@@ -51,7 +51,7 @@ namespace Norvomex.Reporter.Helpers
                     {
                         if (rawParameter.ToLower().Trim().StartsWith(flag.ToLower()))
                         {
-                            value = rawParameter.Substring(flag.Length);
+                            value = rawParameter.TrimStart().Substring(flag.Length);
                         }
                     }
                 }
