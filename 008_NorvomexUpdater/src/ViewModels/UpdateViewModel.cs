@@ -151,8 +151,9 @@ namespace Norvomex.Updater.ViewModels
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            _Logger.Error(ex);
                             args = new MannualCheckUpdateEventArgs(false, null);
                         }
                         CheckingProgress = 100;
@@ -222,6 +223,11 @@ namespace Norvomex.Updater.ViewModels
                                                                        {
 
                                                                            _Logger.Info("Got some exception during update process, trying to restart whole update process according to command parameter...");
+
+                                                                           for (int i = 0; i < Models.UpdateConfig.CheckInternetConnectionIntervalTimes && !_ToStopMonitoringInternetConnection; i++)
+                                                                           {
+                                                                               Thread.Sleep(Models.UpdateConfig.CheckInternetConnectionIntervalSlice);
+                                                                           }
 
                                                                            _Restart();
                                                                        }
@@ -366,11 +372,11 @@ namespace Norvomex.Updater.ViewModels
 
         private void _StartMonitoringNetworkConnection()
         {
+            _ToStopMonitoringInternetConnection = false;
             ThreadPool.QueueUserWorkItem((state) =>
                                  {
                                      try
                                      {
-                                         _ToStopMonitoringInternetConnection = false;
                                          _LastInternetConnectionState = _IsInternetConnctionAvailable();
                                          while (!_ToStopMonitoringInternetConnection)
                                          {
