@@ -59,10 +59,10 @@ namespace Norvomex
 				// Files show their size. Directories show the count of direct children from
 				// ListFiles, which includes hidden entries and subfolders.
 				if (!existingImagePath.IsDirectory) {
-					ticketCode1.Text = (Math.Round (((existingImagePath.Length ()) / 1048511.058), 2)).ToString () + "MB";					      
+					ticketCode1.Text = (Math.Round (((existingImagePath.Length ()) / 1048576.0), 2)).ToString () + "MB";					      
 					imageViewOfBrowsing.SetImageResource (Resource.Drawable.fileicon);
 				} else {
-					ticketCode1.Text = existingImagePath.ListFiles().Length +" Items"; 
+					ticketCode1.Text = (existingImagePath.ListFiles() ?? new File[0]).Length +" Items"; 
 					imageViewOfBrowsing.Visibility = ViewStates.Visible;	
 					imageViewOfBrowsing.SetImageResource (Resource.Drawable.foldericon);
 				}
@@ -197,7 +197,7 @@ namespace Norvomex
 		/// skipped with all their contents.
 		/// </summary>
 		public void listF(String directoryName, List<Java.IO.File> files) {
-			foreach(Java.IO.File file in new Java.IO.File(directoryName).ListFiles())
+			foreach(Java.IO.File file in new Java.IO.File(directoryName).ListFiles() ?? new Java.IO.File[0])
 			{
 				if (file.IsFile && file.IsHidden==false) {
 					files.Add(file);
