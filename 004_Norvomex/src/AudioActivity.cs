@@ -169,7 +169,10 @@ namespace Norvomex
 					} 
 				}
 				//free the cursor
-				query.Close();
+				if (query != null)
+				{
+					query.Close();
+				}
 				string[] resultsArray = results.ToArray();
 				File[] myFileslist = new File[resultsArray.Length];
 				for (int i = 0; i < resultsArray.Length; i++) {
@@ -232,9 +235,9 @@ namespace Norvomex
 			var nameOfBrowsing = view.FindViewById<CheckedTextView> (Resource.Id.nameofmusic);
 			File existingImagePath = new File(MusicHelpers.musicPaths [position]);
 			nameOfBrowsing.Text = existingImagePath.Name;
-			// The length in bytes is divided by 1048511.058 and rounded to two decimals, then
+			// The length in bytes is divided by 1048576 and rounded to two decimals, then
 			// shown with an "MB" suffix.
-			imageViewOfBrowsing.Text = (Math.Round (((existingImagePath.Length ()) / 1048511.058), 2)).ToString () + "MB";
+			imageViewOfBrowsing.Text = (Math.Round (((existingImagePath.Length ()) / 1048576.0), 2)).ToString () + "MB";
 			// The check mark follows selectedItemsPaths. Recycled views get it set explicitly both
 			// ways, so an old state is not carried into a new row.
 			if (MusicHelpers.selectedItemsPaths.Contains (existingImagePath.Path.ToString ())) {
