@@ -195,7 +195,7 @@ namespace Norvomex
 			var imageViewOfBrowsing = view.FindViewById<ImageView> (Resource.Id.fileiconImg);		
 			File existingImagePath = new File(picturesActivity.AllPictures.myListPaths.ToArray()[position]);
 			ticketCode.Text = existingImagePath.Name;
-			ticketCode1.Text = (Math.Round (((existingImagePath.Length ()) / 1048511.058), 2)).ToString () + "MB";					      
+			ticketCode1.Text = (Math.Round (((existingImagePath.Length ()) / 1048576.0), 2)).ToString () + "MB";					      
 			// The image is decoded on the UI thread each time a row is bound, and again when a
 			// view is recycled.
 			imageViewOfBrowsing.SetImageBitmap(BitmapHelpers.LoadAndResizeBitmap (existingImagePath.Path, 70, 70));	
