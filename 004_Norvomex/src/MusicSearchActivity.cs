@@ -94,7 +94,7 @@ namespace Norvomex
 			nameOfBrowsing.SetTextColor (Color.Black);
 			File existingImagePath = new File(MusicHelpers.searchedItemsPaths.ToArray()[position]);
 			nameOfBrowsing.Text = existingImagePath.Name;
-			imageViewOfBrowsing.Text = (Math.Round (((existingImagePath.Length ()) / 1048511.058), 2)).ToString () + "MB";
+			imageViewOfBrowsing.Text = (Math.Round (((existingImagePath.Length ()) / 1048576.0), 2)).ToString () + "MB";
 			// Compares the full path, because selectedItemsPaths stores the same path strings that
 			// musicPaths holds.
 			if (MusicHelpers.selectedItemsPaths.Contains (existingImagePath.Path)) {
