@@ -95,7 +95,7 @@ namespace Norvomex
 
 			// Bytes divided by this constant and rounded to two places, e.g. 2097022 bytes gives 2
 			// "MB".
-			sizeTextView.Text = System.Math.Round((file.Length())/1048511.058,2) + "MB";
+			sizeTextView.Text = System.Math.Round((file.Length())/1048576.0,2) + "MB";
 			checkBox.Text = file.Name;
 
 			if (documentActivity.AllDocuments.SelectedItemsPaths.Contains (file.Path.ToString())) 
