@@ -199,7 +199,7 @@ namespace Norvomex
                             // Divides the byte length and rounds to two decimals; the adapter
                             // shows the result with an "MB" suffix. A file that cannot be read has
                             // a length of 0, so it shows as 0.
-                            ad.apkSize[i] = System.Math.Round((file.Length() / (1048511.058)), 2);
+                            ad.apkSize[i] = System.Math.Round((file.Length() / (1048576.0)), 2);
 
                         }
                     }//if
