@@ -245,7 +245,7 @@ namespace Norvomex
 
             nameview.Text = f.Name;
 
-            sizeview.Text = Math.Round((f.Length() / 1048511.058), 2).ToString() + "MB";
+            sizeview.Text = Math.Round((f.Length() / 1048576.0), 2).ToString() + "MB";
 
 
 
