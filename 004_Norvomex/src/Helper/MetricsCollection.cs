@@ -118,7 +118,7 @@ namespace Norvomex.Helper
         {
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\EVRITRA\NorvoMex");
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\EVRITRA\NorvoMex"))
                 if (regKey != null)
                 {
                     int metrics_Enable = (int)regKey.GetValue("MetricsCollection", -1);
