@@ -72,6 +72,21 @@ namespace Norvomex.Tests.Client
         }
 
         [Fact]
+        public void RenameAfterTheListWasClosedIsKept()
+        {
+            // Closing the list disposes the store; reopening it uses the same store again.
+            var store = Open();
+            var record = Trust(store, "Phone-U");
+            store.Dispose();
+
+            record.Name = "Phone-V";
+            Assert.True(store.UpdateRecord(record));
+            var listed = Assert.Single(store.GetAllRecords(), r => r.Id == record.Id);
+            store.Dispose();
+            Assert.Equal("Phone-V", listed.Name);
+        }
+
+        [Fact]
         public void RemoveAllLeavesNoneAlsoAfterARestart()
         {
             var store = Open();
