@@ -85,12 +85,14 @@ namespace Norvomex.View
 
         private void OnFolderBrowserShow(NotificationMessageAction<string> message)
         {
-            FolderBrowserDialog fbd = new FolderBrowserDialog();
-            fbd.SelectedPath = message.Notification;
-            // The chosen path is passed back only on OK; cancel leaves the path unchanged.
-            if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (FolderBrowserDialog fbd = new FolderBrowserDialog())
             {
-                message.Execute(fbd.SelectedPath);
+                fbd.SelectedPath = message.Notification;
+                // The chosen path is passed back only on OK; cancel leaves the path unchanged.
+                if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    message.Execute(fbd.SelectedPath);
+                }
             }
         }
         
