@@ -169,7 +169,7 @@ namespace Norvomex.View
             this.Loaded -= Page_Loaded;
             // Posts only for this one install channel, matched case-insensitively, and only when
             // an internet connection is available.
-            if(Norvomex.Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLower().Equals("ironsrc")
+            if(Norvomex.Foundation.Core.ConfigurationManager.CurrentConfiguration.Channel.ToLowerInvariant().Equals("ironsrc")
                 && Norvomex.Helper.InternetConnctionHelper.IsInternetConnctionAvailable())
             {
                 Foundation.Metrics.ChannelInstallCollection.PostData();
