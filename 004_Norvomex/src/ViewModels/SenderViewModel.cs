@@ -483,7 +483,7 @@ namespace Norvomex.ViewModels
                     Logger.LogMethodEntry(LOGSEVERITY.DEBUG);
 
                     _DeviceSignalScanner.Stop();
-                    DevicesCollection.Clear();
+                    DispatcherHelper.CheckBeginInvokeOnUI(() => DevicesCollection.Clear());
 
                     Logger.LogMethodExit(LOGSEVERITY.DEBUG);
                 }
