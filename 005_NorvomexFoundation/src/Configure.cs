@@ -67,10 +67,12 @@ namespace Norvomex.Foundation
             try
             {
                 RegistryKey reg = Registry.CurrentUser;
-                RegistryKey softwarekey = reg.OpenSubKey("SOFTWARE", true);
-                RegistryKey Lenovokey = softwarekey.CreateSubKey(@"Evritra\NorvoMex");
-                Lenovokey.SetValue(_RegisterKey, rootPath);
-                ret = true;
+                using (RegistryKey softwarekey = reg.OpenSubKey("SOFTWARE", true))
+                using (RegistryKey Lenovokey = softwarekey.CreateSubKey(@"Evritra\NorvoMex"))
+                {
+                    Lenovokey.SetValue(_RegisterKey, rootPath);
+                    ret = true;
+                }
             }
             catch(Exception ex)
             {
