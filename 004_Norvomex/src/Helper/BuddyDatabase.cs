@@ -4,6 +4,7 @@ using Norvomex.Model;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -104,7 +105,7 @@ namespace Norvomex.Helper
                 _temp_tableRowData.AppendFormat("'{0}',", _EscapeSqlValue(record.Name));
                 // This fixed format is the text stored in the datetime column; it has no fraction
                 // of a second, so sub-second precision is lost.
-                _temp_tableRowData.AppendFormat("'{0}'", record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss"));
+                _temp_tableRowData.AppendFormat("'{0}'", record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
             }
             catch (Exception e)
             {
