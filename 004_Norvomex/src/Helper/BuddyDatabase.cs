@@ -159,13 +159,18 @@ namespace Norvomex.Helper
 
                     records.Add(record);
                 }
-                // The reader is closed only when reading succeeds; on an exception it is left
-                // open, and any rows read so far are still returned.
-                reader.Close();
             }
             catch (Exception e)
             {
                 Logger.Error(e.Message);
+            }
+            finally
+            {
+                // Closed on an exception too; any rows read so far are still returned.
+                if (reader != null)
+                {
+                    reader.Close();
+                }
             }
             return records;
         }
