@@ -1,9 +1,13 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using GalaSoft.MvvmLight.Threading;
 using Norvomex.Foundation.Core;
 using Norvomex.Helper;
 using Norvomex.Model;
+using Norvomex.Models;
 using Xunit;
 
 namespace Norvomex.Tests.Client
@@ -75,6 +79,34 @@ namespace Norvomex.Tests.Client
             Assert.Equal(100, item.Progress);
             item.BytesTransferred = 400;
             Assert.Equal(100, item.Progress);
+        }
+
+        [Fact]
+        public void HistoryRecordIsReadBackWhenTheTimeSeparatorIsADot()
+        {
+            // The regional settings may make the time separator a dot.
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var saved = Thread.CurrentThread.CurrentCulture;
+            DispatcherHelper.Initialize();
+            var database = SQLiteDatabaseHelper.GetInstance(Path.Combine(dir, "History.db"), HistoryDatabase.TableName, HistoryDatabase.TableRowStructure);
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                var sent = new HistoryRecord { Guid = "h1", Timestamp = new DateTime(2026, 3, 4, 5, 6, 7), DeviceName = "Phone-H", ItemFullPath = Path.Combine(dir, "a.txt") };
+                Assert.True(database.AddRowDataToTable(HistoryDatabase.ConstructTableRowData(sent)));
+
+                var records = HistoryDatabase.ParseRecordsFromDataReader(
+                    database.QueryDataFromTable(HistoryDatabase.ConstructTableQueryCondition(DateTime.Now, 0)));
+
+                var read = Assert.Single(records);
+                Assert.Equal(sent.Timestamp, read.Timestamp);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+                database.Dispose();
+            }
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Norvomex.Foundation.Core;
 using Norvomex.Helper;
 using Norvomex.Model;
@@ -53,6 +55,28 @@ namespace Norvomex.Tests.Client
             finally
             {
                 restarted.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TrustedDeviceIsListedWhenTheTimeSeparatorIsADot()
+        {
+            // The regional settings may make the time separator a dot.
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var saved = Thread.CurrentThread.CurrentCulture;
+            var store = Open();
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                var record = Trust(store, "Phone-T");
+
+                Assert.Single(store.GetAllRecords(), r => r.Id == record.Id);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+                store.Dispose();
             }
         }
 
