@@ -70,10 +70,10 @@ namespace Norvomex.Foundation.Helper
             StringBuilder builder = new StringBuilder();
             builder.AppendLine("<?xml version=\"1.0\" encoding=\"US-ASCII\"?>");
             builder.AppendLine("<WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">");
-            builder.AppendLine(string.Format("    <name>{0}</name>", ssid));
+            builder.AppendLine(string.Format("    <name>{0}</name>", SecurityElement.Escape(ssid)));
             builder.AppendLine("    <SSIDConfig>");
             builder.AppendLine("        <SSID>");
-            builder.AppendLine(string.Format("<name>{0}</name>", ssid));
+            builder.AppendLine(string.Format("<name>{0}</name>", SecurityElement.Escape(ssid)));
             builder.AppendLine("        </SSID>");
             builder.AppendLine("    </SSIDConfig>");
             builder.AppendLine("    <connectionType>ESS</connectionType>");
