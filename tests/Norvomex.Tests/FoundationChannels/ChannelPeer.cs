@@ -99,6 +99,19 @@ namespace Norvomex.Tests.FoundationChannels
         }
 
         /// <summary>
+        /// Sends folders in one folder message whose contents carry no session ID, as a phone does.
+        /// </summary>
+        public void SendFoldersWithoutSession(params string[] paths)
+        {
+            var session = new CoreSession(context, Guid.NewGuid().ToString("N"), paths.Length);
+            context.OutgoingSessions.Add(session);
+            var folders = paths.Select(path => new CoreDirectoryInfo(path, true) { ShareType = CoreShareType.Send, Status = CoreItemStatus.Pending, Context = context, Session = session }).ToList();
+            folders.ForEach(d => { d.Length = d.ActualLength; session.AddItem(d); });
+            HttpServerStarter.Instance.Start();
+            context.CommandChannel.SendAsync(new FolderMessage(context.TargetDevice, folders.Select(d => d.ToFolderMessageContent(null))));
+        }
+
+        /// <summary>
         /// Asks the connected peer to let this one browse its files, as a phone does.
         /// </summary>
         public void RequestRemoteView()

@@ -84,6 +84,24 @@ namespace Norvomex.Tests.FoundationChannels
         }
 
         [Fact]
+        public void FoldersWithoutASessionIDAllArrive()
+        {
+            string first = Path.GetDirectoryName(Write(Path.Combine(peers.Root, "nosession", "first", "one.dat"), 1000));
+            string second = Path.GetDirectoryName(Write(Path.Combine(peers.Root, "nosession", "second", "two.dat"), 2000));
+            int b = peers.B.Log.Length;
+            Connect(false);
+            try
+            {
+                peers.A.SendFoldersWithoutSession(first, second);
+                Expect(peers.B, b, "item first Transferred", "item second Transferred");
+            }
+            finally
+            {
+                Disconnect();
+            }
+        }
+
+        [Fact]
         public void SecurePairingRefusesAWrongPassphraseThenPairsAndSendsEncrypted()
         {
             string file = Write(Path.Combine(peers.Root, "secret.bin"), 150000);
