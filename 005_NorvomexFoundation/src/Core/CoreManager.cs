@@ -601,6 +601,9 @@ namespace Norvomex.Foundation.Core
 
                 Logger.Error("Connect: Unable to connect to {0}:{1}", context.TargetDevice.CurrentEndPoint.EndPoint.Address, CoreManager.UnsecurePort);
 
+                if (context.Status == CoreContextStatus.Canceled)
+                    return;
+
                 // A reconnect from LosingConnection that fails ends as Disconnected and sends no
                 // failure metric. Only a first connect counts as Failed.
                 if (context.Status == CoreContextStatus.LosingConnection)
