@@ -134,12 +134,15 @@ namespace Norvomex.Foundation.Download
                 workerSignal.WaitOne();
             }
 
-            foreach (var item in playtoTaskList.Where(i => i.Status == CoreItemStatus.Pending || i.Status == CoreItemStatus.Paused))
+            lock (l)
             {
-                item.Status = CoreItemStatus.Canceled;
-            }
+                foreach (var item in playtoTaskList.Where(i => i.Status == CoreItemStatus.Pending || i.Status == CoreItemStatus.Paused))
+                {
+                    item.Status = CoreItemStatus.Canceled;
+                }
 
-            playtoTaskList.Clear();
+                playtoTaskList.Clear();
+            }
         }
 
         private readonly object l = new object();
