@@ -56,6 +56,46 @@ namespace Norvomex.Tests.FoundationChannels
         }
 
         [Fact]
+        public void ContextClosesTheChannelItReplacesFromAnotherAddress()
+        {
+            var listener = new TcpListener(IPAddress.Any, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var oldPeer = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0));
+            oldPeer.Connect(IPAddress.Loopback, port);
+            var oldChannel = new CommandChannel(listener.AcceptTcpClient());
+            var newPeer = new TcpClient("127.0.0.1", port);
+            var newChannel = new CommandChannel(listener.AcceptTcpClient());
+            SynchronizationContext current = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            var context = new CoreContext();
+            SynchronizationContext.SetSynchronizationContext(current);
+            try
+            {
+                context.CommandChannel = oldChannel;
+                context.CommandChannel = newChannel;
+
+                // The old connection then breaks, and its next send fails; the context now lives
+                // on the new one.
+                oldPeer.LingerState = new LingerOption(true, 0);
+                oldPeer.Close();
+                Thread.Sleep(200);
+                oldChannel.SendAsync(new SkipMessage(new CoreDevice { ID = "peer" }, new SkipMessageContent { ID = "record-1" }));
+                Thread.Sleep(1000);
+
+                Assert.Equal(CoreContextStatus.Connecting, context.Status);
+            }
+            finally
+            {
+                context.UnregisterHandlers();
+                oldChannel.Close();
+                newChannel.Close();
+                newPeer.Close();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void PacketHeaderParsesOnlySixBytes()
         {
             Assert.Throws<ArgumentException>(() => PacketHeader.Parse(new byte[7]));
