@@ -194,8 +194,6 @@ namespace Norvomex.Bulletin.Internal
             Version ver = null;
             try
             {
-                // The dots in the pattern are unescaped, so any character is accepted between the
-                // numbers.
                 Regex rx = new Regex(VersionRegularPattern);
                 Match match = rx.Match(FileVersionInfo.GetVersionInfo(OSCoreFileFullPath).FileVersion);
                 // An empty match makes the Version constructor throw, which lands in the default
@@ -298,7 +296,7 @@ namespace Norvomex.Bulletin.Internal
         {
             get
             {
-                return @"[0-9]+.[0-9]+.[0-9]+.[0-9]+";
+                return @"[0-9]+\.[0-9]+\.[0-9]+\.[0-9]+";
             }
         }
 
