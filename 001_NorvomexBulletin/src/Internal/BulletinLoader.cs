@@ -47,10 +47,16 @@ namespace Norvomex.Bulletin.Internal
         {
             // Runs on a thread pool thread and returns at once. LoadingLock makes overlapping
             // calls run one after another; each call starts from an empty dictionary.
+            object loadingLock = this.LoadingLock ?? new object();
             ThreadPool.QueueUserWorkItem(delegate
             {
-                lock (this.LoadingLock)
+                lock (loadingLock)
                 {
+                    if (this.bulletins == null)
+                    {
+                        return;
+                    }
+
                     this.bulletins.Clear();
 
                     var matchedItemGuids = this.GetMatchedItemGuids();
@@ -80,10 +86,16 @@ namespace Norvomex.Bulletin.Internal
             // readTimes replaces the stored count rather than adding to it. The event is raised
             // only for a bulletin that is currently loaded, but the history entry is recorded in
             // every case.
+            object updatingLock = this.UpdatingLock ?? new object();
             ThreadPool.QueueUserWorkItem(delegate
             {
-                lock (this.UpdatingLock)
+                lock (updatingLock)
                 {
+                    if (this.readHistory == null)
+                    {
+                        return;
+                    }
+
                     if (this.Bulletins.ContainsKey(itemGuid))
                     {
                         var locobj = this.Bulletins[itemGuid];
