@@ -115,8 +115,9 @@ namespace Norvomex.Updater.Helper
             string sLoginName = string.Empty;
             try
             {
-                ManagementClass oManagementClass = new ManagementClass("Win32_ComputerSystem");
-                foreach (ManagementObject oManagementObject in oManagementClass.GetInstances())
+                using (ManagementClass oManagementClass = new ManagementClass("Win32_ComputerSystem"))
+                using (ManagementObjectCollection oInstances = oManagementClass.GetInstances())
+                foreach (ManagementObject oManagementObject in oInstances)
                 {
                     // With no interactive session UserName can be null; ToString then throws, and
                     // the catch returns an empty name.
