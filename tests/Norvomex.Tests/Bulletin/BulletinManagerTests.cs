@@ -93,6 +93,14 @@ namespace Norvomex.Tests.Bulletin
         }
 
         [Fact]
+        public void ASecondDisposeIsHarmless()
+        {
+            var manager = BulletinManager.CreateInstance("http://127.0.0.1/bulletin", _root);
+            manager.Dispose();
+            manager.Dispose();
+        }
+
+        [Fact]
         public void UpdateRefusesAnUnsignedSourceAndReportsTheCheckAsFailed()
         {
             Directory.Delete(Path.Combine(_root, "cache"), true);
