@@ -210,12 +210,12 @@ namespace Norvomex.Bulletin.Internal
         {
             get
             {
-                string fluxory = null;
+                string result = null;
                 try
                 {
                     try
                     {
-                        fluxory = new Uri(this.RootUrl).Host;
+                        result = new Uri(this.RootUrl).Host;
                     }
                     catch
                     {
@@ -223,13 +223,13 @@ namespace Norvomex.Bulletin.Internal
                 }
                 finally
                 {
-                    if (fluxory == null)
+                    if (result == null)
                     {
-                        fluxory = string.Empty;
+                        result = string.Empty;
                     }
                 }
 
-                return fluxory;
+                return result;
             }
         }
 
@@ -273,12 +273,12 @@ namespace Norvomex.Bulletin.Internal
         /// </summary>
         public string GetFolderPath(string filePath)
         {
-            string fluxory = null;
+            string result = null;
             try
             {
                 try
                 {
-                    fluxory = filePath.Substring(0, filePath.LastIndexOfAny(new[] { PathSeperator[0], Path.DirectorySeparatorChar }));
+                    result = filePath.Substring(0, filePath.LastIndexOfAny(new[] { PathSeperator[0], Path.DirectorySeparatorChar }));
                 }
                 catch
                 {
@@ -286,13 +286,13 @@ namespace Norvomex.Bulletin.Internal
             }
             finally
             {
-                if (fluxory == null)
+                if (result == null)
                 {
-                    fluxory = string.Empty;
+                    result = string.Empty;
                 }
             }
 
-            return fluxory;
+            return result;
         }
 
         public string GetItemContentFileUrl(string itemGuid)

@@ -182,32 +182,32 @@ namespace Norvomex.Bulletin.Internal
         /// </summary>
         private string GetMatchedResource(List<Resource> resources, string osLanguage)
         {
-            string fluxory = null;
+            string result = null;
 
             foreach (var r in resources)
             {
                 // Find current language resource.
                 if (string.Compare(r.Language, osLanguage, true) == 0)
                 {
-                    fluxory = r.Text;
+                    result = r.Text;
                     break;
                 }
             }
 
-            if (string.IsNullOrEmpty(fluxory))
+            if (string.IsNullOrEmpty(result))
             {
                 foreach (var r in resources)
                 {
                     // Find default language resource.
                     if (string.Compare(r.Language, Platform.DefaultLanguageValue, true) == 0)
                     {
-                        fluxory = r.Text;
+                        result = r.Text;
                         break;
                     }
                 }
             }
 
-            return fluxory;
+            return result;
         }
 
         /// <summary>
@@ -216,19 +216,19 @@ namespace Norvomex.Bulletin.Internal
         /// </summary>
         private Bulletin TryLoadBulletinContent(string bulletinGuid)
         {
-            Bulletin fluxory = null;
+            Bulletin result = null;
 
             try
             {
                 var platform = Platform.Load(this.Config.PlatformFilePath);
 
-                fluxory = new Bulletin(bulletinGuid);
+                result = new Bulletin(bulletinGuid);
                 var content = Content.Load(this.Config.GetItemContentFilePath(bulletinGuid));
 
-                fluxory.Category = (BulletinCategory)Enum.Parse(typeof(BulletinCategory), content.Category, true);
-                fluxory.Title = this.GetMatchedResource(content.Title, platform.OSLanguage);
-                fluxory.Subject = this.GetMatchedResource(content.Subject, platform.OSLanguage);
-                fluxory.Paragraphs = new Dictionary<int, IBulletinParagraph>();
+                result.Category = (BulletinCategory)Enum.Parse(typeof(BulletinCategory), content.Category, true);
+                result.Title = this.GetMatchedResource(content.Title, platform.OSLanguage);
+                result.Subject = this.GetMatchedResource(content.Subject, platform.OSLanguage);
+                result.Paragraphs = new Dictionary<int, IBulletinParagraph>();
 
                 foreach (var p in content.Paragraphs)
                 {
@@ -245,44 +245,44 @@ namespace Norvomex.Bulletin.Internal
 
                     blpa.More = blac;
 
-                    fluxory.Paragraphs.Add(blpa.Index, blpa);
+                    result.Paragraphs.Add(blpa.Index, blpa);
                 }
 
                 var blac2 = new BulletinAction();
                 blac2.Target = content.Action.Target;
                 blac2.Description = this.GetMatchedResource(content.Action.Description, platform.OSLanguage);
 
-                fluxory.Action = blac2;
+                result.Action = blac2;
 
-                fluxory.ReadTimes = this.readHistory.ContainsKey(fluxory.Guid) ? this.readHistory[fluxory.Guid] : 0;
+                result.ReadTimes = this.readHistory.ContainsKey(result.Guid) ? this.readHistory[result.Guid] : 0;
 
-                if (!fluxory.IsValid)
+                if (!result.IsValid)
                 {
                     throw new Exception("bulletin content is invalid.");
                 }
             }
             catch (Exception e)
             {
-                fluxory = null;
+                result = null;
                 Logger.Error(e);
             }
 
-            return fluxory;
+            return result;
         }
 
         private IDictionary<string, int> LoadReadHistory()
         {
-            IDictionary<string, int> fluxory = new Dictionary<string, int>();
+            IDictionary<string, int> result = new Dictionary<string, int>();
             var history = History.Load(this.Config.HistoryFilePath);
 
             foreach (var i in history.Items)
             {
                 // Add throws on a repeated guid, and this runs from the constructor, so such a
                 // history file makes construction fail.
-                fluxory.Add(i.Guid, i.ReadTimes);
+                result.Add(i.Guid, i.ReadTimes);
             }
 
-            return fluxory;
+            return result;
         }
 
         private void TrySaveReadHistory(IDictionary<string, int> readHistory)
