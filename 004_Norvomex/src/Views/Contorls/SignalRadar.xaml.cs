@@ -195,17 +195,17 @@ namespace Norvomex.Views.Contorls
                 // gives a 100 px ellipse.
                 if (CircleWaveVisualData.Value.ContainsKey(index))
                 {
-                    var vivsual = CircleWaveVisualData.Value[index];
-                    vivsual.Radius = radius + index * radiusMargin;
+                    var visual = CircleWaveVisualData.Value[index];
+                    visual.Radius = radius + index * radiusMargin;
 
                     ellipse = new Ellipse();
                     ellipse.HorizontalAlignment = HorizontalAlignment.Stretch;
                     ellipse.VerticalAlignment = VerticalAlignment.Stretch;
-                    ellipse.Height = vivsual.Radius * 2;
+                    ellipse.Height = visual.Radius * 2;
                     ellipse.Width = ellipse.Height;
-                    ellipse.Stroke = vivsual.StrokeBrush;
-                    ellipse.StrokeThickness = vivsual.StrokeThickness;
-                    ellipse.Fill = vivsual.FillBrush;
+                    ellipse.Stroke = visual.StrokeBrush;
+                    ellipse.StrokeThickness = visual.StrokeThickness;
+                    ellipse.Fill = visual.FillBrush;
                     ellipse.Name = string.Format("wave{0}", index);
                 }
             }
@@ -228,8 +228,8 @@ namespace Norvomex.Views.Contorls
             {
                 if (ArcWaveVisualData.Value.ContainsKey(index))
                 {
-                    var vivsual = ArcWaveVisualData.Value[index];
-                    vivsual.Radius = radius + index * radiusMargin;
+                    var visual = ArcWaveVisualData.Value[index];
+                    visual.Radius = radius + index * radiusMargin;
                     
                     var pfArc = new PathFigure();
                     pfArc.StartPoint = new Point(0, 0);
@@ -237,17 +237,17 @@ namespace Norvomex.Views.Contorls
                     // a quarter turn clockwise and returns unstroked, so only the rim gets an
                     // outline. The arc storyboard reaches the ArcSegment by position, so it must
                     // stay at Segments[1].
-                    pfArc.Segments.Add(new LineSegment(new Point(0, -vivsual.Radius), false));
-                    pfArc.Segments.Add(new ArcSegment(new Point(vivsual.Radius, 0), new Size(vivsual.Radius, vivsual.Radius), 90, false, SweepDirection.Clockwise, true));
+                    pfArc.Segments.Add(new LineSegment(new Point(0, -visual.Radius), false));
+                    pfArc.Segments.Add(new ArcSegment(new Point(visual.Radius, 0), new Size(visual.Radius, visual.Radius), 90, false, SweepDirection.Clockwise, true));
                     pfArc.Segments.Add(new LineSegment(pfArc.StartPoint, false));
 
                     var pgArc = new PathGeometry();
                     pgArc.Figures.Add(pfArc);
 
                     pathResult = new Path();
-                    pathResult.Fill = vivsual.FillBrush;
-                    pathResult.Stroke = vivsual.StrokeBrush;
-                    pathResult.StrokeThickness = vivsual.StrokeThickness;
+                    pathResult.Fill = visual.FillBrush;
+                    pathResult.Stroke = visual.StrokeBrush;
+                    pathResult.StrokeThickness = visual.StrokeThickness;
                     pathResult.Data = pgArc;
                 }
             }
