@@ -143,18 +143,18 @@ namespace Norvomex
                         PackageManager packageManager = PackageManager;
                         var applicationInfo = ApplicationInfo;
 
-                        var packacs = packageManager.GetInstalledPackages(0);
+                        var packages = packageManager.GetInstalledPackages(0);
                         // All the ad arrays are indexed the same way, one slot per installed
                         // package. A list row position is used directly as an index into every one
                         // of them, so they must keep the same length and order.
-                        string[] packs = new string[packacs.Count];
-                        string[] sources = new string[packacs.Count];
-                        Drawable[] icons = new Drawable[packacs.Count];
+                        string[] packs = new string[packages.Count];
+                        string[] sources = new string[packages.Count];
+                        Drawable[] icons = new Drawable[packages.Count];
 
-                        for (int i = 0; i < packacs.Count; i++)
+                        for (int i = 0; i < packages.Count; i++)
                         {
-                            packs[i] = packacs[i].PackageName.ToString();
-                            sources[i] = packacs[i].ApplicationInfo.SourceDir;
+                            packs[i] = packages[i].PackageName.ToString();
+                            sources[i] = packages[i].ApplicationInfo.SourceDir;
                         }// for
 
                         String[] items = new String[packs.Length];

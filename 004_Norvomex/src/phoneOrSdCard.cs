@@ -169,7 +169,7 @@ namespace Norvomex
 				dialog.SetTitle("Select directory");
 
 				Button okk=dialog.FindViewById<Button>(Resource.Id.okYes);
-				Button kancel=dialog.FindViewById<Button>(Resource.Id.noNo);
+				Button cancel=dialog.FindViewById<Button>(Resource.Id.noNo);
 				okk.Click += delegate {
 
 					// "Ok" starts the picker at the primary external storage root. "Cancel" starts
@@ -181,7 +181,7 @@ namespace Norvomex
 					dialog.Dismiss ();
 					dialog = null;
 				}; 
-				kancel.Click += delegate {
+				cancel.Click += delegate {
 					Browseactivity.directory.directry = "/storage/";  
 					Intent gotoPictures = new Intent ();
 					gotoPictures.SetClass (this.ApplicationContext, typeof(FilePickerActivity));
