@@ -20,7 +20,7 @@ namespace Norvomex.Foundation.Core
             // Throws FormatException for text that is not an IP address.
             var add = IPAddress.Parse(ip);
             // Endpoints built from a bare address always use port 55526.
-            this.EndPoint = new IPEndPoint(add, 55526);
+            this.EndPoint = new IPEndPoint(add, Discovery.LANDiscovery.UdpBroadcastPort);
         }
 
         public CoreEndPoint(IPEndPoint endpoint)

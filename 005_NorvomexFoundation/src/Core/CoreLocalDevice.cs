@@ -31,7 +31,7 @@ namespace Norvomex.Foundation.Core
             OSType = "windows";
             OSVersion = Environment.OSVersion.Version.ToString();
             DeviceType = CoreDeviceType.Desktop;
-            DownloadPort = "2999";
+            DownloadPort = Servlets.HttpServerStarter.Port.ToString();
             QRCodeMask = Guid.NewGuid().ToString("N").Substring(0, 8);
             Version = (Assembly.GetEntryAssembly() ?? typeof(CoreLocalDevice).Assembly).GetName().Version;
             EndPoints = from adapter in NetworkInterface.GetAllNetworkInterfaces()
@@ -39,7 +39,7 @@ namespace Norvomex.Foundation.Core
                               && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback
                         from address in adapter.GetIPProperties().UnicastAddresses
                         where address.Address.AddressFamily == AddressFamily.InterNetwork
-                        select new CoreEndPoint(new IPEndPoint(address.Address, 55526)) { Name = adapter.Name, IsWorking = true };
+                        select new CoreEndPoint(new IPEndPoint(address.Address, Discovery.LANDiscovery.UdpBroadcastPort)) { Name = adapter.Name, IsWorking = true };
             NetworkConnectivityStatusIndicator.InternetAvailabilityChanged += available => OnEvent(InternetAvailabilityChanged);
         }
 

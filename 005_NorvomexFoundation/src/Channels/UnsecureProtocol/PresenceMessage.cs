@@ -56,7 +56,7 @@ namespace Norvomex.Foundation.Channels.UnsecureProtocol
             //填充基础数据
             this.PacketType = DefaultPacketType;
             // The port is sent as a JSON string, not a number.
-            this.Port = 2999.ToString();
+            this.Port = Servlets.HttpServerStarter.Port.ToString();
 
             // The fields set between here and the IsOnline check are sent whether the device goes
             // online or offline.
