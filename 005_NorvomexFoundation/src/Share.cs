@@ -110,23 +110,23 @@ namespace Norvomex.Foundation
         // three times. An empty one returns before any call reaches AnyShare.
         if (Enumerable.Count<NorvoMexemInformation>(norvoMexems) <= 0)
           return;
-        List<string> list1 = Enumerable.ToList<string>(Enumerable.Select<NorvoMexemInformation, string>(Enumerable.Where<NorvoMexemInformation>(norvoMexems, (Func<NorvoMexemInformation, bool>) (item => item.Type == NorvoMexemType.File)), (Func<NorvoMexemInformation, string>) (item => item.Path)));
-        List<string> list2 = Enumerable.ToList<string>(Enumerable.Select<NorvoMexemInformation, string>(Enumerable.Where<NorvoMexemInformation>(norvoMexems, (Func<NorvoMexemInformation, bool>) (item => item.Type == NorvoMexemType.Folder)), (Func<NorvoMexemInformation, string>) (item => item.Path)));
+        List<string> list1 = Enumerable.ToList<string>(Enumerable.Select<NorvoMexemInformation, string>(Enumerable.Where<NorvoMexemInformation>(norvoMexems, item => item.Type == NorvoMexemType.File), item => item.Path));
+        List<string> list2 = Enumerable.ToList<string>(Enumerable.Select<NorvoMexemInformation, string>(Enumerable.Where<NorvoMexemInformation>(norvoMexems, item => item.Type == NorvoMexemType.Folder), item => item.Path));
         // Folders are sent before files. If SendFoldersAsync throws, the catch below ends the
         // method and the files are not sent.
         if (list2.Count > 0)
         {
-          Logger.Log(string.Format("Call _userChannelImp.SendFoldersAsync(folderlist, device.UId) to send {0} folders to User {1}", (object) list2.Count, (object) device.Name), LOGSEVERITY.DEBUG);
+          Logger.Log(string.Format("Call _userChannelImp.SendFoldersAsync(folderlist, device.UId) to send {0} folders to User {1}", list2.Count, device.Name), LOGSEVERITY.DEBUG);
           AnyShare.Current.SendFoldersAsync(list2, device);
         }
         if (list1.Count <= 0)
           return;
-        Logger.Log(string.Format("Call _userChannelImp.SendFilesAsync(filelist, device.UId) to send {0} files to User {1}", (object) list1.Count, (object) device.Name), LOGSEVERITY.DEBUG);
+        Logger.Log(string.Format("Call _userChannelImp.SendFilesAsync(filelist, device.UId) to send {0} files to User {1}", list1.Count, device.Name), LOGSEVERITY.DEBUG);
         AnyShare.Current.SendFilesAsync(list1, device);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -146,20 +146,20 @@ namespace Norvomex.Foundation
             if (!string.IsNullOrEmpty(norvomexem.UniqueId))
               AnyShare.Current.CancelSendFileAsync(norvomexem.UniqueId);
             else
-              Logger.Log(string.Format("Call _userChannelImp.CancelSendFileAsync(norvomexem.UniqueId) to cancel item {0}.", (object) norvomexem.Path), LOGSEVERITY.DEBUG);
+              Logger.Log(string.Format("Call _userChannelImp.CancelSendFileAsync(norvomexem.UniqueId) to cancel item {0}.", norvomexem.Path), LOGSEVERITY.DEBUG);
           }
           else
           {
             // The receive side passes UniqueId on as it is, without the emptiness check used for
             // sends.
-            Logger.Log(string.Format("Call _userChannelImp.CancelReceiveFileAsync(norvomexem.UniqueId) to cancel item {0}.", (object) norvomexem.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Call _userChannelImp.CancelReceiveFileAsync(norvomexem.UniqueId) to cancel item {0}.", norvomexem.UniqueId), LOGSEVERITY.DEBUG);
             AnyShare.Current.CancelReceiveFileAsync(norvomexem.UniqueId);
           }
         }
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -202,7 +202,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = statusChangedEventHandler;
-          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Combine(comparand, value);
           statusChangedEventHandler = Interlocked.CompareExchange<EventHandler<ITransfersStatusChangedEventArgs>>(ref this.SendStatusEvent, statusChangedEventArgs, comparand);
         }
         while (statusChangedEventHandler != comparand);
@@ -216,7 +216,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = statusChangedEventHandler;
-          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Remove(comparand, value);
           statusChangedEventHandler = Interlocked.CompareExchange<EventHandler<ITransfersStatusChangedEventArgs>>(ref this.SendStatusEvent, statusChangedEventArgs, comparand);
         }
         while (statusChangedEventHandler != comparand);
@@ -237,7 +237,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = statusChangedEventHandler;
-          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Combine(comparand, value);
           statusChangedEventHandler = Interlocked.CompareExchange<EventHandler<ITransfersStatusChangedEventArgs>>(ref this.ReceiveStatusEvent, statusChangedEventArgs, comparand);
         }
         while (statusChangedEventHandler != comparand);
@@ -249,7 +249,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = statusChangedEventHandler;
-          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventArgs = (EventHandler<ITransfersStatusChangedEventArgs>) Delegate.Remove(comparand, value);
           statusChangedEventHandler = Interlocked.CompareExchange<EventHandler<ITransfersStatusChangedEventArgs>>(ref this.ReceiveStatusEvent, statusChangedEventArgs, comparand);
         }
         while (statusChangedEventHandler != comparand);
@@ -269,7 +269,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<CancelTransferReceivedEventArgs> receivedEventArgs = (EventHandler<CancelTransferReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<CancelTransferReceivedEventArgs> receivedEventArgs = (EventHandler<CancelTransferReceivedEventArgs>) Delegate.Combine(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<CancelTransferReceivedEventArgs>>(ref this.CancelTransferReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -281,7 +281,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<CancelTransferReceivedEventArgs> receivedEventArgs = (EventHandler<CancelTransferReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<CancelTransferReceivedEventArgs> receivedEventArgs = (EventHandler<CancelTransferReceivedEventArgs>) Delegate.Remove(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<CancelTransferReceivedEventArgs>>(ref this.CancelTransferReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -301,7 +301,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventArgs = (EventHandler<NotEnoughSpaceReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventArgs = (EventHandler<NotEnoughSpaceReceivedEventArgs>) Delegate.Combine(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<NotEnoughSpaceReceivedEventArgs>>(ref this.NotEnoughSpaceReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -313,7 +313,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventArgs = (EventHandler<NotEnoughSpaceReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventArgs = (EventHandler<NotEnoughSpaceReceivedEventArgs>) Delegate.Remove(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<NotEnoughSpaceReceivedEventArgs>>(ref this.NotEnoughSpaceReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -333,7 +333,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<ShareExceptionReceivedEventArgs> receivedEventArgs = (EventHandler<ShareExceptionReceivedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<ShareExceptionReceivedEventArgs> receivedEventArgs = (EventHandler<ShareExceptionReceivedEventArgs>) Delegate.Combine(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<ShareExceptionReceivedEventArgs>>(ref this.ShareExceptionReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -345,7 +345,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          EventHandler<ShareExceptionReceivedEventArgs> receivedEventArgs = (EventHandler<ShareExceptionReceivedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<ShareExceptionReceivedEventArgs> receivedEventArgs = (EventHandler<ShareExceptionReceivedEventArgs>) Delegate.Remove(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<EventHandler<ShareExceptionReceivedEventArgs>>(ref this.ShareExceptionReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -364,7 +364,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = imageChangedEventHandler;
-          ImageChangedEventHandler imageChangedEventArgs = (ImageChangedEventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          ImageChangedEventHandler imageChangedEventArgs = (ImageChangedEventHandler) Delegate.Combine(comparand, value);
           imageChangedEventHandler = Interlocked.CompareExchange<ImageChangedEventHandler>(ref this.ImageChangedEvent, imageChangedEventArgs, comparand);
         }
         while (imageChangedEventHandler != comparand);
@@ -376,7 +376,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = imageChangedEventHandler;
-          ImageChangedEventHandler imageChangedEventArgs = (ImageChangedEventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          ImageChangedEventHandler imageChangedEventArgs = (ImageChangedEventHandler) Delegate.Remove(comparand, value);
           imageChangedEventHandler = Interlocked.CompareExchange<ImageChangedEventHandler>(ref this.ImageChangedEvent, imageChangedEventArgs, comparand);
         }
         while (imageChangedEventHandler != comparand);
@@ -395,7 +395,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = windowShownEventHandler;
-          ImageWindowShownEventHandler windowShownEventArgs = (ImageWindowShownEventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          ImageWindowShownEventHandler windowShownEventArgs = (ImageWindowShownEventHandler) Delegate.Combine(comparand, value);
           windowShownEventHandler = Interlocked.CompareExchange<ImageWindowShownEventHandler>(ref this.ImageWindowShownEvent, windowShownEventArgs, comparand);
         }
         while (windowShownEventHandler != comparand);
@@ -407,7 +407,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = windowShownEventHandler;
-          ImageWindowShownEventHandler windowShownEventArgs = (ImageWindowShownEventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          ImageWindowShownEventHandler windowShownEventArgs = (ImageWindowShownEventHandler) Delegate.Remove(comparand, value);
           windowShownEventHandler = Interlocked.CompareExchange<ImageWindowShownEventHandler>(ref this.ImageWindowShownEvent, windowShownEventArgs, comparand);
         }
         while (windowShownEventHandler != comparand);
@@ -427,7 +427,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          BrowserRequestReceivedEventHandler receivedEventArgs = (BrowserRequestReceivedEventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          BrowserRequestReceivedEventHandler receivedEventArgs = (BrowserRequestReceivedEventHandler) Delegate.Combine(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<BrowserRequestReceivedEventHandler>(ref this.BrowserRequestReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -439,7 +439,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = receivedEventHandler;
-          BrowserRequestReceivedEventHandler receivedEventArgs = (BrowserRequestReceivedEventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          BrowserRequestReceivedEventHandler receivedEventArgs = (BrowserRequestReceivedEventHandler) Delegate.Remove(comparand, value);
           receivedEventHandler = Interlocked.CompareExchange<BrowserRequestReceivedEventHandler>(ref this.BrowserRequestReceivedEvent, receivedEventArgs, comparand);
         }
         while (receivedEventHandler != comparand);
@@ -458,7 +458,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = imageSavedEventHandler;
-          EventHandler<ImageSavedEventArgs> imageSavedEventArgs = (EventHandler<ImageSavedEventArgs>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          EventHandler<ImageSavedEventArgs> imageSavedEventArgs = (EventHandler<ImageSavedEventArgs>) Delegate.Combine(comparand, value);
           imageSavedEventHandler = Interlocked.CompareExchange<EventHandler<ImageSavedEventArgs>>(ref this.ImageSavedEvent, imageSavedEventArgs, comparand);
         }
         while (imageSavedEventHandler != comparand);
@@ -470,7 +470,7 @@ namespace Norvomex.Foundation
         do
         {
           comparand = imageSavedEventHandler;
-          EventHandler<ImageSavedEventArgs> imageSavedEventArgs = (EventHandler<ImageSavedEventArgs>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          EventHandler<ImageSavedEventArgs> imageSavedEventArgs = (EventHandler<ImageSavedEventArgs>) Delegate.Remove(comparand, value);
           imageSavedEventHandler = Interlocked.CompareExchange<EventHandler<ImageSavedEventArgs>>(ref this.ImageSavedEvent, imageSavedEventArgs, comparand);
         }
         while (imageSavedEventHandler != comparand);
@@ -493,7 +493,7 @@ namespace Norvomex.Foundation
           // The array is cast and copied before the loop starts. An element that is not an IRecord
           // therefore throws here and yields an empty list, while a failure inside the loop
           // returns the records converted so far.
-          foreach (IRecord pRecord in Enumerable.ToList<IRecord>(Enumerable.Cast<IRecord>((System.Collections.IEnumerable) ppRecords)))
+          foreach (IRecord pRecord in Enumerable.ToList<IRecord>(Enumerable.Cast<IRecord>(ppRecords)))
           {
             NorvoMexemInformation itemInformation = new NorvoMexemInformation();
             if (pRecord.RecordType == RecordType.ITEM)
@@ -524,9 +524,9 @@ namespace Norvomex.Foundation
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
-      return (IList<NorvoMexemInformation>) norvoMexemInformationList;
+      return norvoMexemInformationList;
     }
 
     /// <summary>
@@ -544,12 +544,12 @@ namespace Norvomex.Foundation
         EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventHandler = this.SendStatusEvent;
         if (statusChangedEventHandler == null)
           return;
-        ShareListTransfersStatusChangedEventArgs transfersEventArgs = new ShareListTransfersStatusChangedEventArgs((IEnumerable<NorvoMexemInformation>) list);
-        statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) transfersEventArgs);
+        ShareListTransfersStatusChangedEventArgs transfersEventArgs = new ShareListTransfersStatusChangedEventArgs(list);
+        statusChangedEventHandler(this, transfersEventArgs);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -579,7 +579,7 @@ namespace Norvomex.Foundation
           path = ppCollection.CollectionPath;
           num1 = (long) pRecord.Size;
         }
-        Logger.Log(string.Format("recordtype={0}, path={1}, size={2}, deviceName={3}", (object) pRecord.RecordType.ToString(), (object) path, (object) num1, (object) pRecord.DeviceName), LOGSEVERITY.DEBUG);
+        Logger.Log(string.Format("recordtype={0}, path={1}, size={2}, deviceName={3}", pRecord.RecordType.ToString(), path, num1, pRecord.DeviceName), LOGSEVERITY.DEBUG);
         // These fields hold one send at a time. A new start replaces whatever helpers are there,
         // whether or not they were stopped.
         string deviceModel = "pc_to_phone_android";
@@ -588,15 +588,15 @@ namespace Norvomex.Foundation
         this.ph_SpeedSendGeneralLAN = new ParameterHelper(AnyShareAction.SEND_GENERAL_LAN);
         this.ph_SpeedSendActualAP = new ParameterHelper(AnyShareAction.SEND_ACTUAL_AP);
         this.ph_SpeedSendActualLAN = new ParameterHelper(AnyShareAction.SEND_ACTUAL_LAN);
-        this.ph_SendActionResult.Start((object) deviceModel, (object) total, (object) null);
-        this.ph_SpeedSendGeneralAP.Start((object) deviceModel, (object) num1, (object) total);
-        this.ph_SpeedSendGeneralLAN.Start((object) deviceModel, (object) num1, (object) total);
-        this.ph_SpeedSendActualAP.Start((object) deviceModel, (object) num1, (object) total);
-        this.ph_SpeedSendActualLAN.Start((object) deviceModel, (object) num1, (object) total);
+        this.ph_SendActionResult.Start(deviceModel, total, null);
+        this.ph_SpeedSendGeneralAP.Start(deviceModel, num1, total);
+        this.ph_SpeedSendGeneralLAN.Start(deviceModel, num1, total);
+        this.ph_SpeedSendActualAP.Start(deviceModel, num1, total);
+        this.ph_SpeedSendActualLAN.Start(deviceModel, num1, total);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -634,11 +634,11 @@ namespace Norvomex.Foundation
         if (statusChangedEventHandler == null)
           return;
         ShareDataTransfersStatusChangedEventArgs transfersEventArgs = new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, (long) completed, num, pRecord.UniqueId, false);
-        statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) transfersEventArgs);
+        statusChangedEventHandler(this, transfersEventArgs);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -652,7 +652,7 @@ namespace Norvomex.Foundation
     {
       try
       {
-        Logger.Log(string.Format("RecordStatus={0}, succeeded={1}, errorcode={2}", (object) pRecord.Status.ToString(), (object) succeeded.ToString(), (object) errorCode.ToString()), LOGSEVERITY.DEBUG);
+        Logger.Log(string.Format("RecordStatus={0}, succeeded={1}, errorcode={2}", pRecord.Status.ToString(), succeeded.ToString(), errorCode.ToString()), LOGSEVERITY.DEBUG);
         string path = string.Empty;
         long num1 = 0L;
         long actionNum = 1;
@@ -677,86 +677,86 @@ namespace Norvomex.Foundation
           pRecord.GetCollection(out ppCollection);
           path = ppCollection.CollectionPath;
           num1 = (long) pRecord.Size;
-          actionNum = (long) ppCollection.ItemCount;
+          actionNum = ppCollection.ItemCount;
         }
         // Each helper is set to null right after Stop, so a repeated result for the same send
         // skips it. Only the action-result helper gets the item count: a failed collection with
         // ItemCount 5 gives Stop(1, 5), while the speed helpers get Stop(1, null).
         if (this.ph_SendActionResult != null)
         {
-          this.ph_SendActionResult.Stop(reason, (object) actionNum);
-          this.ph_SendActionResult = (ParameterHelper) null;
+          this.ph_SendActionResult.Stop(reason, actionNum);
+          this.ph_SendActionResult = null;
         }
         if (this.ph_SpeedSendGeneralAP != null)
         {
           this.ph_SpeedSendGeneralAP.Stop(reason, (object) null);
-          this.ph_SpeedSendGeneralAP = (ParameterHelper) null;
+          this.ph_SpeedSendGeneralAP = null;
         }
         if (this.ph_SpeedSendGeneralLAN != null)
         {
           this.ph_SpeedSendGeneralLAN.Stop(reason, (object) null);
-          this.ph_SpeedSendGeneralLAN = (ParameterHelper) null;
+          this.ph_SpeedSendGeneralLAN = null;
         }
         if (this.ph_SpeedSendActualAP != null)
         {
           this.ph_SpeedSendActualAP.Stop(reason, (object) null);
-          this.ph_SpeedSendActualAP = (ParameterHelper) null;
+          this.ph_SpeedSendActualAP = null;
         }
         if (this.ph_SpeedSendActualLAN != null)
         {
           this.ph_SpeedSendActualLAN.Stop(reason, (object) null);
-          this.ph_SpeedSendActualLAN = (ParameterHelper) null;
+          this.ph_SpeedSendActualLAN = null;
         }
         if (pRecord.Status == ShareStatus.Success)
         {
-          Logger.Log(string.Format("Sent record {0} successfully and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+          Logger.Log(string.Format("Sent record {0} successfully and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
           EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventHandler = this.SendStatusEvent;
           // Completed and total are both num1, so listeners see the record as fully transferred.
           if (statusChangedEventHandler != null)
-            statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, num1, num1, pRecord.UniqueId, true));
+            statusChangedEventHandler(this, new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, num1, num1, pRecord.UniqueId, true));
           // This separate helper is started and stopped at once to count one finished send of num1
           // bytes. It does not depend on the fields above.
           ParameterHelper sentHelper = new ParameterHelper(AnyShareAction.PHONE_TO_PC);
-          sentHelper.Start((object) "pc_to_pad_android", (object) num1, (object) null);
+          sentHelper.Start("pc_to_pad_android", num1, null);
           sentHelper.Stop(0, (object) null);
         }
         else if (pRecord.Status == ShareStatus.Failed)
         {
-          Logger.Log(string.Format("Sent record {0} failed with errorcode {1}.", (object) pRecord.UniqueId, (object) errorCode.ToString()), LOGSEVERITY.DEBUG);
+          Logger.Log(string.Format("Sent record {0} failed with errorcode {1}.", pRecord.UniqueId, errorCode.ToString()), LOGSEVERITY.DEBUG);
           // Example: a failed record with errorCode 8 raises only CancelTransferReceived, 7 raises
           // only NotEnoughSpaceReceived, and 3 raises only ShareExceptionReceived.
           if (errorCode == 8)
           {
-            Logger.Log(string.Format("Sent record {0} was cancelled and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} was cancelled and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<CancelTransferReceivedEventArgs> receivedEventHandler = this.CancelTransferReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new CancelTransferReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
+              receivedEventHandler(this, new CancelTransferReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
           }
           else if (errorCode == 7)
           {
-            Logger.Log(string.Format("Sent record {0} with NotEnoughSpace exceptions and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} with NotEnoughSpace exceptions and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventHandler = this.NotEnoughSpaceReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new NotEnoughSpaceReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
+              receivedEventHandler(this, new NotEnoughSpaceReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
           }
           else
           {
-            Logger.Log(string.Format("Sent record {0} with exceptions and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} with exceptions and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<ShareExceptionReceivedEventArgs> receivedEventHandler = this.ShareExceptionReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new ShareExceptionReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId, ShareTransferExceptionType.SendError));
+              receivedEventHandler(this, new ShareExceptionReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId, ShareTransferExceptionType.SendError));
           }
           // Every failure, cancellations included, is also counted with the code converted to its
           // AnyShareErrorCodes name. A code with no member in that enum is formatted as its
           // number.
           ParameterHelper errorHelper = new ParameterHelper(AnyShareAction.PHONE_TO_PC_ERROR);
-          errorHelper.Start((object) "pc_to_pad_android", (object) null, (object) null);
-          errorHelper.Stop(1, (object) ((AnyShareErrorCodes) errorCode).ToString());
+          errorHelper.Start("pc_to_pad_android", null, null);
+          errorHelper.Stop(1, ((AnyShareErrorCodes)errorCode).ToString());
         }
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -780,8 +780,8 @@ namespace Norvomex.Foundation
         EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventHandler = this.ReceiveStatusEvent;
         if (statusChangedEventHandler != null)
         {
-          ShareListTransfersStatusChangedEventArgs transfersEventArgs = new ShareListTransfersStatusChangedEventArgs((IEnumerable<NorvoMexemInformation>) list);
-          statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) transfersEventArgs);
+          ShareListTransfersStatusChangedEventArgs transfersEventArgs = new ShareListTransfersStatusChangedEventArgs(list);
+          statusChangedEventHandler(this, transfersEventArgs);
         }
         // These fields hold one incoming batch. A new announcement replaces any helpers still
         // held, stopped or not.
@@ -791,20 +791,20 @@ namespace Norvomex.Foundation
         this.ph_SpeedReceivedGeneralLAN = new ParameterHelper(AnyShareAction.REC_GENERAL_LAN);
         this.ph_SpeedReceivedActualAP = new ParameterHelper(AnyShareAction.REC_ACTUAL_AP);
         this.ph_SpeedReceivedActualLAN = new ParameterHelper(AnyShareAction.REC_ACTUAL_LAN);
-        this.ph_ReceivedActionResult.Start((object) deviceModel, (object) length, (object) null);
+        this.ph_ReceivedActionResult.Start(deviceModel, length, null);
         // The byte total for the speed helpers is summed over every record, whatever its type.
         // Example: three records of 100, 200 and 300 bytes start each speed helper with 600 and 3.
-        List<IRecord> list1 = Enumerable.ToList<IRecord>(Enumerable.Cast<IRecord>((System.Collections.IEnumerable) ppRecords));
+        List<IRecord> list1 = Enumerable.ToList<IRecord>(Enumerable.Cast<IRecord>(ppRecords));
         for (int index = 0; index < list1.Count; ++index)
           num += (long) list1[index].Size;
-        this.ph_SpeedReceivedGeneralAP.Start((object) deviceModel, (object) num, (object) length);
-        this.ph_SpeedReceivedGeneralLAN.Start((object) deviceModel, (object) num, (object) length);
-        this.ph_SpeedReceivedActualAP.Start((object) deviceModel, (object) num, (object) length);
-        this.ph_SpeedReceivedActualLAN.Start((object) deviceModel, (object) num, (object) length);
+        this.ph_SpeedReceivedGeneralAP.Start(deviceModel, num, length);
+        this.ph_SpeedReceivedGeneralLAN.Start(deviceModel, num, length);
+        this.ph_SpeedReceivedActualAP.Start(deviceModel, num, length);
+        this.ph_SpeedReceivedActualLAN.Start(deviceModel, num, length);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -838,7 +838,7 @@ namespace Norvomex.Foundation
         if (statusChangedEventHandler == null)
           return;
         ShareDataTransfersStatusChangedEventArgs transfersEventArgs = new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, (long) completed, (long) total, pRecord.UniqueId, false);
-        statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) transfersEventArgs);
+        statusChangedEventHandler(this, transfersEventArgs);
       }
       catch (Exception ex)
       {
@@ -856,7 +856,7 @@ namespace Norvomex.Foundation
     {
       try
       {
-        Logger.Log(string.Format("RecordStatus={0}, succeeded={1}, errorcode={2}, isThumbnail={3}", (object) pRecord.Status.ToString(), (object) succeeded.ToString(), (object) errorCode.ToString(), (object) isThumbnail.ToString()), LOGSEVERITY.DEBUG);
+        Logger.Log(string.Format("RecordStatus={0}, succeeded={1}, errorcode={2}, isThumbnail={3}", pRecord.Status.ToString(), succeeded.ToString(), errorCode.ToString(), isThumbnail.ToString()), LOGSEVERITY.DEBUG);
         string path = string.Empty;
         // actionNum is 1 for an item or the collection's ItemCount, and it goes only to the
         // action-result helper.
@@ -885,71 +885,71 @@ namespace Norvomex.Foundation
         // them.
         if (this.ph_ReceivedActionResult != null)
         {
-          this.ph_ReceivedActionResult.Stop(reason, (object) actionNum);
-          this.ph_ReceivedActionResult = (ParameterHelper) null;
+          this.ph_ReceivedActionResult.Stop(reason, actionNum);
+          this.ph_ReceivedActionResult = null;
         }
         if (this.ph_SpeedReceivedGeneralAP != null)
         {
           this.ph_SpeedReceivedGeneralAP.Stop(reason, (object) null);
-          this.ph_SpeedReceivedGeneralAP = (ParameterHelper) null;
+          this.ph_SpeedReceivedGeneralAP = null;
         }
         if (this.ph_SpeedReceivedGeneralLAN != null)
         {
           this.ph_SpeedReceivedGeneralLAN.Stop(reason, (object) null);
-          this.ph_SpeedReceivedGeneralLAN = (ParameterHelper) null;
+          this.ph_SpeedReceivedGeneralLAN = null;
         }
         if (this.ph_SpeedReceivedActualAP != null)
         {
           this.ph_SpeedReceivedActualAP.Stop(reason, (object) null);
-          this.ph_SpeedReceivedActualAP = (ParameterHelper) null;
+          this.ph_SpeedReceivedActualAP = null;
         }
         if (this.ph_SpeedReceivedActualLAN != null)
         {
           this.ph_SpeedReceivedActualLAN.Stop(reason, (object) null);
-          this.ph_SpeedReceivedActualLAN = (ParameterHelper) null;
+          this.ph_SpeedReceivedActualLAN = null;
         }
         if (pRecord.Status == ShareStatus.Success)
         {
-          Logger.Log(string.Format("Received record {0} successfully and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+          Logger.Log(string.Format("Received record {0} successfully and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
           EventHandler<ITransfersStatusChangedEventArgs> statusChangedEventHandler = this.ReceiveStatusEvent;
           // Completed and total are both the record's size, so listeners see the record as fully
           // received.
           if (statusChangedEventHandler != null)
-            statusChangedEventHandler((object) this, (ITransfersStatusChangedEventArgs) new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, (long) pRecord.Size, (long) pRecord.Size, pRecord.UniqueId, true));
+            statusChangedEventHandler(this, new ShareDataTransfersStatusChangedEventArgs(path, pRecord.DeviceName, (long)pRecord.Size, (long)pRecord.Size, pRecord.UniqueId, true));
           ParameterHelper receivedHelper = new ParameterHelper(AnyShareAction.PC_RECEIVE);
-          receivedHelper.Start((object) "pc_to_phone_android", (object) (long) pRecord.Size, (object) null);
+          receivedHelper.Start("pc_to_phone_android", (long)pRecord.Size, null);
           receivedHelper.Stop(0, (object) null);
         }
         else if (pRecord.Status == ShareStatus.Failed)
         {
-          Logger.Log(string.Format("Sent record {0} failed with errorcode {1}.", (object) pRecord.UniqueId, (object) errorCode.ToString()), LOGSEVERITY.DEBUG);
+          Logger.Log(string.Format("Sent record {0} failed with errorcode {1}.", pRecord.UniqueId, errorCode.ToString()), LOGSEVERITY.DEBUG);
           // Failure codes are routed the same way as for sends: 8 to CancelTransferReceived, 7 to
           // NotEnoughSpaceReceived, and anything else to ShareExceptionReceived.
           if (errorCode == 8)
           {
-            Logger.Log(string.Format("Sent record {0} was cancelled and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} was cancelled and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<CancelTransferReceivedEventArgs> receivedEventHandler = this.CancelTransferReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new CancelTransferReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
+              receivedEventHandler(this, new CancelTransferReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
           }
           else if (errorCode == 7)
           {
-            Logger.Log(string.Format("Sent record {0} with NotEnoughSpace exceptions and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} with NotEnoughSpace exceptions and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<NotEnoughSpaceReceivedEventArgs> receivedEventHandler = this.NotEnoughSpaceReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new NotEnoughSpaceReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
+              receivedEventHandler(this, new NotEnoughSpaceReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId));
           }
           else
           {
-            Logger.Log(string.Format("Sent record {0} with exceptions and notify callback register.", (object) pRecord.UniqueId), LOGSEVERITY.DEBUG);
+            Logger.Log(string.Format("Sent record {0} with exceptions and notify callback register.", pRecord.UniqueId), LOGSEVERITY.DEBUG);
             EventHandler<ShareExceptionReceivedEventArgs> receivedEventHandler = this.ShareExceptionReceivedEvent;
             if (receivedEventHandler != null)
-              receivedEventHandler((object) this, new ShareExceptionReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId, ShareTransferExceptionType.SendError));
+              receivedEventHandler(this, new ShareExceptionReceivedEventArgs(pRecord.DeviceName, pRecord.DeviceId, path, pRecord.UniqueId, ShareTransferExceptionType.SendError));
           }
           // Counted as a receive error under the code's AnyShareErrorCodes name, with reason 1.
           ParameterHelper errorHelper = new ParameterHelper(AnyShareAction.PC_RECEIVE_ERROR);
-          errorHelper.Start((object) "pc_to_phone_android", (object) null, (object) null);
-          errorHelper.Stop(1, (object) ((AnyShareErrorCodes) errorCode).ToString());
+          errorHelper.Start("pc_to_phone_android", null, null);
+          errorHelper.Stop(1, ((AnyShareErrorCodes)errorCode).ToString());
         }
         // This check measurement runs for every result that gets this far, unlike the
         // action-result helper above, which is cleared after the first result of a batch. Example:
@@ -966,12 +966,12 @@ namespace Norvomex.Foundation
           pRecord.GetCollection(out ppCollection);
           actionNum1 = ppCollection.ItemCount;
         }
-        parameterHelper.Start((object) deviceModel, (object) actionNum1, (object) null);
+        parameterHelper.Start(deviceModel, actionNum1, null);
         parameterHelper.Stop(reason1, (object) null);
       }
       catch (Exception ex)
       {
-        Logger.Log(string.Format("Got exception - {0}", (object) ex.Message), LOGSEVERITY.ERROR);
+        Logger.Log(string.Format("Got exception - {0}", ex.Message), LOGSEVERITY.ERROR);
       }
     }
 
@@ -1021,7 +1021,7 @@ namespace Norvomex.Foundation
       EventHandler<ImageSavedEventArgs> imageSavedEventHandler = this.ImageSavedEvent;
       if (imageSavedEventHandler == null)
         return;
-      imageSavedEventHandler((object) this, e);
+      imageSavedEventHandler(this, e);
     }
   }
 }
