@@ -65,16 +65,14 @@ namespace Norvomex.Foundation.Servlets
 
                 response.OutputStream.Write(textBytes, 0, textBytes.Length);
                 response.OutputStream.Position = 0;
-
-                context.IsHandled = true;
-                context.Handler = this;
             }
             catch
             {
                 response.StatusCode = 500;
-                context.IsHandled = true;
-                context.Handler = this;
             }
+
+            context.IsHandled = true;
+            context.Handler = this;
         }
 
         internal List<RemoteViewMessageFile> GetFilesContents(string path)
