@@ -201,8 +201,7 @@ namespace Norvomex
 			{
 				// A folder shows its entry count; ListFiles returns null when the folder cannot be
 				// read, which is shown as 0 Items.
-				var entries = new Java.IO.File (fileName.FullName).ListFiles();
-				TextViewSize.Text = (entries == null ? 0 : entries.Length) + " Items";
+				TextViewSize.Text = (new Java.IO.File (fileName.FullName).ListFiles() ?? new Java.IO.File[0]).Length + " Items";
 				preview_Button.Visibility = ViewStates.Invisible;
 			}
 
