@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Norvomex.Foundation.Core;
 using Norvomex.Tests.FoundationCore;
 using Xunit;
 
@@ -18,6 +19,11 @@ namespace Norvomex.Tests.FoundationChannels
             Root = Path.Combine(Path.GetTempPath(), "norvomex-channels-" + Guid.NewGuid().ToString("N"));
             B = ChannelPeer.Create("pc-b");
             B.Start("pc-b", "pc-b", Path.Combine(Root, "b"), "right");
+            // pc-b's listeners bind on pool threads, so pc-a starts only once both answer;
+            // otherwise pc-a may take a fixed port first. Each port is probed until it answers
+            // once, since every answered probe holds a channel in pc-b.
+            CoreManagerTests.WaitFor(() => CoreManagerTests.CanConnect(CoreManager.UnsecurePort), 20000);
+            CoreManagerTests.WaitFor(() => CoreManagerTests.CanConnect(CoreManager.SecurePort), 20000);
             A = ChannelPeer.Create("pc-a");
             A.Start("pc-a", "pc-a", Path.Combine(Root, "a"), null);
         }

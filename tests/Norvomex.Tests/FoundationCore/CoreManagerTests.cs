@@ -62,7 +62,7 @@ namespace Norvomex.Tests.FoundationCore
             return true;
         }
 
-        private static bool CanConnect(int port)
+        internal static bool CanConnect(int port)
         {
             try
             {
