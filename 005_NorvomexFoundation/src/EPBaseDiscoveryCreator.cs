@@ -31,7 +31,6 @@ namespace Norvomex.Foundation
                 }
                 return _EPBaseDiscovery;
             }
-            private set { _EPBaseDiscovery = value; }
         }
 
         private static void CreateDiscovery()
