@@ -231,15 +231,22 @@ namespace Norvomex.Foundation.HttpServer
             try
             {
                 var length = Convert.ToInt32(request.ContentLength64);
-                var memoryStream = new MemoryStream(length);
+                // Grows with the bytes that arrive, not with the length the client announces.
+                var memoryStream = new MemoryStream();
 
                 var reader = new BinaryReader(stream);
-                var buffer = new byte[length];
-                if (reader.Read(buffer, 0, length) == length)
+                var buffer = new byte[Math.Min(length, 8192)];
+                int read;
+                while (memoryStream.Length < length && (read = reader.Read(buffer, 0, (int)Math.Min(buffer.Length, length - memoryStream.Length))) > 0)
                 {
-                    memoryStream.Write(buffer, 0, length);
-                    request.InputStream = memoryStream;
+                    memoryStream.Write(buffer, 0, read);
                 }
+                if (memoryStream.Length < length)
+                {
+                    throw new EndOfStreamException("The body ended before Content-Length bytes.");
+                }
+                memoryStream.Position = 0;
+                request.InputStream = memoryStream;
             }
             catch (Exception ex)
             {
@@ -269,13 +276,38 @@ namespace Norvomex.Foundation.HttpServer
             if (!request.UnderlyingStream.CanRead)
                 throw new ArgumentException("The underlying stream of client does not support reading.", "client");
 
-            var reader = new StreamReader(request.UnderlyingStream, Encoding.UTF8);
+            // The reader takes one byte a read, so it holds no body bytes when the headers end.
+            var reader = new StreamReader(new ByteByByteStream(request.UnderlyingStream), Encoding.UTF8);
             ParseIPEndPoint(client, request);
             ParseRequestLine(reader, request);
             ParseHeaders(reader, request);
             if (request.ContentLength64 > 0)
-                ReadContent(reader.BaseStream, request);
+                ReadContent(request.UnderlyingStream, request);
             return request;
+        }
+
+        /// <summary>
+        /// Reads the underlying stream one byte at a time and nothing else.
+        /// </summary>
+        private sealed class ByteByByteStream : Stream
+        {
+            private readonly Stream stream;
+
+            internal ByteByByteStream(Stream stream)
+            {
+                this.stream = stream;
+            }
+
+            public override bool CanRead { get { return stream.CanRead; } }
+            public override bool CanSeek { get { return false; } }
+            public override bool CanWrite { get { return false; } }
+            public override long Length { get { throw new NotSupportedException(); } }
+            public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+            public override void Flush() { }
+            public override int Read(byte[] buffer, int offset, int count) { return stream.Read(buffer, offset, Math.Min(count, 1)); }
+            public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+            public override void SetLength(long value) { throw new NotSupportedException(); }
+            public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
         }
     }
 }
