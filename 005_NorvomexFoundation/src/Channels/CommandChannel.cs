@@ -241,10 +241,19 @@ namespace Norvomex.Foundation.Channels
                 try
                 {
                     SocketError error;
-                    amount += sock.Receive(data, amount, data.Length - amount, SocketFlags.None, out error);
+                    var received = sock.Receive(data, amount, data.Length - amount, SocketFlags.None, out error);
+                    amount += received;
                     if (error != SocketError.Success)
                     {
                         Logger.Trace("Receive({0}): error: {1}", amount, error);
+                        return null;
+                    }
+                    // Zero bytes without an error: the remote side closed the connection. Closing
+                    // the socket lets the caller see it as disconnected.
+                    if (received == 0)
+                    {
+                        Logger.Trace("Receive({0}): the remote side closed the connection.", amount);
+                        sock.Close();
                         return null;
                     }
                 }
