@@ -316,8 +316,8 @@ namespace Norvomex.Foundation.Download
                     currentDataQueue.Clear(); 
                     writeDataTask.RunWorkerAsync(state);
                     // Widens the range to what the server actually sends. For example, Begin 1000
-                    // with ContentLength 500 gives End 1499.
-                    if (!HttpRange.IsEmpty(Range))
+                    // with ContentLength 500 gives End 1499. Without a length the range asked for stays.
+                    if (!HttpRange.IsEmpty(Range) && state.Response.ContentLength > 0)
                     {
                         Range = new HttpRange
                         {
@@ -458,7 +458,8 @@ namespace Norvomex.Foundation.Download
                 return 0;
             }
 
-            long expectedLength = s.Response.ContentLength;
+            // Without a Content-Length header (-1), the length the peer gave for the file is expected.
+            long expectedLength = s.Response.ContentLength < 0 ? s.FileInfo.Length : s.Response.ContentLength;
             if (!HttpRange.IsEmpty(Range))
             {
                 // With a range, the expected length is the range length rather than the response
