@@ -59,8 +59,8 @@ namespace Norvomex.Foundation.Download
                     CurrentPartIndex = Convert.ToInt32(tempFileInfo.Length/PartSize);
                 }
 
-                // Loose part files in the directory are always removed, because only the joined
-                // temp file counts as progress.
+                // This file's loose part files are always removed, because only the joined temp
+                // file counts as progress.
                 DeletePartFiles();
             }
         }
@@ -72,9 +72,9 @@ namespace Norvomex.Foundation.Download
             if (directory == null)
                 return;
 
-            // Matches names whose second-to-last dot segment is "part<number>". Other ".download"
-            // files are left alone.
-            foreach (var partDownload in new DirectoryInfo(directory).GetFiles("*.download"))
+            // Matches this file's names whose second-to-last dot segment is "part<number>". Other
+            // ".download" files, also another file's parts, are left alone.
+            foreach (var partDownload in new DirectoryInfo(directory).GetFiles(LocalFile.Name + ".part*.download"))
             {
                 var splitted = partDownload.Name.Split('.');
                 var last = splitted.Length - 2;
