@@ -110,11 +110,14 @@ namespace Norvomex.Foundation.Beyla
                             if (eventQueue.Count > 5)
                             {
                                 var tempMsg = new Message(CoreLocalDevice.Instance);
-                                int eventSlice = eventQueue.Count;
-                                for (int i = 0; i < eventSlice; i++)
+                                lock (eventQueue)
                                 {
-                                    var tempEvent = eventQueue.Dequeue();
-                                    tempMsg.EventArr.Add(tempEvent);
+                                    int eventSlice = eventQueue.Count;
+                                    for (int i = 0; i < eventSlice; i++)
+                                    {
+                                        var tempEvent = eventQueue.Dequeue();
+                                        tempMsg.EventArr.Add(tempEvent);
+                                    }
                                 }
 
                                 var isOk = Send(tempMsg);
@@ -122,7 +125,10 @@ namespace Norvomex.Foundation.Beyla
                                 {
                                     // A failed batch is kept whole and retried by TrySendStorage
                                     // or written by SaveToDisk.
-                                    this.saveQueue.Enqueue(tempMsg);
+                                    lock (this.saveQueue)
+                                    {
+                                        this.saveQueue.Enqueue(tempMsg);
+                                    }
                                 }
                             }
                         }
@@ -152,7 +158,12 @@ namespace Norvomex.Foundation.Beyla
 
         public void Add(Event eVar)
         {
-            this.eventQueue.Enqueue(eVar);
+            // Callers and the send worker use the queues from different threads, so each use
+            // takes the queue's lock.
+            lock (this.eventQueue)
+            {
+                this.eventQueue.Enqueue(eVar);
+            }
         }
 
         /// <summary>
@@ -174,19 +185,25 @@ namespace Norvomex.Foundation.Beyla
 
                     // The count is taken once, so events added during the loop stay for the next
                     // call.
-                    int eventSlice = this.eventQueue.Count;
                     var msg = new Message(CoreLocalDevice.Instance);
-                    for (int i = 0; i < eventSlice; i++)
+                    lock (this.eventQueue)
                     {
-                        var tempEvent = this.eventQueue.Dequeue();
-                        msg.EventArr.Add(tempEvent);
+                        int eventSlice = this.eventQueue.Count;
+                        for (int i = 0; i < eventSlice; i++)
+                        {
+                            var tempEvent = this.eventQueue.Dequeue();
+                            msg.EventArr.Add(tempEvent);
+                        }
                     }
                     pakt.Messages.Add(msg);
 
                     var data = pakt.ToBytes();
                     if (!PostRequest(ServiceUri, data))
                     {
-                        this.saveQueue.Enqueue(msg);
+                        lock (this.saveQueue)
+                        {
+                            this.saveQueue.Enqueue(msg);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -225,12 +242,26 @@ namespace Norvomex.Foundation.Beyla
                 int eventSlice = this.saveQueue.Count;
                 for (int i = 0; i < eventSlice; i++)
                 {
-                    var tempEvent = this.saveQueue.Peek();
+                    Message tempEvent;
+                    lock (this.saveQueue)
+                    {
+                        if (this.saveQueue.Count == 0)
+                        {
+                            break;
+                        }
+                        tempEvent = this.saveQueue.Peek();
+                    }
                     var pakt = new PacketBase();
                     pakt.Messages.Add(tempEvent);
                     if (PostRequest(ServiceUri, pakt.ToBytes()))
                     {
-                        this.saveQueue.Dequeue();
+                        lock (this.saveQueue)
+                        {
+                            if (this.saveQueue.Count > 0)
+                            {
+                                this.saveQueue.Dequeue();
+                            }
+                        }
                     }
                 }
             }
@@ -249,25 +280,34 @@ namespace Norvomex.Foundation.Beyla
 
             // Remaining events are folded into one message, then every pending message goes into a
             // single packet and file.
-            int eventSlice = this.eventQueue.Count;
-            if (eventSlice > 0)
+            lock (this.eventQueue)
             {
-                var msg = new Message(CoreLocalDevice.Instance);
-                for (int i = 0; i < eventSlice; i++)
+                int eventSlice = this.eventQueue.Count;
+                if (eventSlice > 0)
                 {
-                    var tempEvent = this.eventQueue.Dequeue();
-                    msg.EventArr.Add(tempEvent);
+                    var msg = new Message(CoreLocalDevice.Instance);
+                    for (int i = 0; i < eventSlice; i++)
+                    {
+                        var tempEvent = this.eventQueue.Dequeue();
+                        msg.EventArr.Add(tempEvent);
+                    }
+                    lock (this.saveQueue)
+                    {
+                        this.saveQueue.Enqueue(msg);
+                    }
                 }
-                this.saveQueue.Enqueue(msg);
             }
 
             if (this.saveQueue.Count > 0)
             {
                 var pakt = new PacketBase();
-                int messageSlice = this.saveQueue.Count;
-                for (int i = 0; i < messageSlice; i++)
+                lock (this.saveQueue)
                 {
-                    pakt.Messages.Add(this.saveQueue.Dequeue());
+                    int messageSlice = this.saveQueue.Count;
+                    for (int i = 0; i < messageSlice; i++)
+                    {
+                        pakt.Messages.Add(this.saveQueue.Dequeue());
+                    }
                 }
 
                 try
