@@ -46,11 +46,14 @@ namespace Norvomex.Bulletin.Internal
         public void LoadAsync()
         {
             // Runs on a thread pool thread and returns at once. LoadingLock makes overlapping
-            // calls run one after another; each call starts from an empty dictionary.
+            // calls run one after another; each call starts from an empty dictionary. UpdatingLock
+            // keeps a history update off the read counts and the bulletins while they load.
             object loadingLock = this.LoadingLock ?? new object();
+            object updatingLock = this.UpdatingLock ?? new object();
             ThreadPool.QueueUserWorkItem(delegate
             {
                 lock (loadingLock)
+                lock (updatingLock)
                 {
                     if (this.bulletins == null)
                     {
