@@ -39,7 +39,7 @@ namespace Norvomex.Helper
         {
             if (contactArr.Contains(extension))
             {
-                return CoreFileType.Apk;
+                return CoreFileType.Other;
             }
             else if (musictArr.Contains(extension))
             {

@@ -37,20 +37,23 @@ namespace Norvomex.Tests.Client
             File.WriteAllBytes(photo, new byte[10]);
             var song = Path.Combine(dir, "song.mp3");
             File.WriteAllBytes(song, new byte[3]);
+            var card = Path.Combine(dir, "card.vcf");
+            File.WriteAllBytes(card, new byte[2]);
             var folder = Directory.CreateDirectory(Path.Combine(dir, "docs")).FullName;
             File.WriteAllBytes(Path.Combine(folder, "a.txt"), new byte[7]);
             File.WriteAllBytes(Path.Combine(folder, "b.txt"), new byte[5]);
 
             var items = StringConverterToCoreItemInfo.ConverterToCoreItemInfo(
-                new[] { photo, Path.Combine(dir, "missing.txt"), song, folder }).ToList();
+                new[] { photo, Path.Combine(dir, "missing.txt"), song, card, folder }).ToList();
 
-            Assert.Equal(3, items.Count);
+            Assert.Equal(4, items.Count);
             Assert.All(items, item => Assert.Equal(CoreShareType.Send, item.ShareType));
             var first = Assert.IsType<CoreFileInfo>(items[0]);
             Assert.Equal(CoreFileType.Picture, first.FileType);
             Assert.Equal(10, first.Length);
             Assert.Equal(CoreFileType.Music, ((CoreFileInfo)items[1]).FileType);
-            var docs = Assert.IsType<CoreDirectoryInfo>(items[2]);
+            Assert.NotEqual(CoreFileType.Apk, ((CoreFileInfo)items[2]).FileType);
+            var docs = Assert.IsType<CoreDirectoryInfo>(items[3]);
             Assert.Equal("docs", docs.Name);
             Assert.Equal(12, docs.Length);
         }
