@@ -97,9 +97,9 @@ namespace Norvomex
 			ListView listView = FindViewById<ListView> (Resource.Id.lstPictures);
 			listView.Adapter = AllPictures.myAdapter;
 			Button buttonAdd = FindViewById<Button> (Resource.Id.buttonAdd);
-			// The pick intent uses the internal images collection. OnActivityResult handles the
-			// chosen item.
-			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.InternalContentUri);
+			// The pick intent uses the external images collection, where the user's photos are.
+			// OnActivityResult handles the chosen item.
+			var imageIntent = new Intent (Intent.ActionPick,MediaStore.Images.Media.ExternalContentUri);
 			buttonAdd.Click += (sender, e) => StartActivityForResult (imageIntent, 0);
 			Button buttonClear = FindViewById<Button> (Resource.Id.buttonClear);
 			buttonClear.Click += (sender, e) => {
@@ -115,7 +115,12 @@ namespace Norvomex
 			if (resultCode != Result.Ok) {
 				return;
 			}
-			Java.IO.File existingImagePath = new Java.IO.File (getRealPathFromURI (data.Data));
+			// A pick whose path can't be read adds nothing; the lookup has shown why.
+			string realPath = getRealPathFromURI (data.Data);
+			if (string.IsNullOrEmpty (realPath)) {
+				return;
+			}
+			Java.IO.File existingImagePath = new Java.IO.File (realPath);
 			// Adding the same picture twice keeps only one entry.
 			if (!AllPictures.myListPaths.Contains (existingImagePath.Path)) {
 				AllPictures.myListPaths.Add (existingImagePath.Path);								

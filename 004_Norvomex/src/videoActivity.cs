@@ -141,7 +141,7 @@ namespace Norvomex
 
             var getVideo = FindViewById<Button>(Resource.Id.Videos);
             // Picks from the internal-storage video collection only.
-            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.InternalContentUri);
+            Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.ExternalContentUri);
 
             getVideo.Click += delegate
             {
@@ -171,9 +171,13 @@ namespace Norvomex
                 File NewFile;
 
 
-                // getRealPathFromURI can return null, which goes straight into the File
-                // constructor.
-                NewFile = new File(getRealPathFromURI(data.Data));
+                // A pick whose path can't be read adds nothing; getRealPathFromURI has shown why.
+                string realPath = getRealPathFromURI(data.Data);
+                if (string.IsNullOrEmpty(realPath))
+                {
+                    return;
+                }
+                NewFile = new File(realPath);
 
 
                 // Duplicates are skipped by path so the same video is never listed or sent twice.

@@ -1,5 +1,5 @@
 // Stand-in for the Android system around an app: the device (a folder: sdcard/ is its shared
-// storage, system/media/ its internal media, data/app/ its installed .apk files), the app's
+// storage, data/app/ its installed .apk files), the app's
 // resources (its layout, menu and xml files, read at run time), the activity stack, and what the
 // app hands to other apps (share chooser, viewers, gallery), recorded and not performed.
 using System;
@@ -22,9 +22,6 @@ namespace Android.App
         public static string DeviceFolder { get; set; } = System.Environment.GetEnvironmentVariable("ANDROID_DEVICE") ?? "device";
 
         public static string ExternalStorage => Path.GetFullPath(Path.Combine(DeviceFolder, "sdcard"));
-
-        /// <summary>The internal media volume: the system/media folder of the device folder.</summary>
-        public static string InternalStorage => Path.GetFullPath(Path.Combine(DeviceFolder, "system", "media"));
 
         public static Application Application { get; } = new Application();
 

@@ -1,7 +1,7 @@
 // Stand-in for the media provider (Android.Provider.MediaStore, Android.Content.ContentResolver,
 // Android.Database.ICursor): the external volume indexes the files of the device's sdcard
-// folder, the internal volume those of its system/media folder, by type from their extensions;
-// audio, images and video leave out hidden folders and folders holding a .nomedia file.
+// folder, by type from their extensions; audio, images and video leave out hidden folders and
+// folders holding a .nomedia file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -96,7 +96,7 @@ namespace Android.Provider
         /// <summary>The files of a volume of one kind with their row ids (1, 2, ... over all files in path order).</summary>
         internal static IEnumerable<KeyValuePair<long, string>> Index(string volume, string kind)
         {
-            var root = volume == "external" ? Host.ExternalStorage : volume == "internal" ? Host.InternalStorage : null;
+            var root = volume == "external" ? Host.ExternalStorage : null;
             if (root == null || !Directory.Exists(root))
             {
                 return Enumerable.Empty<KeyValuePair<long, string>>();
@@ -159,7 +159,6 @@ namespace Android.Provider
             public static class Media
             {
                 public static Net.Uri ExternalContentUri => Collection("external", "images");
-                public static Net.Uri InternalContentUri => Collection("internal", "images");
 
                 public static class InterfaceConsts
                 {
@@ -173,7 +172,6 @@ namespace Android.Provider
             public static class Media
             {
                 public static Net.Uri ExternalContentUri => Collection("external", "video");
-                public static Net.Uri InternalContentUri => Collection("internal", "video");
             }
         }
     }

@@ -15,8 +15,7 @@ namespace Norvomex.Tests.Android
 
     /// <summary>
     /// The picker's screens as the Android stand-in starts them, on a device folder made per
-    /// test (sdcard/ for storage, system/media/ for internal media, data/app/ for installed
-    /// packages). The host is one static state, so these tests run one after another in this class.
+    /// test (sdcard/ for storage, data/app/ for installed packages). The host is one static state, so these tests run one after another in this class.
     /// </summary>
     public class PickerTests : IDisposable
     {
@@ -133,9 +132,9 @@ namespace Norvomex.Tests.Android
         [Fact]
         public void PicturesScreenAddsGalleryPicksOnceRemovesClearsAndSends()
         {
-            var beach = Make("system/media/DCIM/beach.jpg");
-            var cat = Make("system/media/DCIM/cat.png");
-            var notes = Make("system/media/notes.txt");
+            var beach = Make("sdcard/DCIM/beach.jpg");
+            var cat = Make("sdcard/DCIM/cat.png");
+            var notes = Make("sdcard/notes.txt");
             var activity = Start("picturesActivity");
             var list = activity.FindViewById<ListView>(R.Id.lstPictures);
             var add = activity.FindViewById<Button>(R.Id.buttonAdd);
@@ -164,8 +163,8 @@ namespace Norvomex.Tests.Android
         [Fact]
         public void VideosScreenAddsGalleryPicksRemovesAndSends()
         {
-            var trip = Make("system/media/Movies/trip.mp4");
-            var party = Make("system/media/Movies/party.3gp");
+            var trip = Make("sdcard/Movies/trip.mp4");
+            var party = Make("sdcard/Movies/party.3gp");
             var activity = Start("videoActivity");
             var list = activity.FindViewById<ListView>(R.Id.videocodesListView1);
 
