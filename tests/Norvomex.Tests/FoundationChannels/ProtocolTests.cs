@@ -46,6 +46,12 @@ namespace Norvomex.Tests.FoundationChannels
                 Assert.Equal("content_item_exist", message.MessageType);
                 Assert.Equal("record-1", skip.MessageContent.ID);
                 Assert.Equal("a b", skip.MessageContent.Path);
+
+                // The peer closing the connection faults the channel at once, not after the timeout.
+                var faulted = new ManualResetEvent(false);
+                channel.Faulted += (s, e) => faulted.Set();
+                sender.Close();
+                Assert.True(faulted.WaitOne(5000));
             }
             finally
             {
@@ -163,6 +169,53 @@ namespace Norvomex.Tests.FoundationChannels
         }
 
         [Fact]
+        public void DownloadWithoutAContentLengthKeepsTheWholeBody()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var body = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    while (reader.ReadLine().Length > 0) { }
+                    var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\n");
+                    client.GetStream().Write(head.Concat(body).ToArray(), 0, head.Length + body.Length);
+                }
+            });
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var state = new HttpDownloadState(new CoreFileInfo(Path.Combine(folder, "a.bin")) { Length = body.Length, Context = new CoreContext() });
+            var downloader = new HttpDownloader();
+            bool stopped = false;
+            downloader.DownloadStopping += s => stopped = true;
+
+            downloader.BeginDownload(new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/a"), state);
+            downloader.EndDownload(downloader.AsyncResult);
+            listener.Stop();
+            Assert.True(stopped);
+            Assert.Equal(body, File.ReadAllBytes(state.TempFile));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void MultipartResumeRemovesOnlyItsOwnPartFiles()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string path = Path.Combine(folder, "big.bin"), other = Path.Combine(folder, "other.bin.part1.download");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(path + ".download", new byte[0]);
+            File.WriteAllBytes(path + ".part1.download", new byte[1]);
+            File.WriteAllBytes(other, new byte[1]);
+
+            new HttpMultipartDownloadState(new CoreFileInfo(path) { Length = 2 * HttpMultipartDownloadState.PartSize });
+            Assert.False(File.Exists(path + ".part1.download"));
+            Assert.True(File.Exists(other));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void ServerAnswers404ToAnUnhandledPathAndStopsCleanly()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -170,7 +223,12 @@ namespace Norvomex.Tests.FoundationChannels
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             var server = new Server(new IPEndPoint(IPAddress.Loopback, port));
-            server.RequestReceived += (s, context) => { };
+            string body = null;
+            server.RequestReceived += (s, context) =>
+            {
+                if (context.Request.InputStream != null)
+                    body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            };
             server.Start();
 
             using (var client = new WebClient())
@@ -178,6 +236,16 @@ namespace Norvomex.Tests.FoundationChannels
                 var error = Assert.Throws<WebException>(() => client.DownloadString("http://127.0.0.1:" + port + "/nothing?a=1"));
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
             }
+
+            // A body that arrives with the headers, in one segment, reaches the handler whole.
+            using (var client = new TcpClient("127.0.0.1", port))
+            {
+                var request = Encoding.ASCII.GetBytes("POST /nothing HTTP/1.1\r\nHost: x\r\nContent-Length: 5\r\n\r\nhello");
+                client.GetStream().Write(request, 0, request.Length);
+                client.GetStream().ReadTimeout = 5000;
+                Assert.StartsWith("HTTP/1.1 404", new StreamReader(client.GetStream()).ReadLine());
+            }
+            Assert.Equal("hello", body);
 
             server.Stop();
             Thread.Sleep(200);
