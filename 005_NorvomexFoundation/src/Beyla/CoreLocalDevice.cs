@@ -44,11 +44,12 @@ namespace Norvomex.Foundation.Beyla
             Release_Channel = GetChannel();
             App_Ver_Name = GetAppVer().ToString();
             var appver = GetAppVer();
-            // Each part is right-padded with zeros and the results are summed. For example,
-            // 3.2.x.5 gives 300000000 + 2000000 + 5000 = 302005000. The Build part is not used.
-            int ss1 = Convert.ToInt32(appver.Major.ToString().PadRight(9, '0'));
-            int ss2 = Convert.ToInt32(appver.Minor.ToString().PadRight(7, '0'));
-            int ss3 = Convert.ToInt32(appver.Revision.ToString().PadRight(4, '0'));
+            // Each part is shifted to its own digits and the results are summed. For example,
+            // 3.2.x.5 gives 300000000 + 2000000 + 5000 = 302005000, and 3.12.x.5 gives 312005000.
+            // The Build part is not used.
+            int ss1 = appver.Major * 100000000;
+            int ss2 = appver.Minor * 1000000;
+            int ss3 = appver.Revision * 1000;
             int appCode = ss1 + ss2 + ss3;
             App_Ver_Code = appCode;
             OS_Name = "windows";
