@@ -140,7 +140,7 @@ namespace Norvomex
 
 
             var getVideo = FindViewById<Button>(Resource.Id.Videos);
-            // Picks from the internal-storage video collection only.
+            // Picks from the external-storage video collection, where the user's videos are.
             Intent VideoGalleryIntent = new Intent(Intent.ActionPick, MediaStore.Video.Media.ExternalContentUri);
 
             getVideo.Click += delegate
