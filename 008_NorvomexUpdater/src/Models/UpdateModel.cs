@@ -566,6 +566,7 @@ namespace Norvomex.Updater.Models
         {
             try
             {
+                bool isRenamed = false;
                 if (e.Error == null)
                 {
                     if (File.Exists(UpdateConfig.PackageFilePath))
@@ -578,12 +579,8 @@ namespace Norvomex.Updater.Models
                     if (App.ToVerify ? (isCheckPackageMD5Valid && isTrustStatusValid) : true)
                     {
                         _TryToRenameFile(_PackageTempFilePath, UpdateConfig.PackageFilePath);
-                        bool isRenamed = !File.Exists(_PackageTempFilePath) && File.Exists(UpdateConfig.PackageFilePath);
-                        IsActionFinished = true;
-                        IsActionSuccessful = isRenamed;
-                        TotalProgress = UpdateConfig.ProgressEnd;
+                        isRenamed = !File.Exists(_PackageTempFilePath) && File.Exists(UpdateConfig.PackageFilePath);
                         Phase = isRenamed ? UpdatePhase.Finished : UpdatePhase.Failed;
-                        _NotifyRegistersWhenStatusUpated();
                     }
                     else
                     {
@@ -594,21 +591,19 @@ namespace Norvomex.Updater.Models
                                                               string.Format("package MD5 is {0}, and Package Certificate is {1}.", 
                                                                             isCheckPackageMD5Valid?"valid":"invalid",
                                                                             isTrustStatusValid?"valid":"invalid"));
-                        IsActionFinished = true;
-                        IsActionSuccessful = false;
-                        TotalProgress = UpdateConfig.ProgressEnd;
-                        _NotifyRegistersWhenStatusUpated();
                     }
                 }
                 else
                 {
                     _Logger.Warn("_OnDownloadWebPackageCompleted Error Message = " + e.Error.Message);
                     MetricsWrapper.ReportSelfUpdateStatus(_InstalledPackageVersion, _WebPackageVersion, false, e.Error.Message);
-                    IsActionFinished = true;
-                    IsActionSuccessful = false;
-                    TotalProgress = UpdateConfig.ProgressEnd;
-                    _NotifyRegistersWhenStatusUpated();
                 }
+
+                // Every outcome finishes the action; only a package renamed into place succeeds.
+                IsActionFinished = true;
+                IsActionSuccessful = isRenamed;
+                TotalProgress = UpdateConfig.ProgressEnd;
+                _NotifyRegistersWhenStatusUpated();
 
                 _TryToDeleteFiles(_StorageFolder, UpdateConfig.PackageTempFileFilterPattern);
             }
