@@ -167,10 +167,7 @@ namespace Norvomex
 						}
 						while (query.MoveToNext());
 					} 
-				}
-				//free the cursor
-				if (query != null)
-				{
+					//free the cursor
 					query.Close();
 				}
 				string[] resultsArray = results.ToArray();
