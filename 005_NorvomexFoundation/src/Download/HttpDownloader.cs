@@ -316,7 +316,8 @@ namespace Norvomex.Foundation.Download
                     currentDataQueue.Clear(); 
                     writeDataTask.RunWorkerAsync(state);
                     // Widens the range to what the server actually sends. For example, Begin 1000
-                    // with ContentLength 500 gives End 1499. Without a length the range asked for stays.
+                    // with ContentLength 500 gives End 1499. Without a length the range asked for
+                    // stays.
                     if (!HttpRange.IsEmpty(Range) && state.Response.ContentLength > 0)
                     {
                         Range = new HttpRange
@@ -458,7 +459,8 @@ namespace Norvomex.Foundation.Download
                 return 0;
             }
 
-            // Without a Content-Length header (-1), the length the peer gave for the file is expected.
+            // Without a Content-Length header (-1), the length the peer gave for the file is
+            // expected.
             long expectedLength = s.Response.ContentLength < 0 ? s.FileInfo.Length : s.Response.ContentLength;
             if (!HttpRange.IsEmpty(Range))
             {

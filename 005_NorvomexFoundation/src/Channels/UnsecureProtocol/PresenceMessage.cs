@@ -81,12 +81,12 @@ namespace Norvomex.Foundation.Channels.UnsecureProtocol
             //App版本号 ：用于识别app版，如果不用于处理业务逻辑，可以只填写major为大于0的整数，其他字段填0
             var ver_entry = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
             // Each part is shifted to its own digits. For example, 3.2.x.5 gives
-            // 300000000 + 2000000 + 5000 = 302005000, and 3.12.x.5 gives 312005000. Build is not included.
+            // 300000000 + 2000000 + 5000 = 302005000, and 3.12.x.5 gives 312005000. Build is not
+            // included.
             var major = ver_entry.Major * 100000000;
             var minor = ver_entry.Minor * 1000000;
             var revision = ver_entry.Revision * 1000;
-            // A receiver compares the sum as one int, so the padding widths set each part's
-            // weight.
+            // A receiver compares the sum as one int, so the shifts set each part's weight.
             var version = major + minor + revision;
             this.AppVersion = version;
 
