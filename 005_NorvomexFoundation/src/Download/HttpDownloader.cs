@@ -119,7 +119,17 @@ namespace Norvomex.Foundation.Download
                     byte[] buffer;
                     if (currentDataQueue.TryDequeue(out buffer))
                     {
-                        state.DestinationWriter.Write(buffer, 0, buffer.Length);
+                        try
+                        {
+                            state.DestinationWriter.Write(buffer, 0, buffer.Length);
+                        }
+                        catch (Exception e)
+                        {
+                            // A failed write, as on a full disk, cancels the download; the next pass
+                            // then closes the writer and sets the signal.
+                            Logger.Error(e, "WriteDataTask: Caught unexpected exception.");
+                            CancelDownload(state);
+                        }
                     }
                     else
                     {
@@ -439,6 +449,11 @@ namespace Norvomex.Foundation.Download
             Array.Copy(s.Buffer, data, currentReadSize);
             while (!currentDataQueue.Enqueue(data))
             {
+                // After a cancel the writer no longer drains the queue.
+                if (runningState != State.Running)
+                {
+                    return;
+                }
                 Thread.Sleep(10);
             }
 
