@@ -59,9 +59,19 @@ namespace Norvomex.Foundation.HttpServer
                 if (match.Success && match.Groups.Count == 6)
                 {
                     var type = match.Groups[1].Value;
-                    var mime = match.Groups[5].Value;
-                    if (type.ToLowerInvariant() == "text")
-                        request.ContentEncoding = Encoding.GetEncoding(mime);
+                    var name = match.Groups[4].Value;
+                    var mime = match.Groups[5].Value.Trim('"');
+                    if (type.ToLowerInvariant() == "text" && name.ToLowerInvariant() == "charset")
+                    {
+                        try
+                        {
+                            request.ContentEncoding = Encoding.GetEncoding(mime);
+                        }
+                        catch (ArgumentException ex)
+                        {
+                            throw new HttpParseException(HttpStatusCode.BadRequest, "The header line Content-Type has an unknown charset.", ex);
+                        }
+                    }
                 }
             }
         }

@@ -69,7 +69,7 @@ namespace Norvomex.Foundation.HttpServer {
                     } catch (HttpParseException ex) {
                         Logger.Error(ex, "QueueUserWorkItem: Caught parsing exception with return code {0}",
                             ex.ReturnCode);
-                        response = new HttpResponse(ex.ReturnCode);
+                        response = new HttpResponse(ex.ReturnCode) { UnderlyingStream = tcpClient.GetStream() };
                     } catch (Exception ex) {
                         Logger.Error(ex, "QueueUserWorkItem: Caught unexpected exception.");
                         tcpClient.Close();
