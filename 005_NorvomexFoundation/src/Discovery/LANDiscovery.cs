@@ -40,6 +40,7 @@ namespace Norvomex.Foundation.Discovery
         private BackgroundWorker advertiseBroadcaster;
         private BackgroundWorker searchBroadcaster;
         private BackgroundWorker listenerWorker;
+        private UdpClient listenerClient;
         private bool advertising;
         private bool searching;
         private bool listening;
@@ -351,10 +352,10 @@ namespace Norvomex.Foundation.Discovery
                                        ExclusiveAddressUse = false,
                                        MulticastLoopback = false,
                                    };
+                listenerClient = listener;
                 listener.Client.Bind(new IPEndPoint(IPAddress.Any, UdpBroadcastPort));
                 IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
-                // Receive blocks, so a cancellation is only noticed after the next datagram
-                // arrives.
+                // Receive blocks; StopListening closes the socket, which ends it.
                 while (!worker.CancellationPending)
                 {
                     try
@@ -423,6 +424,7 @@ namespace Norvomex.Foundation.Discovery
                         Logger.Error(exception, "AdvertiseListener: Caught unexpected exception.");
                     }
                 }
+                listener.Close();
             };
             listenerWorker.RunWorkerAsync();
         }
@@ -435,6 +437,10 @@ namespace Norvomex.Foundation.Discovery
             }
             listening = false;
             listenerWorker.CancelAsync();
+            if (listenerClient != null)
+            {
+                listenerClient.Close();
+            }
         }
 
         public void Reset()
@@ -456,6 +462,8 @@ namespace Norvomex.Foundation.Discovery
 
         private void ForceOfflinePeersAfterReset()
         {
+            // The same lock as the cleaner and the listener, which change peers on their threads.
+            Monitor.Enter(cleanerLock);
             try
             {
                 // Only peers whose Status is Online get an Offline event, but every entry is
@@ -474,6 +482,7 @@ namespace Norvomex.Foundation.Discovery
             {
                 Logger.Error(exception, "ForceOfflinePeersAfterReset: Caught unexpected exception.");
             }
+            Monitor.Exit(cleanerLock);
         }
 
         /// <summary>
