@@ -137,22 +137,22 @@ namespace Norvomex.Bulletin.Internal
 
         private void Cleanup()
         {
-            // Saved before the history is cleared and dropped, once an update in progress has
-            // recorded its count.
+            // Saved, cleared and dropped under the update lock, so an update or a load that is
+            // queued runs either before it all or after it, when it finds nothing to change.
             lock (this.UpdatingLock)
             {
                 this.TrySaveReadHistory(this.readHistory);
+
+                this.readHistory.Clear();
+                this.readHistory = null;
+
+                this.bulletins.Clear();
+                this.bulletins = null;
+
+                this.UpdatingLock = null;
+                this.LoadingLock = null;
+                this.Config = null;
             }
-
-            this.readHistory.Clear();
-            this.readHistory = null;
-
-            this.bulletins.Clear();
-            this.bulletins = null;
-
-            this.UpdatingLock = null;
-            this.LoadingLock = null;
-            this.Config = null;
         }
 
         private List<string> GetMatchedItemGuids()
