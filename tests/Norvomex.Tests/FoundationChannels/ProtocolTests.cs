@@ -237,15 +237,23 @@ namespace Norvomex.Tests.FoundationChannels
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
             }
 
-            // A body that arrives with the headers, in one segment, reaches the handler whole.
-            using (var client = new TcpClient("127.0.0.1", port))
+            // A body that arrives with the headers, in one segment, reaches the handler whole. A
+            // text type's parameter other than charset is ignored, a quoted charset is read, and
+            // an unknown charset is answered as a bad request.
+            Func<string, string> post = contentType =>
             {
-                var request = Encoding.ASCII.GetBytes("POST /nothing HTTP/1.1\r\nHost: x\r\nContent-Length: 5\r\n\r\nhello");
-                client.GetStream().Write(request, 0, request.Length);
-                client.GetStream().ReadTimeout = 5000;
-                Assert.StartsWith("HTTP/1.1 404", new StreamReader(client.GetStream()).ReadLine());
-            }
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    var request = Encoding.ASCII.GetBytes("POST /nothing HTTP/1.1\r\nHost: x\r\nContent-Type: " + contentType + "\r\nContent-Length: 5\r\n\r\nhello");
+                    client.GetStream().Write(request, 0, request.Length);
+                    client.GetStream().ReadTimeout = 5000;
+                    return new StreamReader(client.GetStream()).ReadLine();
+                }
+            };
+            Assert.StartsWith("HTTP/1.1 404", post("text/plain; format=flowed"));
             Assert.Equal("hello", body);
+            Assert.StartsWith("HTTP/1.1 404", post("text/plain; charset=\"utf-8\""));
+            Assert.StartsWith("HTTP/1.1 400", post("text/plain; charset=none"));
 
             server.Stop();
             Thread.Sleep(200);

@@ -59,6 +59,18 @@ namespace Norvomex.Tests.FoundationCore
                     Send(peer, id, "Desk-B2", true);
                     Next(id, CoreDeviceStatus.Online).LastSeen = DateTime.Now.AddSeconds(-31);
                     Assert.Equal("Desk-B2", Next(id, CoreDeviceStatus.Offline, 35000).Name);
+
+                    // A stop closes the port at once, so the peer is no longer heard; listening
+                    // again binds it afresh.
+                    discovery.StopListening();
+                    Send(peer, id, "Desk-B3", true);
+                    Assert.False(CoreManagerTests.WaitFor(() => events.TryDequeue(out first), 1000));
+                    SynchronizationContext.SetSynchronizationContext(null);
+                    discovery.StartListen();
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    Assert.True(CoreManagerTests.WaitFor(() => Send(peer, id, "Desk-B3", true) && events.TryDequeue(out first)));
+                    Send(peer, id, "Desk-B3", false);
+                    Next(id, CoreDeviceStatus.Offline);
                 }
             }
             finally
